@@ -1,0 +1,88 @@
+using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Architecture;
+using Autodesk.Revit.UI;
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+
+
+namespace elletor.core
+{
+    /// <summary>
+    /// Tallies the fixtures found in each room and hands the per-room lists to
+    /// RoomUtils.SetRoomNameParameter, which writes the totals back to the model.
+    /// </summary>
+    public class UpdateQuantitatives
+    {
+        public static void Update(UIDocument uidoc, List<Room> rooms, bool hidro = true, bool electric = true)
+        {
+            List<List<Element>> list_hydraulics = new List<List<Element>> { };
+            List<List<Element>> list_electrics = new List<List<Element>> { };
+            List<string> roomnames = new List<string> { };
+            List<bool> hidro_rooms_bool = new List<bool> { };
+            List<bool> electric_rooms_bool = new List<bool> { };
+
+            string roomnamecount;
+
+            foreach (Room room in rooms)
+            {
+                // The two true arguments ask for both the plumbing and the electrical lookups,
+                // whichever of the hidro and electric flags are set.
+                var (level_devices, level_wastehidraulics, level_feedelectricals, level_distelectricals) = RoomUtils.GetElementsInsideRoom(room, true, true);
+
+                List<Element> providers_hydraulics = new List<Element> { };
+
+                // A room counts as skipped for plumbing only when that side is requested and both
+                // plumbing lookups came back null; an empty list still counts as valid.
+                bool hidro_invalid = hidro & level_wastehidraulics == null & level_devices == null;
+                hidro_rooms_bool.Add(hidro_invalid);
+
+                bool electric_invalid = electric & level_feedelectricals == null & level_distelectricals == null;
+                electric_rooms_bool.Add(electric_invalid);
+
+                // A room with nothing on either side gets a null entry in list_hydraulics and
+                // roomnames but nothing in list_electrics, so the list lengths can differ from
+                // rooms.Count.
+                if (electric_invalid & hidro_invalid)
+                {
+                    list_hydraulics.Add(null);
+                    roomnames.Add(null);
+                    continue;
+                }
+
+                // The key is the room number and name joined by " - ", for example "101 -
+                // Kitchen".
+                roomnamecount = room.get_Parameter(BuiltInParameter.ROOM_NUMBER).AsString() + " - " + room.get_Parameter(BuiltInParameter.ROOM_NAME).AsString();
+                roomnames.Add(roomnamecount);
+
+
+                if (!electric_invalid)
+                {
+                    providers_hydraulics = new List<Element> { };
+
+                    if (level_feedelectricals != null) providers_hydraulics.AddRange(level_feedelectricals);
+                    if (level_distelectricals != null) providers_hydraulics.AddRange(level_distelectricals);
+
+                    list_electrics.Add(providers_hydraulics);
+                }
+
+                if (!hidro_invalid)
+                {
+                    providers_hydraulics = new List<Element> { };
+                    if (level_devices != null) providers_hydraulics.AddRange(level_devices);
+                    if (level_wastehidraulics != null) providers_hydraulics.AddRange(level_wastehidraulics);
+                    list_hydraulics.Add(providers_hydraulics);
+
+                }
+
+            }
+
+
+            // hidro_rooms_bool and electric_rooms_bool hold one entry per room, in the same order
+            // as rooms.
+            RoomUtils.SetRoomNameParameter(list_hydraulics, list_electrics, roomnames, hidro_rooms_bool, electric_rooms_bool);
+
+            TaskDialog.Show("Sucesso", "Quantitativos atualizados.");
+
+        }
+    }
+}
