@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace Autodesk.Revit.DB
 {
-    public class Category
+    public partial class Category
     {
         internal Category(BuiltInCategory builtInCategory, string name)
         {
@@ -31,7 +31,7 @@ namespace Autodesk.Revit.DB
         public override string ToString() => Name;
     }
 
-    public class CategorySet : IEnumerable<Category>
+    public partial class CategorySet : IEnumerable<Category>
     {
         private readonly List<Category> items = new List<Category>();
         public CategorySet() { }

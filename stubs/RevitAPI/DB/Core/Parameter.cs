@@ -9,7 +9,7 @@ namespace Autodesk.Revit.DB
 {
     public enum StorageType { None, Integer, Double, String, ElementId }
 
-    public class Parameter
+    public partial class Parameter
     {
         private object value;
         private readonly string valueString;
@@ -74,7 +74,7 @@ namespace Autodesk.Revit.DB
     }
 
     /// <summary>The parameters of an element (Element.Parameters).</summary>
-    public class ParameterSet : IEnumerable<Parameter>
+    public partial class ParameterSet : IEnumerable<Parameter>
     {
         private readonly List<Parameter> items;
         internal ParameterSet(IEnumerable<Parameter> parameters) { items = new List<Parameter>(parameters); }

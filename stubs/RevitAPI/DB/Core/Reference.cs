@@ -1,7 +1,7 @@
 // Stand-in for Revit's API (Autodesk.Revit.DB.Reference): a reference to an element.
 namespace Autodesk.Revit.DB
 {
-    public class Reference
+    public partial class Reference
     {
         public Reference(Element element) { ElementId = element.Id; }
         public ElementId ElementId { get; }

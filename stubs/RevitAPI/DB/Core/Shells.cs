@@ -7,9 +7,9 @@ namespace Autodesk.Revit.DB
         public View(Document document) : base(document) { }
     }
 
-    public abstract partial class Location { }
+    
 
-    public partial class XYZ { }
+    
 }
 
 namespace Autodesk.Revit.ApplicationServices
