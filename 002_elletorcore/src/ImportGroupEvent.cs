@@ -10,7 +10,6 @@ using static System.Net.WebRequestMethods;
 using File = System.IO.File;
 using Autodesk.Revit.DB.Electrical;
 using System.Drawing.Text;
-using Autodesk.Revit.DB.Mechanical;
 using Autodesk.Revit.Attributes;
 
 namespace elletor.core

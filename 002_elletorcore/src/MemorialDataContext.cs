@@ -10,7 +10,6 @@ using Color = System.Windows.Media.Color;
 
 using Autodesk.Revit.DB;
 
-using Autodesk.Revit.DB.Mechanical;
 #if (REVIT2018 || REVIT2019 || REVIT2020 || REVIT2021)
 using System.Windows.Controls;
 #endif

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB.Plumbing;
 using Point = Autodesk.Revit.DB.Point;
-using Nice3point.Revit.Extensions;
 using Parameter = Autodesk.Revit.DB.Parameter;
 using Transaction = Autodesk.Revit.DB.Transaction;
 

@@ -8,7 +8,6 @@ using Autodesk.Revit.Attributes;
 using System.Windows.Controls;
 using Autodesk.Revit.UI.Events;
 using System.Windows;
-using Autodesk.Revit.DB.Mechanical;
 using System.Runtime.CompilerServices;
 using System.ComponentModel;
 using NPOI.SS.Formula.Functions;

@@ -1,4 +1,3 @@
-using Autodesk.IFC.Export.UI;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Plumbing;
 using Autodesk.Revit.UI;
