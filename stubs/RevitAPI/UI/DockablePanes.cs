@@ -1,5 +1,6 @@
 // Stand-in for Revit's API (dockable panes): a pane registered with its provider is kept in the
-// session; Show and Hide only flip whether it is shown.
+// session; Show and Hide only flip whether it is shown. The pane's WPF element is kept in an object
+// field: Mono has no WPF, and a class with a WPF-typed field would not load.
 using System;
 using System.Windows;
 
@@ -25,7 +26,8 @@ namespace Autodesk.Revit.UI
 
     public class DockablePaneProviderData
     {
-        public FrameworkElement FrameworkElement { get; set; }
+        private object frameworkElement;
+        public FrameworkElement FrameworkElement { get => (FrameworkElement)frameworkElement; set => frameworkElement = value; }
         public DockablePaneState InitialState { get; set; }
         public bool VisibleByDefault { get; set; } = true;
     }
@@ -55,6 +57,10 @@ namespace Autodesk.Revit.UI
         public string GetTitle() => title;
         /// <summary>What the provider set up at registration (a stand-in member).</summary>
         public DockablePaneProviderData ProviderData { get; }
+
+        /// <summary>Whether the id is registered in the session of UIApplication.Current.</summary>
+        public static bool PaneIsRegistered(DockablePaneId id) =>
+            id != null && UIApplication.Current?.Application?.DockablePanes.ContainsKey(id.Guid) == true;
 
         /// <summary>As in Revit, the provider sets the pane up at registration.</summary>
         internal static void Register(Autodesk.Revit.ApplicationServices.Application session, DockablePaneId id, string title, IDockablePaneProvider provider)

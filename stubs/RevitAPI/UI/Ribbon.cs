@@ -1,5 +1,6 @@
 // Stand-in for Revit's API (UIControlledApplication and the ribbon): tabs, panels and buttons are
-// kept in the session as built, so a test can read them back (GetRibbonPanels, GetItems).
+// kept in the session as built, so a test can read them back (GetRibbonPanels, GetItems). Images
+// are kept in object fields: Mono has no WPF, and a class with a WPF-typed field would not load.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -66,16 +67,18 @@ namespace Autodesk.Revit.UI
         public string Text { get; set; }
         public string ToolTip { get; set; }
         public string LongDescription { get; set; }
-        public ImageSource ToolTipImage { get; set; }
+        internal object toolTipImage;
+        public ImageSource ToolTipImage { get => (ImageSource)toolTipImage; set => toolTipImage = value; }
         public void SetContextualHelp(ContextualHelp contextualHelp) => help = contextualHelp;
         public ContextualHelp GetContextualHelp() => help;
     }
 
     public abstract class ButtonData : RibbonItemData
     {
+        internal object image, largeImage;
         protected ButtonData(string name, string text) : base(name) { Text = text; }
-        public ImageSource Image { get; set; }
-        public ImageSource LargeImage { get; set; }
+        public ImageSource Image { get => (ImageSource)image; set => image = value; }
+        public ImageSource LargeImage { get => (ImageSource)largeImage; set => largeImage = value; }
     }
 
     public class PushButtonData : ButtonData
@@ -105,7 +108,7 @@ namespace Autodesk.Revit.UI
             ItemText = data.Text;
             ToolTip = data.ToolTip;
             LongDescription = data.LongDescription;
-            ToolTipImage = data.ToolTipImage;
+            toolTipImage = data.toolTipImage;
             help = data.GetContextualHelp();
         }
 
@@ -113,7 +116,8 @@ namespace Autodesk.Revit.UI
         public string ItemText { get; set; }
         public string ToolTip { get; set; }
         public string LongDescription { get; set; }
-        public ImageSource ToolTipImage { get; set; }
+        private object toolTipImage;
+        public ImageSource ToolTipImage { get => (ImageSource)toolTipImage; set => toolTipImage = value; }
         public bool Enabled { get; set; } = true;
         public bool Visible { get; set; } = true;
         public void SetContextualHelp(ContextualHelp contextualHelp) => help = contextualHelp;
@@ -122,9 +126,10 @@ namespace Autodesk.Revit.UI
 
     public class RibbonButton : RibbonItem
     {
-        internal RibbonButton(ButtonData data) : base(data) { Image = data.Image; LargeImage = data.LargeImage; }
-        public ImageSource Image { get; set; }
-        public ImageSource LargeImage { get; set; }
+        private object image, largeImage;
+        internal RibbonButton(ButtonData data) : base(data) { image = data.image; largeImage = data.largeImage; }
+        public ImageSource Image { get => (ImageSource)image; set => image = value; }
+        public ImageSource LargeImage { get => (ImageSource)largeImage; set => largeImage = value; }
     }
 
     public class PushButton : RibbonButton

@@ -80,6 +80,8 @@ namespace Autodesk.Revit.DB
                 case BuiltInParameter.ALL_MODEL_FAMILY_NAME:
                 case BuiltInParameter.SYMBOL_FAMILY_NAME_PARAM:
                     return familyName == null ? null : ReadOnly(parameterId, familyName);
+                case BuiltInParameter.ELEM_CATEGORY_PARAM:
+                    return Category == null ? null : ReadOnly(parameterId, Category.Id, Category.Name);
                 default:
                     return null;
             }

@@ -36,7 +36,14 @@ namespace Autodesk.Revit.DB
     {
         public static ForgeTypeId Length { get; } = new ForgeTypeId("autodesk.spec.aec:length-2.0.0");
         public static ForgeTypeId Number { get; } = new ForgeTypeId("autodesk.spec:number-2.0.0");
-        public static ForgeTypeId Int { get; } = new ForgeTypeId("autodesk.spec:int64-2.0.0");
+        public static class Int
+        {
+            public static ForgeTypeId Integer { get; } = new ForgeTypeId("autodesk.spec:int64-2.0.0");
+        }
+        public static class Reference
+        {
+            public static ForgeTypeId Image { get; } = new ForgeTypeId("autodesk.spec.reference:image-1.0.0");
+        }
         public static class String
         {
             public static ForgeTypeId Text { get; } = new ForgeTypeId("autodesk.spec:string-2.0.0");
