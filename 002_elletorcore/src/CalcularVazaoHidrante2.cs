@@ -139,7 +139,7 @@ namespace elletor.core {
                   new SetParameterVariables(
                       new List<Element>{elementH2},
                       "Vazão H2 (LPM)",
-                      value: Math.Sqrt((pressaoJusanteH1 + nivelH2.Sum()) / (xElementH2 + hfTotalH2.Sum() + zElementH2)) * 60000
+                      valueDouble: Math.Sqrt((pressaoJusanteH1 + nivelH2.Sum()) / (xElementH2 + hfTotalH2.Sum() + zElementH2)) * 60000
                       )
                   }
                     ;

@@ -1,6 +1,5 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using elletor.core.Account;
 using elletor.core.Utils;
 using Newtonsoft.Json;
 using System;

@@ -6,7 +6,7 @@ using elletor.core.Utils;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using RoomUtils = elletor.core.Utils.RoomUtils;
+using RoomUtils = elletor.core.RoomUtils;
 
 namespace elletor.core
 {

@@ -1,4 +1,3 @@
-using elletor.core.Classes.API;
 using elletor.core.Components;
 using System;
 using System.Windows;
