@@ -9,7 +9,6 @@ using Autodesk.Revit.UI.Selection;
 using Autodesk.Revit.DB.ExtensibleStorage;
 using System.Windows;
 using System.Windows.Media.Media3D;
-using rb = elletor.res.Properties;
 using System.Collections.ObjectModel;
 
 namespace elletor.core
