@@ -429,7 +429,7 @@ namespace elletor
                 Label = "Quantitativos por ambiente",
                 Panel = docsPanel,
                 Tooltip = "Ferramenta para gerar automaticamente tabelas de quantitativos por ambiente.",
-                CommandNamespacePath = "elletor.core.ShowQuantitativePerRoomWindow",
+                CommandNamespacePath = "elletor.core.ShowRoomWindow",
                 IconImageName = "32_QuantitativePerRoom.png",
 
             };

@@ -16,7 +16,7 @@ namespace elletor.core
     [Transaction(TransactionMode.Manual)]
     public class AddConnectionImages : IExternalCommand
     {
-        private readonly string zipFileUrl = "https://downloads.example/img_inserir_imagens/img_conn.zip";
+        private readonly string zipFileUrl = Properties.Settings.Default.downloadsUrl + "img_inserir_imagens/img_conn.zip";
         /// <summary>
         /// Files are kept beside the add-in assembly, so the user needs write access to that
         /// folder.

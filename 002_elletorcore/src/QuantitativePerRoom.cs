@@ -213,6 +213,7 @@ namespace elletor.core
                     schedulesToGenerateConduitsNames.Add(null);
                     schedulesToGenerateConduits.Add(null);
                     isEmpetyElectric.Add(true);
+                    roomsToGenerateConduits.Add(null);
                 }
 
                 if (!hideRoomButWithUnconnectedConduits)
@@ -238,6 +239,7 @@ namespace elletor.core
                     schedulesToGenerateTubesNames.Add(null);
                     schedulesToGenerateNames.Add(null);
                     isEmpetyConduit.Add(true);
+                    roomsToGenerateTubes.Add(null);
                 }
             }
 

@@ -332,20 +332,20 @@ namespace elletor.core
         {
             // Nothing is written unless at least one room has plumbing or electrical items, judged
             // by the two flag lists.
-            if (isEmptyRoom.All(x => !x) && isEmptyRoomEletric.All(x => !x)) return;
-            if (names?.First() == null) return;
+            if (isEmptyRoom.All(x => x) && isEmptyRoomEletric.All(x => x)) return;
+            if (names?.FirstOrDefault(x => x != null) == null) return;
 
             Document doc = null;
             // The document is taken from the first electrical list when every plumbing flag is
-            // true, otherwise from the first plumbing list; that first list must be non-null and
-            // non-empty or First throws.
+            // true, otherwise from the first plumbing list; rooms without items hold null there,
+            // and that first non-null list must be non-empty or First throws.
             if (isEmptyRoom.All(x => x))
             {
-                doc = eletricElements.First().First().Document;
+                doc = eletricElements.First(x => x != null).First().Document;
             }
             else
             {
-                doc = elements.First().First().Document;
+                doc = elements.First(x => x != null).First().Document;
             }
 
 

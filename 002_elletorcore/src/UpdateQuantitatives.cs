@@ -39,12 +39,12 @@ namespace elletor.core
                 bool electric_invalid = electric & level_feedelectricals == null & level_distelectricals == null;
                 electric_rooms_bool.Add(electric_invalid);
 
-                // A room with nothing on either side gets a null entry in list_hydraulics and
-                // roomnames but nothing in list_electrics, so the list lengths can differ from
-                // rooms.Count.
+                // A room with nothing on a side gets a null entry in that side's list, so every
+                // list keeps one entry per room.
                 if (electric_invalid & hidro_invalid)
                 {
                     list_hydraulics.Add(null);
+                    list_electrics.Add(null);
                     roomnames.Add(null);
                     continue;
                 }
@@ -64,6 +64,7 @@ namespace elletor.core
 
                     list_electrics.Add(providers_hydraulics);
                 }
+                else list_electrics.Add(null);
 
                 if (!hidro_invalid)
                 {
@@ -73,6 +74,7 @@ namespace elletor.core
                     list_hydraulics.Add(providers_hydraulics);
 
                 }
+                else list_hydraulics.Add(null);
 
             }
 

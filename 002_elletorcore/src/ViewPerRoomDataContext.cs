@@ -11,7 +11,7 @@ namespace elletor.core {
     /// <summary>
     /// Holds the rooms to pick and the four kinds of view generated for each room.
     /// </summary>
-    public class ViewPerRoomDataContext {
+    public class ViewPerRoomDataContext : INotifyPropertyChanged {
 
         public Document Document { get; set; }
 

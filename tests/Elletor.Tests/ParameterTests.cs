@@ -1,0 +1,62 @@
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.IO;
+using Autodesk.Revit.ApplicationServices;
+using Autodesk.Revit.DB;
+using elletor.core;
+using Xunit;
+
+namespace Elletor.Tests
+{
+    [Collection("Revit")]
+    public class ParameterTests
+    {
+        [Fact]
+        public void UnifyCopiesTheFirstFilledSourceInTheOrderChosen()
+        {
+            string sharedFile = Path.GetTempFileName();
+            try
+            {
+                var doc = new Document("", new Application { SharedParametersFilename = sharedFile });
+                var symbol = new FamilySymbol(doc, new Family(doc, "Joelho"), "25 mm") { Category = Category.GetCategory(doc, BuiltInCategory.OST_PipeFitting) };
+                symbol.AddParameter("Código", "T-9");
+                var noCode = new FamilyInstance(doc, symbol);
+                noCode.AddParameter("Código", "");
+                noCode.AddParameter("Descrição", "Joelho 90");
+                var coded = new FamilyInstance(doc, symbol);
+                coded.AddParameter("Código", "C-01");
+                coded.AddParameter("Descrição", "Tê");
+                var typeCoded = new FamilyInstance(doc, symbol);
+                var numbered = new FamilyInstance(doc, symbol);
+                numbered.AddParameter("Código", 7);
+
+                var dataContext = new UnifyParametersDataContext
+                {
+                    Document = doc,
+                    ParamName = "Código unificado",
+                    AvailableParameters = new List<string> { "Código", "Descrição" },
+                    SortedParameters = new ObservableCollection<string> { "Código", "Descrição" }
+                };
+                UnifyParameters.Execute(dataContext);
+
+                string Unified(Element e) => e.LookupParameter("Código unificado").AsString();
+                Assert.Equal("Joelho 90", Unified(noCode));
+                Assert.Equal("C-01", Unified(coded));
+                Assert.Equal("T-9", Unified(typeCoded));
+                Assert.Equal("7", Unified(numbered));
+                Assert.Contains("Código unificado", File.ReadAllText(sharedFile));
+
+                dataContext.MoveUp("Descrição");
+                UnifyParameters.Execute(dataContext);
+
+                Assert.Equal("Tê", Unified(coded));
+                Assert.Equal("T-9", Unified(typeCoded));
+                Assert.Equal(1, doc.ParameterBindings.Size);
+            }
+            finally
+            {
+                File.Delete(sharedFile);
+            }
+        }
+    }
+}
