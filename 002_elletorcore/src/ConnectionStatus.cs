@@ -5,14 +5,14 @@ namespace elletor.core
     public class ConnectionStatus
     {
         /// <summary>
-        /// The url argument is always replaced with a fixed endpoint that answers 204; any response
+        /// GET of the given url (a fixed endpoint that answers 204 when none is given); any response
         /// without an exception counts as online.
         /// </summary>
         public static bool CheckForInternetConnection(int timeoutMs = 10000,string url = null)
         {
             try
             {
-                url = "http://www.gstatic.com/generate_204";
+                url = url ?? "http://www.gstatic.com/generate_204";
                 var request = (HttpWebRequest)WebRequest.Create(url);
                 request.KeepAlive = false;
                 // Timeout is in milliseconds; the default is 10 seconds.

@@ -6,6 +6,7 @@ using System.Resources;
 using System.Threading.Tasks;
 using System.Windows;
 using elletor.core.Utils;
+using GalaSoft.MvvmLight.Messaging;
 
 namespace elletor.core
 {
@@ -25,6 +26,7 @@ namespace elletor.core
                 Source = new List<GroupItem>();
                 FilteredItems = new ObservableCollection<GroupItem>();   
             }
+            Messenger.Default.Register<LoggedInUserChangedMessage>(this, (action) => UpdateAllGroupsUserChanged(action.user), false);
             
         }
 
