@@ -49,4 +49,20 @@ namespace Elletor.Tests
             Assert.True(new XYZ(10, 0, 0).IsAlmostEqualTo(ends[1]));
         }
     }
+
+    public class ProjectIdTests
+    {
+        [Fact]
+        public void TheProjectIdIsKeptInTheDocumentAndDiffersBetweenDocuments()
+        {
+            var first = new Document();
+            var second = new Document();
+
+            string id = ProjectInfo.GetProjectId(first);
+
+            Assert.True(System.Guid.TryParse(id, out _));
+            Assert.Equal(id, ProjectInfo.GetProjectId(first));
+            Assert.NotEqual(id, ProjectInfo.GetProjectId(second));
+        }
+    }
 }
