@@ -1,9 +1,14 @@
+using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Text;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
 using elletor.core;
+using elletor.core.Properties;
 using Xunit;
 
 namespace Elletor.Tests
@@ -56,6 +61,30 @@ namespace Elletor.Tests
             finally
             {
                 File.Delete(sharedFile);
+            }
+        }
+
+        [Fact]
+        public void ImagesForSchedulesComeFromTheDownloadsHostNamedInCodePage850()
+        {
+            using var fx = new ServerFixture();
+            string previous = Settings.Default.downloadsUrl;
+            string folder = Path.Combine(Path.GetTempPath(), "elletor-img-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                Settings.Default.downloadsUrl = fx.Server.BaseUrl + "files/";
+                string zip = Path.Combine(folder, "img_conn.zip");
+
+                Assert.True(Api.DownloadFile(Settings.Default.downloadsUrl + "img_inserir_imagens/img_conn.zip", zip));
+                ZipFile.ExtractToDirectory(zip, Path.Combine(folder, "img_conn"), Encoding.GetEncoding(850));
+
+                Assert.Equal(new[] { "joelho_90°.png", "registro_de_gaveta.png", "tê.png" },
+                    Directory.GetFiles(Path.Combine(folder, "img_conn")).Select(Path.GetFileName).OrderBy(x => x, StringComparer.Ordinal));
+            }
+            finally
+            {
+                Settings.Default.downloadsUrl = previous;
+                if (Directory.Exists(folder)) Directory.Delete(folder, true);
             }
         }
     }
