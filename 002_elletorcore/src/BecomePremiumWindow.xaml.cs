@@ -1,4 +1,3 @@
-using elletor.res.Resources;
 using System;
 using System.Diagnostics;
 using System.Windows;

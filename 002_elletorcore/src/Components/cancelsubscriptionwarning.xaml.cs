@@ -1,5 +1,4 @@
 using Autodesk.Revit.DB.Plumbing;
-using elletor.res.Properties;
 using System;
 using System.CodeDom;
 using System.Windows;

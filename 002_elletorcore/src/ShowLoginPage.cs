@@ -1,0 +1,20 @@
+using Autodesk.Revit.Attributes;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+
+namespace elletor.core
+{
+    /// <summary>
+    /// "Usuário": opens the user area, with no account checks.
+    /// </summary>
+    [Transaction(TransactionMode.Manual)]
+    public class ShowLoginPage : IExternalCommand
+    {
+        public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
+        {
+            var loginPage = new LoginPage();
+            loginPage.ShowDialog();
+            return Result.Succeeded;
+        }
+    }
+}
