@@ -196,8 +196,8 @@ namespace elletor.core
         }
 
         /// <summary>
-        /// Builds the dialog model for one category. Groups come from the model, and the prefix and
-        /// checked state are restored from the saved settings.
+        /// Builds the dialog model for one category. Groups come from the model; the prefixes,
+        /// checked states, parameter name and numbering switch are restored from the saved settings.
         /// </summary>
         public static NumerablePartsCategory GetNumberablePartsPerCategory(BuiltInCategory category,
             Document doc)
@@ -275,6 +275,8 @@ namespace elletor.core
             // Without a saved choice, the general prefix is on only for fixtures.
             result.GeneralPrefix.IsChecked = selectedCategory?.GeneralPrefix?.IsChecked ?? category == BuiltInCategory.OST_PlumbingFixtures;
             result.GeneralPrefix.Prefix = selectedCategory?.GeneralPrefix?.Prefix;
+            result.ParamName = selectedCategory?.ParamName;
+            result.NumberingIsEnabled = selectedCategory?.NumberingIsEnabled ?? true;
             return result;
         }
     }

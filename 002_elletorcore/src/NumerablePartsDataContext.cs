@@ -20,6 +20,12 @@ namespace elletor.core
         
         public List<NumerablePartsCategory>? NumerablePartCategories { get; set; } 
 
+        /// <summary>
+        /// numberingConfig.json next to the plugin assembly; saved and read from this one path.
+        /// </summary>
+        public static string ConfigPath { get; set; } =
+            Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "numberingConfig.json");
+
         public NumerablePartsDataContext(Document? doc)
         {
             Doc = doc;
@@ -44,7 +50,7 @@ namespace elletor.core
         /// </summary>
         public string? SaveToJson()
         {
-            var path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\\\numberingConfig.json";
+            var path = ConfigPath;
             try
             {
                 var json = JsonConvert.SerializeObject(this);
@@ -66,7 +72,7 @@ namespace elletor.core
         /// </summary>
         public static NumerablePartsDataContext? FromJson()
         {
-            var path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\numberingConfig.json";
+            var path = ConfigPath;
             if (File.Exists(path))
             {
                 var read = File.ReadAllText(path);

@@ -38,6 +38,7 @@ namespace Autodesk.Revit.DB
             CutForegroundPatternColor = other.CutForegroundPatternColor; CutBackgroundPatternColor = other.CutBackgroundPatternColor;
             Halftone = other.Halftone; Transparency = other.Transparency;
             ProjectionLineWeight = other.ProjectionLineWeight; CutLineWeight = other.CutLineWeight; DetailLevel = other.DetailLevel;
+            ProjectionLinePatternId = other.ProjectionLinePatternId;
         }
 
         public Color ProjectionLineColor { get; private set; } = Color.InvalidColorValue;
