@@ -62,8 +62,8 @@ namespace elletor.core
                         trans.Start();
                         foreach (Element pipe in pipesList)
                         {
-                            // Pipes shorter than the printed minimum are skipped, yet the count
-                            // shown below still includes them.
+                            // Pipes shorter than the printed minimum are skipped and left out
+                            // of the count shown below.
                             if (IsTooShort(pipe, scale)) continue;
 
                             Reference reference = new Reference(pipe);
@@ -74,7 +74,7 @@ namespace elletor.core
                         trans.Commit();
                     }
                     UseInfo.AddToolUseInfo(ToolsCode.TagSentidoFluxo.ToString());
-                    TaskDialog.Show("Tags Adicionadas", String.Format("{0} tags adicionadas!", pipesList.Count));
+                    TaskDialog.Show("Tags Adicionadas", String.Format("{0} tags adicionadas!", pipesList.Count(x => !IsTooShort(x, scale))));
                 }
                 catch (Exception exc)
                 {
