@@ -182,7 +182,7 @@ namespace elletor.core
                             group.FirstOrDefault().ShouldNumberVertically));
                     });
 
-                    totalCount = sortedGroups.Sum(x => x.SelectMany(y => y.ElementsGroupedByName).Count());
+                    totalCount = sortedGroups.Sum(x => x.SelectMany(y => y.ElementsGroupedByName).Sum(g => g.Count));
                 }
                 else
                 {
