@@ -364,7 +364,7 @@ namespace elletor.core
             var run = para.CreateRun();
             try
             {
-                var allLines = File.ReadAllLines(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "/" + path);
+                var allLines = File.ReadAllLines(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\" + path);
                 foreach (var item in allLines)
                 {
                     para = wordDoc.CreateParagraph();
