@@ -137,7 +137,7 @@ namespace elletor.core
 
         public void Dispose()
         {
-            Dispose();
+            Close();
         }
 
         /// <summary>
@@ -545,10 +545,10 @@ namespace elletor.core
                     // its "(click)" caption.
                     try
                     {
-                        var imageData = ImageDataFactory.Create(new Uri("https://assets.example/logo.png"));
+                        var imageData = ImageDataFactory.Create(new Uri(Properties.Settings.Default.assetsUrl + "logo.png"));
                         logo = new Image(imageData);
 
-                        var imageDataLogotipo = ImageDataFactory.Create(new Uri("https://assets.example/webIcon-8.png"));
+                        var imageDataLogotipo = ImageDataFactory.Create(new Uri(Properties.Settings.Default.assetsUrl + "webIcon-8.png"));
                         logotipo = new Image(imageDataLogotipo);
 
                         // Clicking the small icon in the PDF opens the pump's catalogue URL.
@@ -573,13 +573,13 @@ namespace elletor.core
                     Cell cell;
 
                     cell = new Cell(2, 1).Add(logo?.SetAutoScale(true));
-                    cell.SetBorder(Border.NO_BORDER).SetPaddingRight((float)10).SetHeight(60).SetVerticalAlignment(VerticalAlignment.MIDDLE);
+                    cell.SetBorder(Border.NO_BORDER).SetPaddingRight((float)10).SetHeight(60).SetVerticalAlignment(iText.Layout.Properties.VerticalAlignment.MIDDLE);
                     table.AddCell(cell);
                     // Kept so the second page's header can reuse the same logo cell.
                     Cell logoCell = cell;
 
                     cell = new Cell().Add(new Paragraph(new Text("MEMORIAL DESCRITIVO\nDE BOMBA").SetFont(font).SetFontSize(13f)).SetFixedLeading(14).SetTextAlignment(TextAlignment.CENTER));
-                    cell.SetBorder(Border.NO_BORDER).SetVerticalAlignment(VerticalAlignment.MIDDLE).SetHeight(60);
+                    cell.SetBorder(Border.NO_BORDER).SetVerticalAlignment(iText.Layout.Properties.VerticalAlignment.MIDDLE).SetHeight(60);
                     table.AddCell(cell);
 
                     Paragraph dataEmissao = new Paragraph();
@@ -595,7 +595,7 @@ namespace elletor.core
                     Paragraph infoElletor = new Paragraph();
                     infoElletor.Add(new Text("Memorial de dados de seleção de bombas gerado com tecnologia ElleTor.").SetFont(regular).SetFontSize(5)).SetFixedLeading((float)6).SetMarginTop((float)2).SetTextAlignment(TextAlignment.JUSTIFIED);
                     cell.Add(infoElletor);
-                    cell.SetBorder(Border.NO_BORDER).SetVerticalAlignment(VerticalAlignment.MIDDLE).SetHeight(60);
+                    cell.SetBorder(Border.NO_BORDER).SetVerticalAlignment(iText.Layout.Properties.VerticalAlignment.MIDDLE).SetHeight(60);
                     table.AddCell(cell);
 
                     Table table2 = new Table(UnitValue.CreatePercentArray(new float[] { 1.3f, 3, 1.10f })).UseAllAvailableWidth();
@@ -605,7 +605,7 @@ namespace elletor.core
                     table2.AddCell(logoCell);
 
                     cell = new Cell().Add(new Paragraph(new Text("MEMORIAL DESCRITIVO\nDE BOMBA").SetFont(font).SetFontSize(13f)).SetFixedLeading(14).SetTextAlignment(TextAlignment.CENTER));
-                    cell.SetBorder(Border.NO_BORDER).SetVerticalAlignment(VerticalAlignment.MIDDLE).SetHeight(60);
+                    cell.SetBorder(Border.NO_BORDER).SetVerticalAlignment(iText.Layout.Properties.VerticalAlignment.MIDDLE).SetHeight(60);
                     table2.AddCell(cell);
 
                     dataEmissao = new Paragraph();
@@ -620,7 +620,7 @@ namespace elletor.core
                     infoElletor.Add(new Text("Memorial de dados de seleção de bombas gerado com tecnologia ElleTor.").SetFont(regular).SetFontSize(5)).SetFixedLeading((float)6).SetMarginTop((float)2).SetTextAlignment(TextAlignment.JUSTIFIED);
                     cell.Add(infoElletor);
 
-                    cell.SetBorder(Border.NO_BORDER).SetVerticalAlignment(VerticalAlignment.MIDDLE).SetHeight(60);
+                    cell.SetBorder(Border.NO_BORDER).SetVerticalAlignment(iText.Layout.Properties.VerticalAlignment.MIDDLE).SetHeight(60);
                     table2.AddCell(cell);
 
                     // Summary block in four columns: manufacturer image, model, description and
@@ -639,25 +639,25 @@ namespace elletor.core
                     {
                         // The manufacturer image spans the label row and the value row.
                         cell = new Cell(2, 1).Add(image.SetWidth((float)100));
-                        cell.SetBorder(Border.NO_BORDER).SetBorderRight(new SolidBorder(0.5f)).SetVerticalAlignment(VerticalAlignment.MIDDLE).SetPaddingLeft((float)20).SetMaxHeight((float)100);
+                        cell.SetBorder(Border.NO_BORDER).SetBorderRight(new SolidBorder(0.5f)).SetVerticalAlignment(iText.Layout.Properties.VerticalAlignment.MIDDLE).SetPaddingLeft((float)20).SetMaxHeight((float)100);
                         tableWorks.AddCell(cell);
                     }
 
                     cell = new Cell().Add(new Paragraph(new Text("Modelo da Bomba").SetFont(regular).SetFontSize(9)).SetPaddingLeft((float)5));
-                    cell.SetBorder(Border.NO_BORDER).SetBorderRight(new SolidBorder(0.5f)).SetVerticalAlignment(VerticalAlignment.BOTTOM).SetMaxHeight(20);
+                    cell.SetBorder(Border.NO_BORDER).SetBorderRight(new SolidBorder(0.5f)).SetVerticalAlignment(iText.Layout.Properties.VerticalAlignment.BOTTOM).SetMaxHeight(20);
                     tableWorks.AddCell(cell);
                     cell = new Cell().Add(new Paragraph(new Text("Descrição").SetFont(regular).SetFontSize(9)).SetPaddingLeft((float)5));
-                    cell.SetBorder(Border.NO_BORDER).SetBorderRight(new SolidBorder(0.5f)).SetVerticalAlignment(VerticalAlignment.BOTTOM).SetMaxHeight(20);
+                    cell.SetBorder(Border.NO_BORDER).SetBorderRight(new SolidBorder(0.5f)).SetVerticalAlignment(iText.Layout.Properties.VerticalAlignment.BOTTOM).SetMaxHeight(20);
                     tableWorks.AddCell(cell);
                     cell = new Cell().Add(new Paragraph(new Text("Catálogo").SetFont(regular).SetFontSize(9)).SetPaddingLeft((float)5));
-                    cell.SetBorder(Border.NO_BORDER).SetVerticalAlignment(VerticalAlignment.BOTTOM).SetMaxHeight(20);
+                    cell.SetBorder(Border.NO_BORDER).SetVerticalAlignment(iText.Layout.Properties.VerticalAlignment.BOTTOM).SetMaxHeight(20);
                     tableWorks.AddCell(cell);
 
                     cell = new Cell().Add(new Paragraph(new Text(pumpItem.Pump.Name).SetFont(font).SetFontSize(13)).SetFixedLeading((float)14).SetPaddingLeft((float)5));
-                    cell.SetBorder(Border.NO_BORDER).SetBorderRight(new SolidBorder(0.5f)).SetVerticalAlignment(VerticalAlignment.MIDDLE);
+                    cell.SetBorder(Border.NO_BORDER).SetBorderRight(new SolidBorder(0.5f)).SetVerticalAlignment(iText.Layout.Properties.VerticalAlignment.MIDDLE);
                     tableWorks.AddCell(cell);
                     cell = new Cell().Add(new Paragraph(new Text(pumpItem.Pump.Description).SetFont(regular).SetFontSize(7f)).SetFixedLeading((float)8)).SetPaddingLeft((float)6).SetPaddingRight((float)6);
-                    cell.SetBorder(Border.NO_BORDER).SetBorderRight(new SolidBorder(0.5f)).SetVerticalAlignment(VerticalAlignment.MIDDLE);
+                    cell.SetBorder(Border.NO_BORDER).SetBorderRight(new SolidBorder(0.5f)).SetVerticalAlignment(iText.Layout.Properties.VerticalAlignment.MIDDLE);
                     tableWorks.AddCell(cell);
 
                     cell = new Cell();
@@ -666,12 +666,12 @@ namespace elletor.core
                     if (logotipo != null)
                     {
                         logotipo.SetWidth(15);
-                        logotipo.SetHorizontalAlignment(HorizontalAlignment.CENTER);
+                        logotipo.SetHorizontalAlignment(iText.Layout.Properties.HorizontalAlignment.CENTER);
 
                         click.Add(logotipo);
                     }
                     // The caption sits under the icon and shows even when the icon failed to load.
-                    click.Add(new Text("\n(click)").SetFont(regular).SetFontSize(5).SetHorizontalAlignment(HorizontalAlignment.CENTER));
+                    click.Add(new Text("\n(click)").SetFont(regular).SetFontSize(5).SetHorizontalAlignment(iText.Layout.Properties.HorizontalAlignment.CENTER));
                     click.SetTextAlignment(TextAlignment.CENTER);
 
                     cell.Add(click);
@@ -696,7 +696,7 @@ namespace elletor.core
 
                     cell = new Cell()
                         .Add(new Paragraph(new Text("RESPONSÁVEL").SetFont(font).SetFontSize(7f)).SetTextAlignment(TextAlignment.LEFT))
-                        .SetVerticalAlignment(VerticalAlignment.BOTTOM);
+                        .SetVerticalAlignment(iText.Layout.Properties.VerticalAlignment.BOTTOM);
 
                     cell.SetBorder(Border.NO_BORDER);
                     table3.AddCell(cell);

@@ -160,7 +160,7 @@ namespace elletor.core
 
         public void Dispose()
         {
-            Dispose();
+            Close();
         }
 
         #endregion

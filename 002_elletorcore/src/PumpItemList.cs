@@ -76,7 +76,7 @@ namespace elletor.core
 
             FilteredItemsHydrant.Clear();
             SourceHydrants.ForEach(item => FilteredItemsHydrant.Add(item));
-            FilteredItemsLimitedHydrants = new ObservableCollection<PumpItem>(SourceHydrants.Take(listSize));
+            FilteredItemsLimitedHydrants = new ObservableCollection<PumpItem>(SourceHydrants.Take(listSizeHydrant));
 
             FilteredItemsPisc.Clear();
             SourcePisc.ForEach(item => FilteredItemsPisc.Add(item));

@@ -57,5 +57,13 @@ namespace elletor.core.Properties
             get => (string)this[nameof(templatesStorageUrl)];
             set => this[nameof(templatesStorageUrl)] = value;
         }
+
+        /// <summary>The host of the logos that the pump PDF carries.</summary>
+        [UserScopedSetting, DefaultSettingValue("https://assets.example/")]
+        public string assetsUrl
+        {
+            get => (string)this[nameof(assetsUrl)];
+            set => this[nameof(assetsUrl)] = value;
+        }
     }
 }
