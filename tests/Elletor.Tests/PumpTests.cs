@@ -1,0 +1,196 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Threading.Tasks;
+using elletor.core;
+using elletor.core.Properties;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Elletor.Tests
+{
+    [Collection("Revit")]
+    public class PumpTests
+    {
+        /// <summary>
+        /// The served catalogue put into the pump lists as PumpItemList.Populate does (LoadPumps names
+        /// WPF's MessageBox and can't run under Mono).
+        /// </summary>
+        private static async Task<PumpItemList> ServedPumps()
+        {
+            var list = new PumpItemList();
+            var pumps = await Api.Fetch<List<PumpData>>("pumps");
+            list.Source = pumps.Where(p => p.Application.Contains("Água potável")).Select(p => new PumpItem { Pump = p }).ToList();
+            list.SourceHydrants = pumps.Where(p => p.Application.Contains("Incêndio")).Select(p => new PumpItem { Pump = p }).ToList();
+            list.SourcePisc = pumps.Where(p => p.Application.Contains("Piscina")).Select(p => new PumpItem { Pump = p }).ToList();
+            foreach (var pump in pumps)
+            {
+                string type = pump.PumpType.Split(',').Last();
+                if (pump.Application.Contains("Água potável") && !list.PumpTypes.Any(x => x.Type.Contains(type))) list.PumpTypes.Add(new PumpType { Type = type });
+                if (pump.Application.Contains("Piscina") && !list.PumpTypesPisc.Any(x => x.Type.Contains(type))) list.PumpTypesPisc.Add(new PumpType { Type = type });
+            }
+            list.PumpTypes.Add(new PumpType { Type = "Todas" });
+            return list;
+        }
+
+        /// <summary>
+        /// A system as GetPumpSystemInfoEvent gives it: two pipes of 50 and 40 mm (roughness
+        /// 0.0015 mm, 20 and 10 m with fittings), 12 m of geometric height; then the user's entries.
+        /// </summary>
+        private static PumpSystemInfo EnteredSystem(string flow)
+        {
+            var dnI = new List<double> { 0.05, 0.04 };
+            var lTotal = new List<double> { 20, 10 };
+            var system = new PumpSystemInfo
+            {
+                Name = "Reservatório",
+                E = new List<double> { 0.0015, 0.0015 },
+                DnI = dnI,
+                X = lTotal.Select((l, i) => l * 0.0826 / Math.Pow(dnI[i], 5)).ToList(),
+                HG = 12,
+                LTotal = lTotal,
+            };
+            system.Temperature = "20";
+            system.NPSH = "5";
+            system.FlowRate = flow;
+            return system;
+        }
+
+        private static PumpSystemInfoPost ToPost(PumpSystemInfo s) => new PumpSystemInfoPost { HG = s.HG, Temperature = s.TemperatureD, pipeCoeficients = s.DnI.Select((d, i) => new PipeCoeficients { Diameter = d, Roughness = s.E[i], X = s.X[i] }).ToList() };
+
+        [Fact]
+        public async Task DrinkingWaterPumpsPastTheDesignFlowAreRankedByPowerAndPosted()
+        {
+            using var fx = new ServerFixture();
+            var list = await ServedPumps();
+            list.PumpTypes.Single(t => t.Type == "Todas").isChecked = true;
+            var system = EnteredSystem("8");
+
+            list.FilterItems(ToPost(system), system);
+
+            // Loss 1.309 m at 8 m³/h, velocity head 0.16 m: HM = 1.309 + 12 + 0.16.
+            Assert.Equal(13.47, system.HM_Rounded);
+            // BC-15 meets the system at 7.68 m³/h (below 8); SB-10 is still above it at its maximum
+            // flow; BC-30 (1.15 CV) comes before BC-91 (1.94 CV).
+            Assert.Equal(new[] { 6, 1 }, list.FilteredItemsLimited.Select(x => x.Pump.ID));
+            Assert.Equal(15.197, list.FilteredItems[0].Q, 3);
+            Assert.Equal(16.144, list.FilteredItems[0].Hm, 3);
+            Assert.Equal(1.15, list.FilteredItems[0].powerRound);
+            Assert.Equal(18.102, list.FilteredItems[1].Q, 3);
+            Assert.All(list.FilteredItems, x => Assert.Equal(5, x.NPSHInput));
+            var post = JObject.Parse(fx.WaitForPost("pumps/searchresults").Body);
+            Assert.Equal("Água potável", (string)post["pumpApplication"]);
+            Assert.Equal("Todas", (string)post["pumpType"]);
+            Assert.Equal(8, (double)post["flow"]);
+            Assert.Equal(system.HM, (double)post["headHeight"], 9);
+            Assert.Equal(12, (double)post["geometricHeight"]);
+            Assert.Equal(new[] { 6, 1 }, post["items"].Select(i => (int)i["pumpId"]));
+            Assert.Equal(new[] { 1, 2 }, post["items"].Select(i => (int)i["resultsRank"]));
+        }
+
+        [Fact]
+        public async Task PoolPumpsIgnoreTheGeometricHeightAndKeepTheFirstPoolType()
+        {
+            using var fx = new ServerFixture();
+            var list = await ServedPumps();
+            var system = EnteredSystem("8");
+
+            list.FilterItemsPisc(ToPost(system), system);
+
+            // With Hg 0 PF-25 works at 20.93 m³/h (12.07 with the 12 m); FL-22, a "Filtragem" pump,
+            // passes the flow but not the first type.
+            Assert.Equal(2, list.FilteredItemsPisc.Count);
+            var pump = Assert.Single(list.FilteredItemsLimitedPisc);
+            Assert.Equal(3, pump.Pump.ID);
+            Assert.Equal(20.935, pump.Q, 3);
+            Assert.Equal(12, pump.Hg);
+            var post = JObject.Parse(fx.WaitForPost("pumps/searchresults").Body);
+            Assert.Equal("Piscina", (string)post["pumpApplication"]);
+            Assert.Equal(" Piscina", (string)post["pumpType"]);
+            Assert.Equal(new[] { 3 }, post["items"].Select(i => (int)i["pumpId"]));
+        }
+
+        [Fact]
+        public async Task HydrantPumpsDeliveringTheTotalMinimumFlowAreRankedByPowerAndPosted()
+        {
+            using var fx = new ServerFixture();
+            var list = await ServedPumps();
+            var hydrants = new HydrantSystemInfo
+            {
+                FirstHydrant = new HydrantInfo { Name = "Hidrante H1", DnI = new List<double> { 65, 65 }, E = new List<double> { 0.05, 0.05 }, LTotal = new List<double> { 25, 10 }, PressaoMinH = 10, HG = 8, VazaoMin = 250 },
+                SecondHydrant = new HydrantInfo { Name = "Hidrante H2", DnI = new List<double> { 65, 65 }, E = new List<double> { 0.05, 0.05 }, LTotal = new List<double> { 30, 12 }, HG = 6 },
+                VazaoMinH2 = 280,
+                VazaoMinTotal = 530,
+                HM = 45,
+                XH1H2 = 0.01,
+            };
+
+            list.FilterItemsHydrant(hydrants);
+
+            // 530 L/min is 31.8 m³/h: HI-30 stops at 31.29; HI-60 and SB-10 are above the system at
+            // their maximum flows except HI-60, which meets it at 50.35 (14.76 CV) after HI-45 (7.78 CV).
+            Assert.Equal(new[] { 8, 2 }, list.FilteredItemsLimitedHydrants.Select(x => x.Pump.ID));
+            var first = list.FilteredItemsHydrant[0];
+            Assert.Equal(43.134, first.Q, 3);
+            Assert.Equal(33.394, first.Hm, 3);
+            Assert.Equal(7.78, first.powerRound);
+            Assert.Equal(50.354, list.FilteredItemsHydrant[1].Q, 3);
+            Assert.All(list.FilteredItemsHydrant, x => Assert.Equal(0.01, x.HydrantXH2H2));
+            var point = Assert.Single(first.hydrantGraphInfo.intersectionPoint);
+            Assert.Equal((first.Q, first.Hm), (point.X, point.Y));
+            var post = JObject.Parse(fx.WaitForPost("pumps/searchresults").Body);
+            Assert.Equal("Incêndio", (string)post["pumpApplication"]);
+            Assert.Equal(530, (double)post["flow"]);
+            Assert.Equal(45, (double)post["headHeight"]);
+            Assert.Equal(8, (double)post["geometricHeight"]);
+            Assert.Equal(20, (double)post["temperature"]);
+            Assert.Equal(new[] { 8, 2 }, post["items"].Select(i => (int)i["pumpId"]));
+        }
+
+        [Fact]
+        public void PressurizersReachingTheRequiredPressureAreRankedByHeadAndPosted()
+        {
+            using var fx = new ServerFixture();
+            var list = new PressurizerItemList();
+            Assert.True(ServerFixture.Until(() => list.Source.Count == 3));
+            var system = new PressurizerSystemInfo { Name = "Tubo", FlowRate = 2.5.ToString(CultureInfo.CurrentCulture), Pressure = "20" };
+
+            list.FilterItems(system);
+
+            // At 2.5: PR-3 gives 15.5 m, PR-5 23.75 m, PR-7 31.4 m.
+            Assert.Equal(new[] { 3, 2 }, list.FilteredItems.Select(x => x.ID));
+            Assert.All(list.FilteredItems, x => Assert.Equal(2.5, x.FlowRateD));
+            var post = JObject.Parse(fx.WaitForPost("pressurizers/searchresults").Body);
+            Assert.Equal(2.5, (double)post["flow"]);
+            Assert.Equal(20, (double)post["requiredPressure"]);
+            Assert.Equal(new[] { 3, 2 }, post["items"].Select(i => (int)i["pressurizerId"]));
+            Assert.Equal(new[] { 1, 2 }, post["items"].Select(i => (int)i["resultsRank"]));
+        }
+
+        [Fact]
+        public void WorkPointIsWherePumpCurveMeetsSystemCurve()
+        {
+            var pump = new PumpData { maxFlow = 20, bH = -0.05, dH = 40, bR = -0.2, cR = 7 };
+            var pipe = new PipeCoeficients { Diameter = 0.05, Roughness = 0.05, X = 0.0826 * 100 / Math.Pow(0.05, 5) };
+
+            var item = FluidMechanics.CalculateWorkPoint(pump, new SystemCoeficients { Hg = 10, Temperature = 20 }, new List<PipeCoeficients> { pipe }, 1E-12);
+
+            // Solved by bisection of 40 − 0.05·Q² = 10 + f·X·(Q/3600)², f by Swamee-Jain (ν at 20 °C).
+            Assert.Equal(17.7969, item.Q, 4);
+            Assert.Equal(24.1635, item.Hm, 4);
+            Assert.Equal(14.16, item.perdaCarga);
+            Assert.Equal(61.23, item.efficiencyRound);
+        }
+
+        [Fact]
+        public void PumpsWithoutAWorkPointOnTheirCurveGiveNone()
+        {
+            var pipes = new List<PipeCoeficients> { new PipeCoeficients { Diameter = 0.05, Roughness = 0.05, X = 0.0826 * 100 / Math.Pow(0.05, 5) } };
+            var system = new SystemCoeficients { Hg = 10, Temperature = 20 };
+
+            Assert.Null(FluidMechanics.CalculateWorkPoint(new PumpData { maxFlow = 20, bH = -0.05, dH = 9 }, system, pipes, 1E-12));
+            Assert.Null(FluidMechanics.CalculateWorkPoint(new PumpData { maxFlow = 5, bH = -0.05, dH = 40 }, system, pipes, 1E-12));
+        }
+    }
+}
