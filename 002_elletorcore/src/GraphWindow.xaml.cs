@@ -60,6 +60,7 @@ namespace elletor.core
             InitializeComponent();
 
             this.pumpItem = pumpItem;
+            UseInfo.AddPumpUseInfo(pumpItem.Pump.ID);
 
             this.pumpName.Text = pumpItem.Pump.Name;
 

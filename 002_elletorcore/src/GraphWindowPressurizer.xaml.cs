@@ -37,6 +37,7 @@ namespace elletor.core
         {
             InitializeComponent();
             this.pressurizerItem = pressurizerItem;
+            UseInfo.AddPressurizerUseInfo(pressurizerItem.ID);
             pumpName.Text = pressurizerItem.Name;
 
             double maxFlow = pressurizerItem.maxFlow;
