@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Plumbing;
+using Autodesk.Revit.UI;
 using elletor.core;
 using elletor.core.Properties;
 using Newtonsoft.Json.Linq;
@@ -149,21 +151,28 @@ namespace Elletor.Tests
         }
 
         [Fact]
-        public void PressurizersReachingTheRequiredPressureAreRankedByHeadAndPosted()
+        public void PressurizersForThePickedPipeAreRankedByHeadAndPosted()
         {
             using var fx = new ServerFixture();
+            var doc = new Document();
+            var pipe = Pipe.Create(doc, new PipingSystemType(doc, "Água Fria").Id, new PipeType(doc, "PVC").Id, ElementId.InvalidElementId, new XYZ(0, 0, 0), new XYZ(10, 0, 0));
+            pipe.Diameter = 0.0625;
+            var uidoc = new UIDocument(doc);
+            uidoc.Selection.QueuePick(pipe);
             var list = new PressurizerItemList();
             Assert.True(ServerFixture.Until(() => list.Source.Count == 3));
-            var system = new PressurizerSystemInfo { Name = "Tubo", FlowRate = 2.5.ToString(CultureInfo.CurrentCulture), Pressure = "20" };
 
+            var system = GetPressurizerSystemInfoEvent.GetSystemInfo(GetPressurizerSystemInfoEvent.PromptForUserSelectionElement(uidoc));
+            system.Pressure = "9";
             list.FilterItems(system);
 
-            // At 2.5: PR-3 gives 15.5 m, PR-5 23.75 m, PR-7 31.4 m.
+            // 0.3·√0.0625·60 = 4.5; there PR-3 has ended (3), PR-5 gives 9.75 m and PR-7 22.14 m.
+            Assert.Equal(4.5, system.FlowRateD);
             Assert.Equal(new[] { 3, 2 }, list.FilteredItems.Select(x => x.ID));
-            Assert.All(list.FilteredItems, x => Assert.Equal(2.5, x.FlowRateD));
+            Assert.All(list.FilteredItems, x => Assert.Equal(4.5, x.FlowRateD));
             var post = JObject.Parse(fx.WaitForPost("pressurizers/searchresults").Body);
-            Assert.Equal(2.5, (double)post["flow"]);
-            Assert.Equal(20, (double)post["requiredPressure"]);
+            Assert.Equal(4.5, (double)post["flow"]);
+            Assert.Equal(9, (double)post["requiredPressure"]);
             Assert.Equal(new[] { 3, 2 }, post["items"].Select(i => (int)i["pressurizerId"]));
             Assert.Equal(new[] { 1, 2 }, post["items"].Select(i => (int)i["resultsRank"]));
         }
