@@ -11,6 +11,7 @@ namespace Autodesk.Revit.DB
         OST_Ceilings = -2000038,
         OST_GenericAnnotation = -2000150,
         OST_GenericModel = -2000151,
+        OST_IOSModelGroups = -2000095,
         OST_Rooms = -2000160,
         OST_Levels = -2000240,
         OST_Views = -2000279,

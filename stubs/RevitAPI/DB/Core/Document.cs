@@ -22,9 +22,10 @@ namespace Autodesk.Revit.DB
         }
 
         public string PathName { get; set; }
+        /// <summary>The file's name without extension; as on Windows, where Revit runs, a backslash separates folders.</summary>
         public string Title
         {
-            get => string.IsNullOrEmpty(title) ? (string.IsNullOrEmpty(PathName) ? "Project1" : Path.GetFileNameWithoutExtension(PathName)) : title;
+            get => string.IsNullOrEmpty(title) ? (string.IsNullOrEmpty(PathName) ? "Project1" : Path.GetFileNameWithoutExtension(PathName.Replace('\\', '/'))) : title;
             set => title = value;
         }
         private string title;

@@ -208,8 +208,53 @@ namespace Autodesk.Revit.DB
             var lines = text.Replace("\r\n", "\n").Split('\n');
             if (!lines[0].StartsWith(Header)) throw new InvalidDataException("The file is not a document in the Revit stand-in's format.");
             var doc = new Document(path ?? "", application) { IsFamilyDocument = lines[0].EndsWith("family") };
-            var records = lines.Skip(1).Where(l => l.Length > 0).Select(l => l.Split('\t')).ToList();
+            Load(doc, Records(text), new Dictionary<int, ElementId>());
+            return doc;
+        }
+
+        private static List<string[]> Records(string text) =>
+            text.Replace("\r\n", "\n").Split('\n').Skip(1).Where(l => l.Length > 0).Select(l => l.Split('\t')).ToList();
+
+        /// <summary>
+        /// Copies the elements into the target document, with the types, families and levels they
+        /// refer to: those the target has under the same class and name are used, the others are
+        /// copied too. Returns the new ids of the elements asked for, in order.
+        /// </summary>
+        internal static List<ElementId> CopyInto(Document source, ICollection<ElementId> ids, Document target)
+        {
+            var records = Records(Write(source));
+            var elementRecords = records.Where(r => r[0] == "E").ToDictionary(r => int.Parse(r[1], Inv));
             var map = new Dictionary<int, ElementId>();
+            var copied = new HashSet<int>();
+            var pending = new Stack<int>(ids.Select(id => id.IntegerValue).Where(elementRecords.ContainsKey).Reverse());
+            var asked = new HashSet<int>(pending);
+            while (pending.Count > 0)
+            {
+                int id = pending.Pop();
+                if (copied.Contains(id) || map.ContainsKey(id)) continue;
+                var record = elementRecords[id];
+                var fields = Fields(record, 3);
+                string family = elementRecords.TryGetValue(int.TryParse(fields.Get("fam"), out int f) ? f : 0, out var familyRecord) ? Fields(familyRecord, 3).Get("name") : null;
+                if (!asked.Contains(id) && target.Elements.FirstOrDefault(e => e.GetType().FullName == record[2] && e.Name == fields.Get("name")
+                    && (family == null || (e as FamilySymbol)?.FamilyName == family)) is Element existing)
+                {
+                    map[id] = existing.Id;
+                    continue;
+                }
+                copied.Add(id);
+                var references = new[] { "type", "fam", "lvl", "phase" }.Where(fields.ContainsKey).Select(k => fields[k])
+                    .Concat(fields.Values.Where(v => v.StartsWith("e:")).Select(v => v.Substring(2)));
+                foreach (var reference in references)
+                    if (int.TryParse(reference, NumberStyles.Integer, Inv, out int r) && elementRecords.ContainsKey(r) && !copied.Contains(r)) pending.Push(r);
+            }
+            var chosen = records.Where(r => (r[0] == "E" || r[0] == "X") && copied.Contains(int.Parse(r[1], Inv)))
+                .Select(r => r[0] == "E" ? r.Where(f => !f.StartsWith("owner=")).ToArray() : r).ToList();
+            Load(target, chosen, map);
+            return ids.Where(id => map.ContainsKey(id.IntegerValue)).Select(id => map[id.IntegerValue]).ToList();
+        }
+
+        private static void Load(Document doc, List<string[]> records, Dictionary<int, ElementId> map)
+        {
             var made = new List<(Element element, Dictionary<string, string> fields)>();
             ElementId Map(string id) { int i = int.Parse(id, Inv); return map.TryGetValue(i, out var n) ? n : new ElementId(i); }
 
@@ -273,7 +318,6 @@ namespace Autodesk.Revit.DB
                     }
                 }
             });
-            return doc;
         }
 
         private static string Get(this Dictionary<string, string> f, string key) => f.TryGetValue(key, out var v) ? v : "";
