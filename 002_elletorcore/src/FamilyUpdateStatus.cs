@@ -1,7 +1,7 @@
 namespace elletor.core
 {
     /// <summary>
-    /// The outcome of checking one family against its chosen subcategory.
+    /// The result of checking a family against its ElleTor category.
     /// </summary>
     public class FamilyUpdateStatus
     {

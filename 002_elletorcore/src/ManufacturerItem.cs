@@ -3,7 +3,7 @@ using Newtonsoft.Json;
 namespace elletor.core
 {
     /// <summary>
-    /// A manufacturer as the API lists it with families, templates and pumps.
+    /// A manufacturer as the API sends it with its products: name, logo and site.
     /// </summary>
     public class ManufacturerItem
     {
