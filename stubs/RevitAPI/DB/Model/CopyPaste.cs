@@ -38,21 +38,11 @@ namespace Autodesk.Revit.DB
 
     public partial class GroupType : ElementType
     {
-        public GroupType(Document document, string name) : base(document)
+        internal GroupType(Document document, string name) : base(document)
         {
             Name = name;
             if (document != null) Category = Category.GetCategory(document, BuiltInCategory.OST_IOSModelGroups);
         }
-
-        /// <summary>The placed groups of this type.</summary>
-        public GroupSet Groups => new GroupSet(Document.Elements.OfType<Group>().Where(g => g.GetTypeId() == Id));
-    }
-
-    public partial class GroupSet : List<Group>
-    {
-        internal GroupSet(IEnumerable<Group> groups) : base(groups) { }
-        public int Size => Count;
-        public bool IsEmpty => Count == 0;
     }
 
     public partial class Group : Element
@@ -67,7 +57,6 @@ namespace Autodesk.Revit.DB
         }
 
         public GroupType GroupType => Document.GetElement(TypeId) as GroupType;
-        public override string Name { get => GroupType?.Name ?? base.Name; set => base.Name = value; }
         public IList<ElementId> GetMemberIds() => members.Where(id => Document.GetElement(id) != null).ToList();
     }
 }
