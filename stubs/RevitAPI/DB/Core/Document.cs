@@ -22,10 +22,9 @@ namespace Autodesk.Revit.DB
         }
 
         public string PathName { get; set; }
-        /// <summary>The file's name without extension; as on Windows, where Revit runs, a backslash separates folders.</summary>
         public string Title
         {
-            get => string.IsNullOrEmpty(title) ? (string.IsNullOrEmpty(PathName) ? "Project1" : Path.GetFileNameWithoutExtension(PathName.Replace('\\', '/'))) : title;
+            get => string.IsNullOrEmpty(title) ? (string.IsNullOrEmpty(PathName) ? "Project1" : Path.GetFileNameWithoutExtension(PathName)) : title;
             set => title = value;
         }
         private string title;
