@@ -1,5 +1,6 @@
-// Stand-in for Revit's API (Document.SaveAs/Save/Close, Application.OpenDocumentFile, and the files
-// LoadFamily reads): documents (.rvt, .rfa) are kept in the stand-in's own plain-text format.
+// Stand-in for Revit's API (Document.SaveAs/Save/Close, Application.OpenDocumentFile, the files
+// LoadFamily reads, and copies between documents): documents (.rvt, .rfa) are kept in the
+// stand-in's own plain-text format.
 //
 // The first line is "REVIT-STAND-IN DOCUMENT 1", a tab and "project" or "family". Then one record a
 // line, tab-separated fields, "key=value" fields escaped with \\ \t \n \r and \e (for '='):
