@@ -202,7 +202,7 @@ namespace elletor.core
                                         // 0.3f is a float literal, so it is widened to double
                                         // before the multiply. The result is passed on as the
                                         // first argument of the unit-loss formula.
-                                        diamInternoParams = Math.Sqrt((elementsUpstream[i][k].get_Parameter(BuiltInParameter.RBS_CALCULATED_SIZE).AsDouble())) * 0.3f;
+                                        diamInternoParams = Math.Sqrt((elementsUpstream[i][k].get_Parameter(BuiltInParameter.RBS_PIPE_FIXTURE_UNITS_PARAM).AsDouble())) * 0.3f;
                                         break;
                                     }
                                     var pointsPerFlowIterator = Methods.GetPointsPerFlow(elementsUpstream[i][k]);

@@ -66,7 +66,7 @@ namespace elletor.core
 
                 if (memorial.WaterDistributionData != null)
                     WaterDistributionData = new ObservableCollection<string>(memorial.WaterDistributionData);
-                OnNotifyPropertyChanged();
+                OnNotifyPropertyChanged(nameof(Source));
             }
 
         }

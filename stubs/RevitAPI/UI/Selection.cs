@@ -47,6 +47,22 @@ namespace Autodesk.Revit.UI.Selection
             throw new Autodesk.Revit.Exceptions.OperationCanceledException();
         }
 
+        /// <summary>
+        /// Several picks ended with Finish: every queued pick the filter allows. With nothing queued
+        /// it throws OperationCanceledException, as Esc does.
+        /// </summary>
+        public IList<Reference> PickObjects(ObjectType objectType, ISelectionFilter selectionFilter, string statusPrompt)
+        {
+            if (picks.Count == 0) throw new Autodesk.Revit.Exceptions.OperationCanceledException();
+            var result = new List<Reference>();
+            while (picks.Count > 0)
+            {
+                var reference = picks.Dequeue();
+                if (selectionFilter == null || selectionFilter.AllowElement(document.GetElement(reference))) result.Add(reference);
+            }
+            return result;
+        }
+
         // ---- members of the stand-in that tests use ----
 
         /// <summary>Queues a click on the element for the next pick.</summary>

@@ -1,5 +1,5 @@
-// Stand-in for Revit's API (Document.SaveAs/Save/Close, Application.OpenDocumentFile, and the files
-// LoadFamily reads): documents (.rvt, .rfa) are kept in the stand-in's own plain-text format.
+// Stand-in for Revit's API (Document.SaveAs/Save/Close, Application.OpenDocumentFile, ElementTransformUtils.CopyElements
+// between documents, and the files LoadFamily reads): documents (.rvt, .rfa) are kept in the stand-in's own plain-text format.
 //
 // The first line is "REVIT-STAND-IN DOCUMENT 1", a tab and "project" or "family". Then one record a
 // line, tab-separated fields, "key=value" fields escaped with \\ \t \n \r and \e (for '='):
@@ -198,6 +198,29 @@ namespace Autodesk.Revit.DB
             return r.ToString();
         }
 
+        /// <summary>
+        /// Copies elements between documents through their records: references among the copied
+        /// elements follow the copies, others become invalid. Returns the new elements' ids.
+        /// </summary>
+        internal static ICollection<ElementId> Copy(Document source, ICollection<ElementId> ids, Document destination)
+        {
+            var keep = new HashSet<string>(ids.Select(Id));
+            var records = Write(source).Split('\n').Skip(1).Where(l => l.Length > 0).Select(l => l.Split('\t'))
+                .Where(r => r[0] == "E" && keep.Contains(r[1])).ToList();
+            var map = new Dictionary<int, ElementId>();
+            var made = new List<(Element element, Dictionary<string, string> fields)>();
+            ElementId Map(string id) => map.TryGetValue(int.Parse(id, Inv), out var n) ? n : ElementId.InvalidElementId;
+            foreach (var r in records)
+            {
+                var fields = Fields(r, 3);
+                var element = Make(destination, r[2], fields, map);
+                map[int.Parse(r[1], Inv)] = element.Id;
+                made.Add((element, fields));
+            }
+            foreach (var (e, fields) in made) Fill(destination, e, fields, map, Map);
+            return made.Select(m => m.element.Id).ToList();
+        }
+
         // ---- reading ----
 
         internal static Document Read(string path, Autodesk.Revit.ApplicationServices.Application application) =>
@@ -392,6 +415,26 @@ namespace Autodesk.Revit.DB
                     ? Parameter.ModelEmpty(e, definition, Enum.TryParse(kv.Value.Substring(2), out StorageType st) ? st : StorageType.String)
                     : new Parameter(e, definition, Decode(kv.Value, Map), readOnly));
             }
+        }
+    }
+}
+
+namespace Autodesk.Revit.DB
+{
+    public partial class CopyPasteOptions
+    {
+        public CopyPasteOptions() { }
+    }
+
+    public static partial class ElementTransformUtils
+    {
+        /// <summary>Copies elements of one document into another (inside a transaction there); the transform is not applied.</summary>
+        public static ICollection<ElementId> CopyElements(Document sourceDocument, ICollection<ElementId> elementsToCopy, Document destinationDocument,
+            Transform transform, CopyPasteOptions options)
+        {
+            if (sourceDocument == null || destinationDocument == null || elementsToCopy == null) throw new ArgumentNullException();
+            destinationDocument.CheckModifiable();
+            return ModelDocumentFile.Copy(sourceDocument, elementsToCopy, destinationDocument);
         }
     }
 }
