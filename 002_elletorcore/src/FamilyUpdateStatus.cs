@@ -1,7 +1,7 @@
 namespace elletor.core
 {
     /// <summary>
-    /// The outcome of checking a family against its configured category.
+    /// The result of checking a family against its ElleTor category.
     /// </summary>
     public class FamilyUpdateStatus
     {

@@ -1,10 +1,8 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Reflection;
 
 namespace elletor.core
@@ -25,18 +23,10 @@ namespace elletor.core
             Document doc = app.ActiveUIDocument.Document;
             string currentFolder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\res\\";
             string downloadPath = currentFolder + fileName + ".rvt";
-            try
+            // An existing file is reused, as ImportFamily does.
+            if (!File.Exists(downloadPath) && !Api.DownloadFile(url, downloadPath))
             {
-                if (!File.Exists(downloadPath))
-                {
-                    Directory.CreateDirectory(currentFolder);
-                    using (WebClient client = new WebClient())
-                        client.DownloadFile(url, downloadPath);
-                }
-            }
-            catch (Exception e)
-            {
-                TaskDialog.Show("Aviso", "Não foi possível baixar o modelo de vista.\n\n" + e.Message);
+                TaskDialog.Show("Aviso", "Não foi possível baixar o modelo de vista.");
                 return;
             }
 
