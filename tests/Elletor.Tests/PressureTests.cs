@@ -3,12 +3,14 @@ using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Plumbing;
+using Autodesk.Revit.UI;
 using elletor.core;
 using Xunit;
 using static Elletor.Tests.PipeModel;
 
 namespace Elletor.Tests
 {
+    [Collection("Revit")]
     public class PressureTests
     {
         /// <summary>
@@ -210,6 +212,45 @@ namespace Elletor.Tests
             Pipe pipe = Autodesk.Revit.DB.Plumbing.Pipe.Create(noRoughness.Doc, new PipingSystemType(noRoughness.Doc, "Recalque").Id,
                 new PipeType(noRoughness.Doc, "Aço").Id, ElementId.InvalidElementId, M(0, 0, 0), M(0, 0, 3));
             Assert.Equal(pipe.Id, HidraulicUtils.GetPipingSystemVariables(new List<List<Element>> { new List<Element> { pipe } }).Error.Id);
+        }
+        [Fact]
+        public void SectionsViewColoursEachSectionsPipesFadesTheRestAndNamesTheEnds()
+        {
+            var net = new Network();
+            Document doc = net.Model.Doc;
+            var type3D = new ViewFamilyType(doc, ViewFamily.ThreeDimensional, "Vista 3D");
+            new FillPatternElement(doc, "Sólido", true);
+            new TextNoteType(doc, "Texto 2 mm");
+            View3D template;
+            using (Transaction t = new Transaction(doc, "Template"))
+            {
+                t.Start();
+                template = View3D.CreateIsometric(doc, type3D.Id);
+                template.Name = "ElleTor - Visualizador de Calculo";
+                template.IsTemplate = true;
+                t.Commit();
+            }
+            var app = new Autodesk.Revit.ApplicationServices.Application { ActiveDocument = doc };
+            UIDocument uidoc = new UIApplication(app).ActiveUIDocument;
+            // The sections of the lavatory, as the memorial window hands them to CreateSectionsViewEvent.
+            var sections = new List<Section_Data>
+            {
+                new Section_Data { Name = "A-B", Elements = new List<Element> { net.P1, net.Elbow1, net.P2 } },
+                new Section_Data { Name = "B-C", Elements = new List<Element> { net.Tee, net.P3, net.Lavatory } },
+            };
+
+            ViewUtils.CreateSectionsView(uidoc, sections);
+
+            View3D view = new FilteredElementCollector(doc).OfClass(typeof(View3D)).Cast<View3D>().Single(x => x.Name == "ElleTor: Vista de cálculo");
+            Assert.Equal(template.Id, view.ViewTemplateId);
+            Assert.Equal(new Color(34, 37, 77), view.GetElementOverrides(net.P1.Id).ProjectionLineColor);
+            Assert.Equal(new Color(34, 37, 77), view.GetElementOverrides(net.P2.Id).ProjectionLineColor);
+            Assert.Equal(new Color(30, 92, 168), view.GetElementOverrides(net.P3.Id).ProjectionLineColor);
+            Assert.True(net.P4.IsHidden(view));
+            Assert.False(net.P3.IsHidden(view));
+            var notes = new FilteredElementCollector(doc).OfClass(typeof(TextNote)).Cast<TextNote>().Where(x => x.OwnerViewId == view.Id).ToList();
+            Assert.Equal(new[] { "A", "B", "C" }, notes.Select(x => x.Text));
+            Assert.True(notes[0].Coord.IsAlmostEqualTo(M(0, 0, 10)));
         }
     }
 }
