@@ -1,63 +1,52 @@
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using Autodesk.Revit.DB;
-using Autodesk.Revit.UI;
-using elletor.core.Utils;
 
 namespace elletor.core
 {
     /// <summary>
-    /// Brings a view template, with the view settings it carries, from a template project on the
-    /// server into the active project.
+    /// Brings view templates from the project files kept on the templates host into the active
+    /// project.
     /// </summary>
     public static class ImportTemplate
     {
         /// <summary>
-        /// Downloads the .rvt at url into the res folder as name.rvt and copies its view template
-        /// viewTemplateName into the active project. A project that already has a view template of
-        /// that name keeps it. False when nothing could be imported.
+        /// Downloads the project at url once into the add-in's res folder (as fileName.rvt), opens
+        /// it and copies its view template named viewTemplateName into the active document. A
+        /// failed download or a missing template leaves the document as it was.
         /// </summary>
-        public static bool ImportViewConfigTemplate(UIApplication app, string url, string name, string viewTemplateName)
+        public static void ImportViewConfigTemplate(UIApplication app, string url, string fileName, string viewTemplateName)
         {
-            var doc = app.ActiveUIDocument.Document;
-            if (FindViewTemplate(doc, viewTemplateName) != null) return true;
-
-            string downloadPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\res\\" + StringUtils.MakeValidFileName(name) + ".rvt";
-            if (!Api.DownloadFile(url, downloadPath))
+            Document doc = app.ActiveUIDocument.Document;
+            string currentFolder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\res\\";
+            string downloadPath = currentFolder + fileName + ".rvt";
+            // An existing file is reused, as ImportFamily does.
+            if (!File.Exists(downloadPath) && !Api.DownloadFile(url, downloadPath))
             {
-                TaskDialog.Show("Aviso", "Não foi possível baixar o template " + name + ".");
-                return false;
+                TaskDialog.Show("Aviso", "Não foi possível baixar o modelo de vista.");
+                return;
             }
 
             Document templateDoc = app.Application.OpenDocumentFile(downloadPath);
             try
             {
-                View viewTemplate = FindViewTemplate(templateDoc, viewTemplateName);
-                if (viewTemplate == null)
+                View template = new FilteredElementCollector(templateDoc).OfClass(typeof(View)).Cast<View>().FirstOrDefault(x => x.IsTemplate && x.Name == viewTemplateName);
+                if (template == null)
+                    return;
+                using (Transaction transaction = new Transaction(doc, "Import View Template"))
                 {
-                    TaskDialog.Show("Aviso", "O template " + name + " não tem o modelo de vista " + viewTemplateName + ".");
-                    return false;
+                    transaction.Start();
+                    ElementTransformUtils.CopyElements(templateDoc, new List<ElementId> { template.Id }, doc, Transform.Identity, new CopyPasteOptions());
+                    transaction.Commit();
                 }
-
-                using (Transaction tr = new Transaction(doc, "Import Template"))
-                {
-                    tr.Start();
-                    ElementTransformUtils.CopyElements(templateDoc, new List<ElementId> { viewTemplate.Id }, doc, Transform.Identity, new CopyPasteOptions());
-                    tr.Commit();
-                }
-                return true;
             }
             finally
             {
                 templateDoc.Close(false);
             }
-        }
-
-        private static View FindViewTemplate(Document doc, string name)
-        {
-            return new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_Views).Cast<View>().Where(x => x.IsTemplate).FirstOrDefault(x => x.Name == name);
         }
     }
 }

@@ -31,8 +31,8 @@ namespace elletor.core
             }
             foreach (var template in chosen)
             {
-                if (ImportTemplate.ImportViewConfigTemplate(_uiapp, PublicMethods.GetLatestUriDownload(template.downloadLinks), template.Template, template.Item_Name))
-                    UseInfo.AddTemplateUseInfo(template.ID);
+                ImportTemplate.ImportViewConfigTemplate(_uiapp, PublicMethods.GetLatestUriDownload(template.downloadLinks), template.Template, template.Item_Name);
+                UseInfo.AddTemplateUseInfo(template.ID);
                 template.isChecked = false;
             }
             Close();

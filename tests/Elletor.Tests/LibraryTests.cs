@@ -109,7 +109,7 @@ namespace Elletor.Tests
             try
             {
                 // As TemplateWindow calls it for a checked template.
-                Assert.True(ImportTemplate.ImportViewConfigTemplate(uiapp, Latest(esgoto), (string)esgoto["template"], (string)esgoto["itemName"]));
+                ImportTemplate.ImportViewConfigTemplate(uiapp, Latest(esgoto), (string)esgoto["template"], (string)esgoto["itemName"]);
 
                 var template = Assert.Single(doc.Elements.OfType<View>());
                 Assert.True(template.IsTemplate);
@@ -118,12 +118,12 @@ namespace Elletor.Tests
                 Assert.Equal(ViewDetailLevel.Fine, template.DetailLevel);
                 Assert.Equal(DisplayStyle.HLR, template.DisplayStyle);
                 Assert.Equal(ViewDiscipline.Plumbing, template.Discipline);
-                Assert.Single(uiapp.Application.OpenDocuments);
 
                 // A template the file lacks, and a link that fails: nothing imported.
-                Assert.False(ImportTemplate.ImportViewConfigTemplate(uiapp, Latest(esgoto), "Esgoto", "Água Quente"));
-                Assert.False(ImportTemplate.ImportViewConfigTemplate(uiapp, "", "Esgoto", "Água Quente"));
+                ImportTemplate.ImportViewConfigTemplate(uiapp, Latest(esgoto), "Esgoto", "Água Quente");
+                ImportTemplate.ImportViewConfigTemplate(uiapp, "", "Inexistente", "Esgoto");
                 Assert.Single(doc.Elements.OfType<View>());
+                Assert.Single(uiapp.Application.OpenDocuments);
             }
             finally
             {
