@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using Autodesk.Revit.DB.Plumbing;
 using System.Linq;
 using System.Windows.Controls;
-using elletor.res.Resources;
 
 namespace elletor.core
 {
