@@ -9,7 +9,7 @@ namespace elletor.core
 {
     /// <summary>
     /// Head losses by Darcy-Weisbach, with the friction factor of Swamee-Jain (64/Re when laminar)
-    /// from the pipe's roughness (mm), inner diameter (m) and the water's viscosity at its
+    /// from the pipe's roughness and inner diameter (m) and the water's viscosity at its
     /// temperature; and the work point where a pump's cubic head curve meets the system curve.
     /// </summary>
     public static class FluidMechanics
@@ -31,9 +31,9 @@ namespace elletor.core
         /// Darcy friction factor for a flow in m³/s. With no flow it is the fully rough value, so a
         /// loss coefficient stays finite.
         /// </summary>
-        private static double Friction(double flow, double roughnessMm, double diameter, double temperature)
+        private static double Friction(double flow, double roughness, double diameter, double temperature)
         {
-            double relative = roughnessMm / 1000 / diameter / 3.7;
+            double relative = roughness / diameter / 3.7;
             double reynolds = 4 * Math.Abs(flow) / (Math.PI * diameter * Viscosity(temperature));
             if (reynolds > 0 && reynolds < 2000)
                 return 64 / reynolds;

@@ -1,6 +1,7 @@
 using System.Threading.Tasks;
 using System.Windows;
 using Autodesk.Revit.UI;
+using Autodesk.Revit.UI.Selection;
 using elletor.core.wpf.viewmodels;
 
 namespace elletor.core
@@ -34,7 +35,7 @@ namespace elletor.core
         {
             try
             {
-                return await revitTask.Run(app => GetPumpSystemInfoEvent.GetSystemInfo(GetPressurizerSystemInfoEvent.PromptForUserSelectionElement(uidoc), uidoc));
+                return await revitTask.Run(app => GetPumpSystemInfoEvent.GetSystemInfo(uidoc.Document.GetElement(uidoc.Selection.PickObject(ObjectType.Element, "Selecione o ponto final do sistema")), uidoc));
             }
             catch (Autodesk.Revit.Exceptions.OperationCanceledException)
             {

@@ -12,7 +12,7 @@ namespace elletor.core
     }
 
     /// <summary>
-    /// One pipe of a pump system: inner diameter (m), roughness (mm) and X = 0.0826·L/D⁵, so that its
+    /// One pipe of a pump system: inner diameter and roughness (m) and X = 0.0826·L/D⁵, so that its
     /// head loss is f·X·Q² with Q in m³/s.
     /// </summary>
     public class PipeCoeficients
@@ -23,7 +23,7 @@ namespace elletor.core
     }
 
     /// <summary>
-    /// One hydrant's path for the hydrant pump: diameters (mm), total lengths (m), roughness (mm),
+    /// One hydrant's path for the hydrant pump: diameters (mm), total lengths (m), roughness (m),
     /// the minimum pressure at the hydrant (mca) and its geometric height (m).
     /// </summary>
     public class PumpSystemInfoCalculate

@@ -6,6 +6,7 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Plumbing;
 using Autodesk.Revit.UI;
 using elletor.core;
+using static Elletor.Tests.PipeModel;
 using elletor.core.Properties;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -37,29 +38,30 @@ namespace Elletor.Tests
         }
 
         /// <summary>
-        /// A system as GetPumpSystemInfoEvent gives it: two pipes of 50 and 40 mm (roughness
-        /// 0.0015 mm, 20 and 10 m with fittings), 12 m of geometric height; then the user's entries.
+        /// Lower reservoir → P1 (50 mm) up 11.95 m → elbow (3 m equivalent) → P2 (40 mm, 6.95 m) →
+        /// upper tank at 12 m, the end the user picks.
         /// </summary>
+        private static (UIDocument uidoc, FamilyInstance tank, Pipe p1) PumpedNetwork()
+        {
+            var model = new PipeModel();
+            var p1 = model.Pipe(M(0, 0, 0), M(0, 0, 11.95), 50, 0);
+            var p2 = model.Pipe(M(0.05, 0, 12), M(7, 0, 12), 40, 0);
+            model.Reservoir(M(0, 0, 0), p1);
+            model.Fitting("Joelho 90", M(0, 0, 12), 3, p1, p2);
+            var tank = model.PointOfUse("Caixa d'água superior", M(7, 0, 12), p2);
+            return (new UIDocument(model.Doc), tank, p1);
+        }
+
+        /// <summary>The picked end's system with the user's entries: 20 °C, NPSH 5 and the flow.</summary>
         private static PumpSystemInfo EnteredSystem(string flow)
         {
-            var dnI = new List<double> { 0.05, 0.04 };
-            var lTotal = new List<double> { 20, 10 };
-            var system = new PumpSystemInfo
-            {
-                Name = "Reservatório",
-                E = new List<double> { 0.0015, 0.0015 },
-                DnI = dnI,
-                X = lTotal.Select((l, i) => l * 0.0826 / Math.Pow(dnI[i], 5)).ToList(),
-                HG = 12,
-                LTotal = lTotal,
-            };
+            var (uidoc, tank, _) = PumpedNetwork();
+            var system = GetPumpSystemInfoEvent.GetSystemInfo(tank, uidoc);
             system.Temperature = "20";
             system.NPSH = "5";
             system.FlowRate = flow;
             return system;
         }
-
-        private static PumpSystemInfoPost ToPost(PumpSystemInfo s) => new PumpSystemInfoPost { HG = s.HG, Temperature = s.TemperatureD, pipeCoeficients = s.DnI.Select((d, i) => new PipeCoeficients { Diameter = d, Roughness = s.E[i], X = s.X[i] }).ToList() };
 
         [Fact]
         public async Task DrinkingWaterPumpsPastTheDesignFlowAreRankedByPowerAndPosted()
@@ -69,17 +71,20 @@ namespace Elletor.Tests
             list.PumpTypes.Single(t => t.Type == "Todas").isChecked = true;
             var system = EnteredSystem("8");
 
-            list.FilterItems(ToPost(system), system);
+            list.FilterItems(GetPumpSystemInfoEvent.GetSystemInfoToPost(system), system);
 
-            // Loss 1.309 m at 8 m³/h, velocity head 0.16 m: HM = 1.309 + 12 + 0.16.
-            Assert.Equal(13.47, system.HM_Rounded);
-            // BC-15 meets the system at 7.68 m³/h (below 8); SB-10 is still above it at its maximum
-            // flow; BC-30 (1.15 CV) comes before BC-91 (1.94 CV).
+            Assert.Equal(12, system.HG, 9);
+            Assert.Equal(new[] { 0.05, 0.04 }, system.DnI.Select(d => Math.Round(d, 9)));
+            Assert.Equal(new[] { 11.95, 9.95 }, system.LTotal.Select(l => Math.Round(l, 9)));
+            // Loss 1.090 m at 8 m³/h, velocity head 0.16 m: HM = 1.090 + 12 + 0.16.
+            Assert.Equal(13.25, system.HM_Rounded);
+            // BC-15 meets the system at 7.74 m³/h (below 8); SB-10 is still above it at its maximum
+            // flow; BC-30 (1.13 CV) comes before BC-91 (1.88 CV).
             Assert.Equal(new[] { 6, 1 }, list.FilteredItemsLimited.Select(x => x.Pump.ID));
-            Assert.Equal(15.197, list.FilteredItems[0].Q, 3);
-            Assert.Equal(16.144, list.FilteredItems[0].Hm, 3);
-            Assert.Equal(1.15, list.FilteredItems[0].powerRound);
-            Assert.Equal(18.102, list.FilteredItems[1].Q, 3);
+            Assert.Equal(15.502, list.FilteredItems[0].Q, 3);
+            Assert.Equal(15.581, list.FilteredItems[0].Hm, 3);
+            Assert.Equal(1.13, list.FilteredItems[0].powerRound);
+            Assert.Equal(18.388, list.FilteredItems[1].Q, 3);
             Assert.All(list.FilteredItems, x => Assert.Equal(5, x.NPSHInput));
             var post = JObject.Parse(fx.WaitForPost("pumps/searchresults").Body);
             Assert.Equal("Água potável", (string)post["pumpApplication"]);
@@ -98,19 +103,30 @@ namespace Elletor.Tests
             var list = await ServedPumps();
             var system = EnteredSystem("8");
 
-            list.FilterItemsPisc(ToPost(system), system);
+            list.FilterItemsPisc(GetPumpSystemInfoEvent.GetSystemInfoToPost(system), system);
 
-            // With Hg 0 PF-25 works at 20.93 m³/h (12.07 with the 12 m); FL-22, a "Filtragem" pump,
-            // passes the flow but not the first type.
+            // With Hg 0 PF-25 works at 21.67 m³/h; FL-22, a "Filtragem" pump, passes the flow but
+            // not the first type.
             Assert.Equal(2, list.FilteredItemsPisc.Count);
             var pump = Assert.Single(list.FilteredItemsLimitedPisc);
             Assert.Equal(3, pump.Pump.ID);
-            Assert.Equal(20.935, pump.Q, 3);
-            Assert.Equal(12, pump.Hg);
+            Assert.Equal(21.671, pump.Q, 3);
             var post = JObject.Parse(fx.WaitForPost("pumps/searchresults").Body);
             Assert.Equal("Piscina", (string)post["pumpApplication"]);
             Assert.Equal(" Piscina", (string)post["pumpType"]);
             Assert.Equal(new[] { 3 }, post["items"].Select(i => (int)i["pumpId"]));
+        }
+
+        [Fact]
+        public void AnOpenEndStopsTheSystemAndShowsItsPipe()
+        {
+            var (uidoc, tank, p1) = PumpedNetwork();
+            var start = Start(p1);
+            start.DisconnectFrom(start.AllRefs.Cast<Connector>().Single());
+            TaskDialog.QueueResult(TaskDialogResult.CommandLink1);
+
+            Assert.Null(GetPumpSystemInfoEvent.GetSystemInfo(tank, uidoc));
+            Assert.Equal(new[] { p1.Id }, uidoc.ShownElements.Last());
         }
 
         [Fact]
@@ -120,8 +136,8 @@ namespace Elletor.Tests
             var list = await ServedPumps();
             var hydrants = new HydrantSystemInfo
             {
-                FirstHydrant = new HydrantInfo { Name = "Hidrante H1", DnI = new List<double> { 65, 65 }, E = new List<double> { 0.05, 0.05 }, LTotal = new List<double> { 25, 10 }, PressaoMinH = 10, HG = 8, VazaoMin = 250 },
-                SecondHydrant = new HydrantInfo { Name = "Hidrante H2", DnI = new List<double> { 65, 65 }, E = new List<double> { 0.05, 0.05 }, LTotal = new List<double> { 30, 12 }, HG = 6 },
+                FirstHydrant = new HydrantInfo { Name = "Hidrante H1", DnI = new List<double> { 65, 65 }, E = new List<double> { 0.00005, 0.00005 }, LTotal = new List<double> { 25, 10 }, PressaoMinH = 10, HG = 8, VazaoMin = 250 },
+                SecondHydrant = new HydrantInfo { Name = "Hidrante H2", DnI = new List<double> { 65, 65 }, E = new List<double> { 0.00005, 0.00005 }, LTotal = new List<double> { 30, 12 }, HG = 6 },
                 VazaoMinH2 = 280,
                 VazaoMinTotal = 530,
                 HM = 45,
@@ -181,7 +197,7 @@ namespace Elletor.Tests
         public void WorkPointIsWherePumpCurveMeetsSystemCurve()
         {
             var pump = new PumpData { maxFlow = 20, bH = -0.05, dH = 40, bR = -0.2, cR = 7 };
-            var pipe = new PipeCoeficients { Diameter = 0.05, Roughness = 0.05, X = 0.0826 * 100 / Math.Pow(0.05, 5) };
+            var pipe = new PipeCoeficients { Diameter = 0.05, Roughness = 0.00005, X = 0.0826 * 100 / Math.Pow(0.05, 5) };
 
             var item = FluidMechanics.CalculateWorkPoint(pump, new SystemCoeficients { Hg = 10, Temperature = 20 }, new List<PipeCoeficients> { pipe }, 1E-12);
 
@@ -195,7 +211,7 @@ namespace Elletor.Tests
         [Fact]
         public void PumpsWithoutAWorkPointOnTheirCurveGiveNone()
         {
-            var pipes = new List<PipeCoeficients> { new PipeCoeficients { Diameter = 0.05, Roughness = 0.05, X = 0.0826 * 100 / Math.Pow(0.05, 5) } };
+            var pipes = new List<PipeCoeficients> { new PipeCoeficients { Diameter = 0.05, Roughness = 0.00005, X = 0.0826 * 100 / Math.Pow(0.05, 5) } };
             var system = new SystemCoeficients { Hg = 10, Temperature = 20 };
 
             Assert.Null(FluidMechanics.CalculateWorkPoint(new PumpData { maxFlow = 20, bH = -0.05, dH = 9 }, system, pipes, 1E-12));
