@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
-using Autodesk.Revit.UI;
 using elletor.core.wpf.viewmodels;
 
 namespace elletor.core
@@ -35,7 +34,7 @@ namespace elletor.core
             }
             catch (Exception e)
             {
-                TaskDialog.Show("Erro", e.Message);
+                System.Windows.Forms.MessageBox.Show(e.Message);
             }
             FilteredItems = new ObservableCollection<PressurizerItem>(Source);
             OnNotifyPropertyChanged(nameof(FilteredItems));
