@@ -62,5 +62,79 @@ namespace Elletor.Tests
             Assert.Null(kitchenElectricOnly.Pipes);
             Assert.Equal(Of(lamp), Ids(kitchenElectricOnly.ElectricalsGeneric));
         }
+
+        private static Document ViewsModel(out Room bathroom, out Room kitchen, out FamilyInstance toilet, out FamilyInstance outlet, out FamilyInstance sink, out Element wall)
+        {
+            var doc = new Document();
+            var level = new Level(doc, "Térreo", 0);
+            bathroom = AddRoom(doc, level, "Banheiro", 0, 10);
+            kitchen = AddRoom(doc, level, "Cozinha", 10, 20);
+            new ViewFamilyType(doc, ViewFamily.FloorPlan);
+            new ViewFamilyType(doc, ViewFamily.ThreeDimensional);
+            new ViewFamilyType(doc, ViewFamily.Section);
+            toilet = Place(doc, BuiltInCategory.OST_PlumbingFixtures, "Vaso", 2, 2);
+            outlet = Place(doc, BuiltInCategory.OST_ElectricalFixtures, "Tomada", 8, 8, 3);
+            sink = Place(doc, BuiltInCategory.OST_PlumbingFixtures, "Pia", 15, 5);
+            wall = new Element(doc) { Category = Category.GetCategory(doc, BuiltInCategory.OST_Walls) };
+            wall.AddParameter(BuiltInParameter.WALL_ATTR_ROOM_BOUNDING, 1);
+            return doc;
+        }
+
+        private static ViewPerRoomDataContext Chosen(Document doc, bool hidraulic, bool electric)
+        {
+            var rooms = new FilteredElementCollector(doc).WhereElementIsNotElementType().OfClass(typeof(SpatialElement))
+                .Where(e => e.GetType() == typeof(Room)).Cast<Room>().OrderBy(x => x.Name).ToList();
+            return new ViewPerRoomDataContext(rooms, doc) { IsHidraulic = hidraulic, IsElectric = electric };
+        }
+
+        private static Dictionary<string, View> ViewsByName(Document doc) =>
+            new FilteredElementCollector(doc).OfClass(typeof(View)).Cast<View>().Where(v => !v.IsTemplate).ToDictionary(v => v.Name);
+
+        [Fact]
+        public void ViewsPerRoomAreMadeForTheChosenDiscipline()
+        {
+            var doc = ViewsModel(out var bathroom, out var kitchen, out var toilet, out var outlet, out var sink, out var wall);
+
+            Assert.True(ViewsPerRooms.Generate(Chosen(doc, true, false)));
+
+            var views = ViewsByName(doc);
+            Assert.Equal(new[] { "Banheiro 1 - FRONTAL 1", "Banheiro 1 - FRONTAL 2", "Banheiro 1 - ISOMÉTRICO", "Banheiro 1 - PLANTA",
+                "Cozinha 2 - FRONTAL 1", "Cozinha 2 - FRONTAL 2", "Cozinha 2 - ISOMÉTRICO", "Cozinha 2 - PLANTA" }, views.Keys.OrderBy(x => x));
+            Assert.IsType<ViewPlan>(views["Banheiro 1 - PLANTA"]);
+            Assert.IsType<ViewSection>(views["Cozinha 2 - FRONTAL 2"]);
+            var iso = Assert.IsType<View3D>(views["Banheiro 1 - ISOMÉTRICO"]);
+            Assert.True(iso.GetSectionBox().Min.IsAlmostEqualTo(toilet.get_BoundingBox(null).Min));
+            Assert.Equal(20, views["Banheiro 1 - PLANTA"].Scale);
+            Assert.True(sink.IsHidden(views["Banheiro 1 - PLANTA"]));
+            Assert.False(toilet.IsHidden(views["Banheiro 1 - PLANTA"]));
+            Assert.Equal(0, wall.get_Parameter(BuiltInParameter.WALL_ATTR_ROOM_BOUNDING).AsInteger());
+
+            var electricDoc = ViewsModel(out _, out _, out _, out var electricOutlet, out _, out _);
+            Assert.True(ViewsPerRooms.Generate(Chosen(electricDoc, false, true)));
+
+            var electricViews = ViewsByName(electricDoc);
+            Assert.Equal(new[] { "Banheiro 1 - FRONTAL 1", "Banheiro 1 - FRONTAL 2", "Banheiro 1 - ISOMÉTRICO", "Banheiro 1 - PLANTA" }, electricViews.Keys.OrderBy(x => x));
+            Assert.True(((View3D)electricViews["Banheiro 1 - ISOMÉTRICO"]).GetSectionBox().Min.IsAlmostEqualTo(electricOutlet.get_BoundingBox(null).Min));
+        }
+
+        [Fact]
+        public void ViewsMadeAgainGetANewNameOrReplaceTheOldOnes()
+        {
+            var doc = ViewsModel(out _, out _, out _, out _, out _, out _);
+            ViewsPerRooms.Generate(Chosen(doc, true, false));
+            var first = ViewsByName(doc)["Banheiro 1 - PLANTA"];
+
+            ViewsPerRooms.Generate(Chosen(doc, true, false));
+            Assert.Equal(16, ViewsByName(doc).Count);
+            Assert.Same(first, ViewsByName(doc)["Banheiro 1 - PLANTA"]);
+            Assert.Contains("Banheiro 1 - PLANTA 1", ViewsByName(doc).Keys);
+
+            var replacing = Chosen(doc, true, false);
+            replacing.ReplaceWithSameName = true;
+            ViewsPerRooms.Generate(replacing);
+            Assert.Equal(16, ViewsByName(doc).Count);
+            Assert.NotSame(first, ViewsByName(doc)["Banheiro 1 - PLANTA"]);
+            Assert.False(first.IsValidObject);
+        }
     }
 }
