@@ -63,12 +63,12 @@ namespace Elletor.Tests
             Assert.Equal(Of(lamp), Ids(kitchenElectricOnly.ElectricalsGeneric));
         }
 
-        private static Document ViewsModel(out Room bathroom, out Room kitchen, out FamilyInstance toilet, out FamilyInstance outlet, out FamilyInstance sink, out Element wall)
+        private static Document ViewsModel(out FamilyInstance toilet, out FamilyInstance outlet, out FamilyInstance sink, out Element wall)
         {
             var doc = new Document();
             var level = new Level(doc, "Térreo", 0);
-            bathroom = AddRoom(doc, level, "Banheiro", 0, 10);
-            kitchen = AddRoom(doc, level, "Cozinha", 10, 20);
+            AddRoom(doc, level, "Banheiro", 0, 10);
+            AddRoom(doc, level, "Cozinha", 10, 20);
             new ViewFamilyType(doc, ViewFamily.FloorPlan);
             new ViewFamilyType(doc, ViewFamily.ThreeDimensional);
             new ViewFamilyType(doc, ViewFamily.Section);
@@ -93,7 +93,7 @@ namespace Elletor.Tests
         [Fact]
         public void ViewsPerRoomAreMadeForTheChosenDiscipline()
         {
-            var doc = ViewsModel(out var bathroom, out var kitchen, out var toilet, out var outlet, out var sink, out var wall);
+            var doc = ViewsModel(out var toilet, out _, out var sink, out var wall);
 
             Assert.True(ViewsPerRooms.Generate(Chosen(doc, true, false)));
 
@@ -109,18 +109,18 @@ namespace Elletor.Tests
             Assert.False(toilet.IsHidden(views["Banheiro 1 - PLANTA"]));
             Assert.Equal(0, wall.get_Parameter(BuiltInParameter.WALL_ATTR_ROOM_BOUNDING).AsInteger());
 
-            var electricDoc = ViewsModel(out _, out _, out _, out var electricOutlet, out _, out _);
+            var electricDoc = ViewsModel(out _, out var outlet, out _, out _);
             Assert.True(ViewsPerRooms.Generate(Chosen(electricDoc, false, true)));
 
             var electricViews = ViewsByName(electricDoc);
             Assert.Equal(new[] { "Banheiro 1 - FRONTAL 1", "Banheiro 1 - FRONTAL 2", "Banheiro 1 - ISOMÉTRICO", "Banheiro 1 - PLANTA" }, electricViews.Keys.OrderBy(x => x));
-            Assert.True(((View3D)electricViews["Banheiro 1 - ISOMÉTRICO"]).GetSectionBox().Min.IsAlmostEqualTo(electricOutlet.get_BoundingBox(null).Min));
+            Assert.True(((View3D)electricViews["Banheiro 1 - ISOMÉTRICO"]).GetSectionBox().Min.IsAlmostEqualTo(outlet.get_BoundingBox(null).Min));
         }
 
         [Fact]
         public void ViewsMadeAgainGetANewNameOrReplaceTheOldOnes()
         {
-            var doc = ViewsModel(out _, out _, out _, out _, out _, out _);
+            var doc = ViewsModel(out _, out _, out _, out _);
             ViewsPerRooms.Generate(Chosen(doc, true, false));
             var first = ViewsByName(doc)["Banheiro 1 - PLANTA"];
 
