@@ -98,7 +98,7 @@ namespace elletor.core
                             if(!transaction.HasStarted()) transaction.Start();
 
                                 CutPipeResult partition = CutPipe(pipe, maxAllowedLength, document);
-                                results.Add(partition);
+                                if (partition != null) results.Add(partition);
                         }
                     }
 
@@ -161,8 +161,8 @@ namespace elletor.core
             if (line == null)
                 return null;
 
-            // The break point is measured from endpoint 0, so the original element keeps that end
-            // of the pipe.
+            // The break point is measured from endpoint 0; the new element takes that end of the pipe
+            // and the original keeps the rest.
             XYZ endPoint1 = line.GetEndPoint(0);
             XYZ endPoint2 = line.GetEndPoint(1);
 

@@ -143,7 +143,7 @@ namespace Autodesk.Revit.DB.Plumbing
             }
         }
 
-        /// <summary>The piece from point to end of a broken pipe: same type, level, system and parameters.</summary>
+        /// <summary>The piece start..point of a broken pipe: same type, level, system and parameters.</summary>
         internal Pipe CopyPiece(XYZ start, XYZ end)
         {
             var piece = new Pipe(Document, TypeId, LevelId, start, end) { CreatedPhaseId = CreatedPhaseId };
@@ -157,9 +157,9 @@ namespace Autodesk.Revit.DB.Plumbing
     public static class PlumbingUtils
     {
         /// <summary>
-        /// Breaks a straight pipe at a point on it, as Revit does: the pipe keeps start..point, a new
-        /// pipe (returned) goes point..end with the pipe's type, system, diameter and parameters, and
-        /// what was joined at the far end is joined to the new pipe. The two pieces are left unjoined.
+        /// Breaks a straight pipe at a point on it, as Revit does: a new pipe (returned) goes start..point
+        /// with the pipe's type, system, diameter and parameters, and takes what was joined at the start;
+        /// the pipe keeps point..end and what is joined at its far end. The two pieces are left unjoined.
         /// </summary>
         public static ElementId BreakCurve(Document document, ElementId pipeId, XYZ ptBreak)
         {
@@ -170,12 +170,12 @@ namespace Autodesk.Revit.DB.Plumbing
             double t = (ptBreak - start).DotProduct(line.Direction);
             if ((start + line.Direction * t).DistanceTo(ptBreak) > 1e-4 || t < 1 / 256.0 || t > line.Length - 1 / 256.0)
                 throw new ArgumentException("The point is not on the pipe or is too close to its ends.", nameof(ptBreak));
-            var piece = pipe.CopyPiece(ptBreak, end);
-            var far = pipe.EndConnectors[1];
-            var joined = far.links.ToList();
-            foreach (var c in joined) far.DisconnectFrom(c);
-            ((LocationCurve)pipe.Location).Curve = Line.CreateBound(start, ptBreak);
-            foreach (var c in joined) piece.EndConnectors[1].ConnectTo(c);
+            var piece = pipe.CopyPiece(start, ptBreak);
+            var near = pipe.EndConnectors[0];
+            var joined = near.links.ToList();
+            foreach (var c in joined) near.DisconnectFrom(c);
+            ((LocationCurve)pipe.Location).Curve = Line.CreateBound(ptBreak, end);
+            foreach (var c in joined) piece.EndConnectors[0].ConnectTo(c);
             return piece.Id;
         }
     }
