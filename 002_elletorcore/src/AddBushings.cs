@@ -206,7 +206,7 @@ namespace elletor.core
         /// Inverted when the fitting's local X axis is less than 90 degrees from the flow
         /// direction. With no flow direction it is not inverted.
         /// </summary>
-        private static bool BushingMustBeInverted(Element bushing)
+        internal static bool BushingMustBeInverted(Element bushing)
         {
             var flowDirection = PipeSystemUtils.GetFlowDirection(bushing);
             if (flowDirection == null) return false;
