@@ -1,5 +1,5 @@
-// Stand-in for Revit's API (Document.SaveAs/Save/Close, Application.OpenDocumentFile, and the files
-// LoadFamily reads): documents (.rvt, .rfa) are kept in the stand-in's own plain-text format.
+// Stand-in for Revit's API (Document.SaveAs/Save/Close, Application.OpenDocumentFile, ElementTransformUtils.CopyElements
+// between documents, and the files LoadFamily reads): documents (.rvt, .rfa) are kept in the stand-in's own plain-text format.
 //
 // The first line is "REVIT-STAND-IN DOCUMENT 1", a tab and "project" or "family". Then one record a
 // line, tab-separated fields, "key=value" fields escaped with \\ \t \n \r and \e (for '='):
@@ -198,6 +198,51 @@ namespace Autodesk.Revit.DB
             return r.ToString();
         }
 
+        /// <summary>
+        /// Copies elements between documents through their records. As in Revit, the types,
+        /// families and levels they refer to come along: those the destination has under the same
+        /// class and name (a symbol also under its family's name) are used, the others are copied
+        /// too. Other references follow the copies or become invalid. Returns the ids of the copies
+        /// of the elements asked for.
+        /// </summary>
+        internal static ICollection<ElementId> Copy(Document source, ICollection<ElementId> ids, Document destination)
+        {
+            var records = Write(source).Split('\n').Skip(1).Where(l => l.Length > 0).Select(l => l.Split('\t')).Where(r => r[0] == "E").ToList();
+            var byId = records.ToDictionary(r => int.Parse(r[1], Inv));
+            var asked = new HashSet<int>(ids.Select(id => id.IntegerValue));
+            var map = new Dictionary<int, ElementId>();
+            var copied = new HashSet<int>();
+            var pending = new Stack<int>(asked.Where(byId.ContainsKey));
+            while (pending.Count > 0)
+            {
+                int id = pending.Pop();
+                if (copied.Contains(id) || map.ContainsKey(id)) continue;
+                var f = Fields(byId[id], 3);
+                string family = int.TryParse(f.Get("fam"), out int familyId) && byId.TryGetValue(familyId, out var familyRecord) ? Fields(familyRecord, 3).Get("name") : null;
+                var existing = asked.Contains(id) ? null : destination.Elements.FirstOrDefault(e => e.GetType().FullName == byId[id][2] && e.Name == f.Get("name")
+                    && (family == null || (e as FamilySymbol)?.FamilyName == family));
+                if (existing != null)
+                {
+                    map[id] = existing.Id;
+                    continue;
+                }
+                copied.Add(id);
+                foreach (var key in new[] { "type", "fam", "lvl", "phase" }.Where(f.ContainsKey))
+                    if (int.TryParse(f[key], NumberStyles.Integer, Inv, out int reference) && byId.ContainsKey(reference)) pending.Push(reference);
+            }
+            var made = new List<(Element element, Dictionary<string, string> fields)>();
+            ElementId Map(string id) => map.TryGetValue(int.Parse(id, Inv), out var n) ? n : ElementId.InvalidElementId;
+            foreach (var r in records.Where(r => copied.Contains(int.Parse(r[1], Inv))))
+            {
+                var fields = Fields(r, 3);
+                var element = Make(destination, r[2], fields, map);
+                map[int.Parse(r[1], Inv)] = element.Id;
+                made.Add((element, fields));
+            }
+            foreach (var (e, fields) in made) Fill(destination, e, fields, map, Map);
+            return ids.Where(id => copied.Contains(id.IntegerValue)).Select(id => map[id.IntegerValue]).ToList();
+        }
+
         // ---- reading ----
 
         internal static Document Read(string path, Autodesk.Revit.ApplicationServices.Application application) =>
@@ -392,6 +437,26 @@ namespace Autodesk.Revit.DB
                     ? Parameter.ModelEmpty(e, definition, Enum.TryParse(kv.Value.Substring(2), out StorageType st) ? st : StorageType.String)
                     : new Parameter(e, definition, Decode(kv.Value, Map), readOnly));
             }
+        }
+    }
+}
+
+namespace Autodesk.Revit.DB
+{
+    public partial class CopyPasteOptions
+    {
+        public CopyPasteOptions() { }
+    }
+
+    public static partial class ElementTransformUtils
+    {
+        /// <summary>Copies elements of one document into another (inside a transaction there); the transform is not applied.</summary>
+        public static ICollection<ElementId> CopyElements(Document sourceDocument, ICollection<ElementId> elementsToCopy, Document destinationDocument,
+            Transform transform, CopyPasteOptions options)
+        {
+            if (sourceDocument == null || destinationDocument == null || elementsToCopy == null) throw new ArgumentNullException();
+            destinationDocument.CheckModifiable();
+            return ModelDocumentFile.Copy(sourceDocument, elementsToCopy, destinationDocument);
         }
     }
 }
