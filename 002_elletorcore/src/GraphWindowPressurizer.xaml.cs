@@ -37,6 +37,7 @@ namespace elletor.core
         {
             InitializeComponent();
             this.pressurizerItem = pressurizerItem;
+            UseInfo.AddPressurizerUseInfo(pressurizerItem.ID);
             pumpName.Text = pressurizerItem.Name;
 
             double maxFlow = pressurizerItem.maxFlow;
@@ -160,7 +161,7 @@ namespace elletor.core
 
         public void Dispose()
         {
-            Dispose();
+            Close();
         }
 
         #endregion
