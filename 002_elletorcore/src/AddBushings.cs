@@ -83,10 +83,9 @@ namespace elletor.core
                         var finalSanitaryUnits = sanitaryUnits.FinalSanitaryUnits;
 
                         // Remove unwanted fixtures from paths
-                        for (int i = validSanitaryUnits.Count - 1; i > 0; i--)
+                        for (int i = validSanitaryUnits.Count - 1; i >= 0; i--)
                         {
-                            // The loop stops at index 1, so the first path is never removed. Both
-                            // lists are trimmed by the same index so they stay aligned.
+                            // Both lists are trimmed by the same index so they stay aligned.
                             if (ShouldConsiderPlumbingFixture(validSanitaryUnits[i]))
                             {
                                 validSanitaryUnits.RemoveAt(i);

@@ -77,5 +77,101 @@ namespace Elletor.Tests
             Assert.Equal(6.05, Math.Round(LengthInMeters(shortPipe), 3));
             Assert.Contains("Nenhuma luva adicionada", summary);
         }
+
+        /// <summary>Reservoir → riser → elbow → pipe → point of use, at the height and y given (metres); the pipe at the point of use rises by rise.</summary>
+        private static (FamilyInstance elbow, Pipe feed, FamilyInstance point) Branch(PipeModel model, string fixtureFamily, double y, double rise = 0)
+        {
+            Pipe riser = model.Pipe(PipeModel.M(0, y, 10), PipeModel.M(0, y, 1.05), 25, 0.7);
+            Pipe feed = model.Pipe(PipeModel.M(0.05, y, 1), PipeModel.M(1, y, 1 + rise), 20, 0.3);
+            model.Reservoir(PipeModel.M(0, y, 10), riser);
+            FamilyInstance elbow = model.Fitting("AF_Soldavel_Joelho 90", PipeModel.M(0, y, 1), 1.2, riser, feed);
+            elbow.AddParameter("Inverter Sentido", 0);
+            FamilyInstance point = model.PointOfUse(fixtureFamily, PipeModel.M(1, y, 1 + rise), feed);
+            point.AddParameter("DN", 20 / 304.8);
+            return (elbow, feed, point);
+        }
+
+        private static FamilySymbol BrassElbow(PipeModel model) =>
+            new FamilySymbol(model.Doc, new Family(model.Doc, "AF_Soldavel_Joelho 90 com Bucha de Latao") { FamilyCategory = Category.GetCategory(model.Doc, BuiltInCategory.OST_PipeFitting) }, "Standard");
+
+        /// <summary>The window's rows: one per plumbing fixture type; it passes the checked ones.</summary>
+        private static void AddBushingsAsTheWindowDoes(PipeModel model, Action<AddBushingsModel> edit)
+        {
+            var rows = new FilteredElementCollector(model.Doc).OfCategory(BuiltInCategory.OST_PlumbingFixtures)
+                .WhereElementIsElementType().OfType<FamilySymbol>().Select(x => new AddBushingsModel(x)).ToList();
+            rows.ForEach(edit);
+            var uiDocument = new UIApplication(new Autodesk.Revit.ApplicationServices.Application { ActiveDocument = model.Doc }).ActiveUIDocument;
+            Capture(() => AddBushings.Execute(rows.Where(x => x.IsChecked).ToList(), uiDocument));
+        }
+
+        [Fact]
+        public void BushingsGoOnTheFirstFittingUpstreamOfTheCheckedTypesFixtures()
+        {
+            var model = new PipeModel();
+            var brass = BrassElbow(model);
+            var lavatory = Branch(model, "UT_Lavatorio", 0);
+            var shower = Branch(model, "UT_Chuveiro", 5);
+            var showerType = shower.elbow.TypeId;
+
+            AddBushingsAsTheWindowDoes(model, row =>
+            {
+                if (row.Element.FamilyName == "UT_Lavatorio") row.Dn = 25;
+                if (row.Element.FamilyName == "UT_Chuveiro") row.IsChecked = false;
+            });
+
+            Assert.Equal(brass.Id, lavatory.elbow.TypeId);
+            Assert.Equal(25 / 304.8, lavatory.point.LookupParameter("DN").AsDouble(), 6);
+            Assert.Equal(25 / 304.8, lavatory.feed.get_Parameter(BuiltInParameter.RBS_PIPE_DIAMETER_PARAM).AsDouble(), 6);
+            Assert.Equal(showerType, shower.elbow.TypeId);
+            Assert.Equal(20 / 304.8, shower.point.LookupParameter("DN").AsDouble(), 6);
+            Assert.Equal(20 / 304.8, shower.feed.Diameter, 6);
+        }
+
+        [Fact]
+        public void FixturesFedByARisingPipeGetNoBushing()
+        {
+            var model = new PipeModel();
+            var brass = BrassElbow(model);
+            var risingFirst = Branch(model, "UT_Chuveiro", 0, 0.5);
+            var level = Branch(model, "UT_Chuveiro", 5);
+            var risingLast = Branch(model, "UT_Chuveiro", 10, 0.5);
+
+            AddBushingsAsTheWindowDoes(model, row => { });
+
+            Assert.Equal(brass.Id, level.elbow.TypeId);
+            Assert.NotEqual(brass.Id, risingFirst.elbow.TypeId);
+            Assert.NotEqual(brass.Id, risingLast.elbow.TypeId);
+        }
+
+        private static FamilyInstance Fitting(Document doc, string familyName, XYZ at, XYZ basisX)
+        {
+            var symbol = doc.Elements.OfType<FamilySymbol>().FirstOrDefault(x => x.FamilyName == familyName)
+                ?? new FamilySymbol(doc, new Family(doc, familyName) { FamilyCategory = Category.GetCategory(doc, BuiltInCategory.OST_PipeFitting) }, "25 mm");
+            var fitting = new FamilyInstance(doc, symbol) { Location = new LocationPoint(at) };
+            fitting.SetTransform(new Transform { Origin = at, BasisX = basisX, BasisY = XYZ.BasisZ.CrossProduct(basisX), BasisZ = XYZ.BasisZ });
+            // The flow runs along +X through every fitting.
+            fitting.AddConnector(at, -XYZ.BasisX, FlowDirectionType.In);
+            fitting.AddConnector(at + new XYZ(0.1, 0, 0), XYZ.BasisX, FlowDirectionType.Out);
+            fitting.AddParameter("Inverter Sentido", 0);
+            return fitting;
+        }
+
+        [Fact]
+        public void InverterLuvasSetsEachCouplingsFlipByTheFlowThroughIt()
+        {
+            var doc = new Document();
+            var facingFlow = Fitting(doc, "AF_Soldavel_Luva", XYZ.Zero, XYZ.BasisX);
+            var facingBack = Fitting(doc, "AF_Soldavel_Luva", new XYZ(5, 0, 0), -XYZ.BasisX);
+            var elbow = Fitting(doc, "AF_Soldavel_Joelho 90", new XYZ(10, 0, 0), XYZ.BasisX);
+            var data = new ExternalCommandData(new UIApplication(new Autodesk.Revit.ApplicationServices.Application { ActiveDocument = doc }));
+            string message = null;
+
+            string summary = Capture(() => new InverterLuvas().Execute(data, ref message, new ElementSet()));
+
+            Assert.Equal(1, facingFlow.LookupParameter("Inverter Sentido").AsInteger());
+            Assert.Equal(0, facingBack.LookupParameter("Inverter Sentido").AsInteger());
+            Assert.Equal(0, elbow.LookupParameter("Inverter Sentido").AsInteger());
+            Assert.Contains("1 luva(s) invertida(s)", summary);
+        }
     }
 }
