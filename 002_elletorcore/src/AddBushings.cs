@@ -83,10 +83,9 @@ namespace elletor.core
                         var finalSanitaryUnits = sanitaryUnits.FinalSanitaryUnits;
 
                         // Remove unwanted fixtures from paths
-                        for (int i = validSanitaryUnits.Count - 1; i > 0; i--)
+                        for (int i = validSanitaryUnits.Count - 1; i >= 0; i--)
                         {
-                            // The loop stops at index 1, so the first path is never removed. Both
-                            // lists are trimmed by the same index so they stay aligned.
+                            // Both lists are trimmed by the same index so they stay aligned.
                             if (ShouldConsiderPlumbingFixture(validSanitaryUnits[i]))
                             {
                                 validSanitaryUnits.RemoveAt(i);
@@ -206,7 +205,7 @@ namespace elletor.core
         /// Inverted when the fitting's local X axis is less than 90 degrees from the flow
         /// direction. With no flow direction it is not inverted.
         /// </summary>
-        private static bool BushingMustBeInverted(Element bushing)
+        internal static bool BushingMustBeInverted(Element bushing)
         {
             var flowDirection = PipeSystemUtils.GetFlowDirection(bushing);
             if (flowDirection == null) return false;
