@@ -221,15 +221,6 @@ namespace Elletor.Tests
             var type3D = new ViewFamilyType(doc, ViewFamily.ThreeDimensional, "Vista 3D");
             new FillPatternElement(doc, "Sólido", true);
             new TextNoteType(doc, "Texto 2 mm");
-            View3D template;
-            using (Transaction t = new Transaction(doc, "Template"))
-            {
-                t.Start();
-                template = View3D.CreateIsometric(doc, type3D.Id);
-                template.Name = "ElleTor - Visualizador de Calculo";
-                template.IsTemplate = true;
-                t.Commit();
-            }
             var app = new Autodesk.Revit.ApplicationServices.Application { ActiveDocument = doc };
             UIDocument uidoc = new UIApplication(app).ActiveUIDocument;
             // The sections of the lavatory, as the memorial window hands them to CreateSectionsViewEvent.
@@ -239,8 +230,16 @@ namespace Elletor.Tests
                 new Section_Data { Name = "B-C", Elements = new List<Element> { net.Tee, net.P3, net.Lavatory } },
             };
 
-            ViewUtils.CreateSectionsView(uidoc, sections);
+            // The project has no calculation view template yet: it comes from the templates host.
+            using (var server = new ServerFixture())
+            {
+                elletor.core.Properties.Settings.Default.templatesStorageUrl = server.Server.BaseUrl + "files/";
+                RevitInfo.versionNum = 2022;
+                ViewUtils.CreateSectionsView(uidoc, sections);
+            }
+            System.IO.File.Delete(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(ViewUtils).Assembly.Location), "res", "ModeloSemLinha.rvt"));
 
+            View template = new FilteredElementCollector(doc).OfClass(typeof(View3D)).Cast<View>().Single(x => x.IsTemplate && x.Name == "ElleTor - Visualizador de Calculo");
             View3D view = new FilteredElementCollector(doc).OfClass(typeof(View3D)).Cast<View3D>().Single(x => x.Name == "ElleTor: Vista de cálculo");
             Assert.Equal(template.Id, view.ViewTemplateId);
             Assert.Equal(new Color(34, 37, 77), view.GetElementOverrides(net.P1.Id).ProjectionLineColor);
