@@ -20,7 +20,13 @@ namespace Autodesk.Revit.DB
 
         public ElementId Id { get; internal set; } = ElementId.InvalidElementId;
         public virtual string Name { get => name; set => name = value ?? ""; }
-        public Category Category { get; set; }
+        private Category category;
+        /// <summary>Setting the category gives the element the parameters bound to it.</summary>
+        public Category Category
+        {
+            get => category;
+            set { category = value; Document?.ApplyParameterBindings(this); }
+        }
         public Document Document { get; }
         public virtual Location Location { get; set; }
         public ElementId LevelId { get; set; } = ElementId.InvalidElementId;

@@ -231,16 +231,23 @@ namespace Autodesk.Revit.DB
             : binding is TypeBinding tb && element is ElementType && tb.Covers(element.Category);
 
         /// <summary>
-        /// Gives the bound parameters to elements made since (Revit does it as they are made; the
-        /// stand-in at each transaction start and commit and each collector query). Tests can call it.
+        /// Gives the bound parameters to every element (after a binding changes or a document is read).
         /// </summary>
         public void ApplyParameterBindings()
         {
-            if (modelBindings == null || modelBindings.Entries.Count == 0) return;
+            foreach (var element in elements)
+                ApplyParameterBindings(element);
+        }
+
+        /// <summary>
+        /// Gives an element the parameters bound to its category, as Revit does when it is made.
+        /// </summary>
+        internal void ApplyParameterBindings(Element element)
+        {
+            if (modelBindings == null) return;
             foreach (var entry in modelBindings.Entries)
-                foreach (var element in elements)
-                    if (BindingApplies(entry.Binding, element) && !element.parameterList.Any(p => p.Definition == entry.Key || p.Definition.Name == entry.Key.Name))
-                        element.parameterList.Add(Parameter.ModelEmpty(element, entry.Key));
+                if (BindingApplies(entry.Binding, element) && !element.parameterList.Any(p => p.Definition == entry.Key || p.Definition.Name == entry.Key.Name))
+                    element.parameterList.Add(Parameter.ModelEmpty(element, entry.Key));
         }
     }
 }

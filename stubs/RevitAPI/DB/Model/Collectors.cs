@@ -73,7 +73,6 @@ namespace Autodesk.Revit.DB
         {
             if (view == null && sourceIds == null && filters.Count == 0)
                 throw new InvalidOperationException("The collector does not have a filter applied. Extraction or iteration of elements is not permitted without a filter.");
-            document.ApplyParameterBindings();
             IEnumerable<Element> elements = document.Elements.ToList();
             if (sourceIds != null) elements = elements.Where(e => sourceIds.Contains(e.Id));
             if (view != null) elements = elements.Where(e => IsVisibleIn(e, view));

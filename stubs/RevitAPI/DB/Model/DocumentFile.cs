@@ -317,6 +317,7 @@ namespace Autodesk.Revit.DB
                         owner.ModelSetEntity(entity);
                     }
                 }
+                doc.ApplyParameterBindings();
             });
             return doc;
         }

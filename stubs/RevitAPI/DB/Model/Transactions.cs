@@ -64,7 +64,6 @@ namespace Autodesk.Revit.DB
             if (document.IsReadOnly) throw new InvalidOperationException("The document is read-only: a transaction cannot be started.");
             document.OpenTransactions++;
             status = TransactionStatus.Started;
-            document.ApplyParameterBindings();
             return status;
         }
 
@@ -73,7 +72,6 @@ namespace Autodesk.Revit.DB
         public TransactionStatus Commit(FailureHandlingOptions options)
         {
             CheckStarted();
-            document.ApplyParameterBindings();
             bool keep = document.ProcessPostedFailures(options?.GetFailuresPreprocessor(), GetName());
             document.OpenTransactions--;
             status = keep ? TransactionStatus.Committed : TransactionStatus.RolledBack;

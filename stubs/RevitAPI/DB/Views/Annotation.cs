@@ -71,7 +71,6 @@ namespace Autodesk.Revit.DB
                 Coord = position,
                 Text = text,
             };
-            document.ApplyParameterBindings();
             return note;
         }
 
@@ -113,7 +112,6 @@ namespace Autodesk.Revit.DB
                 HasLeader = addLeader,
                 TagOrientation = tagOrientation,
             };
-            document.ApplyParameterBindings();
             return tag;
         }
 
@@ -172,7 +170,6 @@ namespace Autodesk.Revit.DB
             if (!options.IsValid()) throw new ArgumentException($"The image file \"{options.Path}\" cannot be found.", nameof(options));
             document.CheckModifiable();
             var image = new ImageType(document, options.Path, options.SourceType);
-            document.ApplyParameterBindings();
             return image;
         }
 

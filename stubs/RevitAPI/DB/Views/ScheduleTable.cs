@@ -180,7 +180,6 @@ namespace Autodesk.Revit.DB
             }
             if (section != SectionType.Body) return rows;
 
-            schedule.Document.ApplyParameterBindings();
             if (definition.ShowHeaders) rows.Add(new Row { Kind = RowKind.Headings, Cells = fields.Select(f => f.ColumnHeading ?? "").ToArray() });
 
             var doc = schedule.Document;

@@ -36,7 +36,6 @@ namespace Autodesk.Revit.DB
             document.CheckModifiable();
             var schedule = new ViewSchedule(document, categoryId) { AreaSchemeId = areaSchemeId ?? ElementId.InvalidElementId };
             schedule.Name = UniqueName(document, ViewType.Schedule, categoryName == null ? "Multi-Category Schedule" : categoryName + " Schedule");
-            document.ApplyParameterBindings();
             return schedule;
         }
 
@@ -320,7 +319,6 @@ namespace Autodesk.Revit.DB
         /// </summary>
         public IList<SchedulableField> GetSchedulableFields()
         {
-            Document.ApplyParameterBindings();
             var result = new List<SchedulableField> { new SchedulableField(ScheduleFieldType.Count) { KnownName = "Count" } };
             var seenIds = new HashSet<int> { SchedulableField.CountParameterId };
             var seenNames = new HashSet<string>();

@@ -78,7 +78,6 @@ namespace Autodesk.Revit.DB
             var view = new View3D(document);
             view.Name = NumberedName(document, ViewType.ThreeD, "3D View");
             view.InitFromType(type);
-            document.ApplyParameterBindings();
             return view;
         }
 
@@ -159,7 +158,6 @@ namespace Autodesk.Revit.DB
             var view = new ViewPlan(document, levelId, viewType);
             view.Name = UniqueName(document, viewType, string.IsNullOrEmpty(level.Name) ? "Level" : level.Name, false);
             view.InitFromType(type);
-            document.ApplyParameterBindings();
             return view;
         }
     }
@@ -204,7 +202,6 @@ namespace Autodesk.Revit.DB
             };
             view.Name = NumberedName(document, viewType, name);
             view.InitFromType(type);
-            document.ApplyParameterBindings();
             return view;
         }
     }
@@ -228,7 +225,6 @@ namespace Autodesk.Revit.DB
                 throw new ArgumentException("The id is not a title block type.", nameof(titleBlockTypeId));
             document.CheckModifiable();
             var sheet = new ViewSheet(document) { TitleBlockTypeId = titleBlockTypeId ?? ElementId.InvalidElementId };
-            document.ApplyParameterBindings();
             return sheet;
         }
 
