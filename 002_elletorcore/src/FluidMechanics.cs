@@ -82,7 +82,10 @@ namespace elletor.core
             return Enumerable.Range(0, 51).Select(i => maxFlow * i / 50).ToList();
         }
 
-        private static double Cubic(double a, double b, double c, double d, double q)
+        /// <summary>
+        /// A catalogue curve a·Q³ + b·Q² + c·Q + d at the flow q.
+        /// </summary>
+        internal static double Cubic(double a, double b, double c, double d, double q)
         {
             return a * q * q * q + b * q * q + c * q + d;
         }

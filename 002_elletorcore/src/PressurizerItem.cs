@@ -34,7 +34,7 @@ namespace elletor.core.wpf.viewmodels
         /// </summary>
         public double HeadAt(double flow)
         {
-            return aH * flow * flow * flow + bH * flow * flow + cH * flow + dH;
+            return FluidMechanics.Cubic(aH, bH, cH, dH, flow);
         }
     }
 }
