@@ -20,6 +20,7 @@ namespace Elletor.Tests
         public void UnifyCopiesTheFirstFilledSourceInTheOrderChosen()
         {
             string sharedFile = Path.GetTempFileName();
+            string ownSharedFile = Path.Combine(Path.GetDirectoryName(typeof(UnifyParameters).Assembly.Location), "res", "ElleTorParameters.txt");
             try
             {
                 var doc = new Document("", new Application { SharedParametersFilename = sharedFile });
@@ -57,10 +58,20 @@ namespace Elletor.Tests
                 Assert.Equal("Tê", Unified(coded));
                 Assert.Equal("T-9", Unified(typeCoded));
                 Assert.Equal(1, doc.ParameterBindings.Size);
+
+                // A Revit with no shared parameter file set gets the add-in's own, in its res folder.
+                var fresh = new Document("", new Application());
+                var part = new FamilyInstance(fresh, new FamilySymbol(fresh, new Family(fresh, "Tê"), "25 mm") { Category = Category.GetCategory(fresh, BuiltInCategory.OST_PipeFitting) });
+                part.AddParameter("Código", "C-02");
+                UnifyParameters.Execute(new UnifyParametersDataContext { Document = fresh, ParamName = "Código unificado", SortedParameters = new ObservableCollection<string> { "Código" } });
+
+                Assert.Equal("C-02", Unified(part));
+                Assert.Contains("Código unificado", File.ReadAllText(ownSharedFile));
             }
             finally
             {
                 File.Delete(sharedFile);
+                File.Delete(ownSharedFile);
             }
         }
 
