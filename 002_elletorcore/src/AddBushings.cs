@@ -169,9 +169,9 @@ namespace elletor.core
                             }
                             catch { }
 
-                            // Counted only when the old family name is not part of any target
-                            // name, so fittings that already had a bushing are not counted again.
-                            if (!FITTING_REPLACE_RULES.Values.Any(key => key.Contains(family.Name))) newBushings.Add(firstPipe);
+                            // Counted only when the old family is not one of the target
+                            // families, so fittings that already had a bushing are not counted again.
+                            if (!FITTING_REPLACE_RULES.Values.Any(key => key.Split(':')[0] == family.Name)) newBushings.Add(firstPipe);
                         }
                     }
 

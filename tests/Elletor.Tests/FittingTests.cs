@@ -95,13 +95,13 @@ namespace Elletor.Tests
             new FamilySymbol(model.Doc, new Family(model.Doc, "AF_Soldavel_Joelho 90 com Bucha de Latao") { FamilyCategory = Category.GetCategory(model.Doc, BuiltInCategory.OST_PipeFitting) }, "Standard");
 
         /// <summary>The window's rows: one per plumbing fixture type; it passes the checked ones.</summary>
-        private static void AddBushingsAsTheWindowDoes(PipeModel model, Action<AddBushingsModel> edit)
+        private static string AddBushingsAsTheWindowDoes(PipeModel model, Action<AddBushingsModel> edit)
         {
             var rows = new FilteredElementCollector(model.Doc).OfCategory(BuiltInCategory.OST_PlumbingFixtures)
                 .WhereElementIsElementType().OfType<FamilySymbol>().Select(x => new AddBushingsModel(x)).ToList();
             rows.ForEach(edit);
             var uiDocument = new UIApplication(new Autodesk.Revit.ApplicationServices.Application { ActiveDocument = model.Doc }).ActiveUIDocument;
-            Capture(() => AddBushings.Execute(rows.Where(x => x.IsChecked).ToList(), uiDocument));
+            return Capture(() => AddBushings.Execute(rows.Where(x => x.IsChecked).ToList(), uiDocument));
         }
 
         [Fact]
@@ -112,8 +112,10 @@ namespace Elletor.Tests
             var lavatory = Branch(model, "UT_Lavatorio", 0);
             var shower = Branch(model, "UT_Chuveiro", 5);
             var showerType = shower.elbow.TypeId;
+            var hadOne = Branch(model, "UT_Pia", 10);
+            hadOne.elbow.ChangeTypeId(brass.Id);
 
-            AddBushingsAsTheWindowDoes(model, row =>
+            string summary = AddBushingsAsTheWindowDoes(model, row =>
             {
                 if (row.Element.FamilyName == "UT_Lavatorio") row.Dn = 25;
                 if (row.Element.FamilyName == "UT_Chuveiro") row.IsChecked = false;
@@ -125,6 +127,9 @@ namespace Elletor.Tests
             Assert.Equal(showerType, shower.elbow.TypeId);
             Assert.Equal(20 / 304.8, shower.point.LookupParameter("DN").AsDouble(), 6);
             Assert.Equal(20 / 304.8, shower.feed.Diameter, 6);
+            // The sink's elbow already had its bushing, so only the lavatory's counts.
+            Assert.Equal(brass.Id, hadOne.elbow.TypeId);
+            Assert.Contains("1 bucha(s) de latão adicionada(s)", summary);
         }
 
         [Fact]
