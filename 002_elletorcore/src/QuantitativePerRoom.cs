@@ -354,7 +354,7 @@ namespace elletor.core
                             if (TryCreateSchedule(rooms[i], isEmpetyElectric[i], doc, schedulesToGenerateConduits[i], createScheduleResult, out var scheduleTubes, Category.GetCategory(doc, BuiltInCategory.OST_Conduit).Id))
                                 continue;
 
-                            var scheduleFields = GetScheduleFields(scheduleTubes, schedulableFieldsIdsForElectricId, schedulableFieldsIdsForElectric, doc, 7, true, false);
+                            var scheduleFields = GetScheduleFields(scheduleTubes, schedulableFieldsIdsForElectricId, schedulableFieldsIdsForPipesConduit, doc, 7, true, false);
                             if (scheduleFields == null)
                                 return false;
 
