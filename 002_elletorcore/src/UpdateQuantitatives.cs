@@ -49,9 +49,9 @@ namespace elletor.core
                     continue;
                 }
 
-                // The key is the room number and name joined by " - ", for example "101 -
-                // Kitchen".
-                roomnamecount = room.get_Parameter(BuiltInParameter.ROOM_NUMBER).AsString() + " - " + room.get_Parameter(BuiltInParameter.ROOM_NAME).AsString();
+                // The key is the room name and level joined by " - ", the label Generate writes
+                // and filters on, for example "Kitchen - Level 1".
+                roomnamecount = room.get_Parameter(BuiltInParameter.ROOM_NAME).AsString() + " - " + room.get_Parameter(BuiltInParameter.ROOM_LEVEL_NAME).AsString();
                 roomnames.Add(roomnamecount);
 
 
