@@ -108,8 +108,8 @@ namespace elletor.core
                 string path = Properties.Settings.Default.templatesStorageUrl + @"templates/rte/" + RevitInfo.versionNum.ToString() + @"/ModeloSemLinha/ModeloSemLinhas.rvt";
                 int rvtversion = RevitInfo.versionNum;
                 // Steps back one version at a time until a template address answers or 2020 is
-                // reached. The import below still uses the address for the running version.
-                while (!ConnectionStatus.CheckUrlStatus(Properties.Settings.Default.templatesStorageUrl + @"templates/rte/" + rvtversion.ToString() + @"/ModeloSemLinha/ModeloSemLinhas.rvt") && rvtversion > 2020)
+                // reached. path keeps the last address tried, which the import below uses.
+                while (!ConnectionStatus.CheckUrlStatus(path = Properties.Settings.Default.templatesStorageUrl + @"templates/rte/" + rvtversion.ToString() + @"/ModeloSemLinha/ModeloSemLinhas.rvt") && rvtversion > 2020)
                     rvtversion--;
                 ImportTemplate.ImportViewConfigTemplate(uidoc.Application, path, "ModeloSemLinha", "ElleTor - Visualizador de Calculo");
                 // Throws again if the import did not add the template, ending the whole command.
@@ -303,7 +303,7 @@ namespace elletor.core
             {
                 string path = Properties.Settings.Default.templatesStorageUrl + @"templates/rte/" + RevitInfo.versionNum.ToString() + @"/ModeloSemLinha/ModeloSemLinhas.rvt";
                 int rvtversion = RevitInfo.versionNum;
-                while (!ConnectionStatus.CheckUrlStatus(Properties.Settings.Default.templatesStorageUrl + @"templates/rte/" + rvtversion.ToString() + @"/ModeloSemLinha/ModeloSemLinhas.rvt") && rvtversion > 2020)
+                while (!ConnectionStatus.CheckUrlStatus(path = Properties.Settings.Default.templatesStorageUrl + @"templates/rte/" + rvtversion.ToString() + @"/ModeloSemLinha/ModeloSemLinhas.rvt") && rvtversion > 2020)
                     rvtversion--;
                 ImportTemplate.ImportViewConfigTemplate(uidoc.Application, path, "ModeloSemLinha", "ElleTor - Visualizador de Calculo");
                 otherview = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_Views).Cast<View>().Where(x => x.IsTemplate).First(x => x.Name == "ElleTor - Visualizador de Calculo");

@@ -234,7 +234,8 @@ namespace Elletor.Tests
             using (var server = new ServerFixture())
             {
                 elletor.core.Properties.Settings.Default.templatesStorageUrl = server.Server.BaseUrl + "files/";
-                RevitInfo.versionNum = 2022;
+                // Running above the only version served (2022): the import falls back to it.
+                RevitInfo.versionNum = 2023;
                 ViewUtils.CreateSectionsView(uidoc, sections);
             }
             System.IO.File.Delete(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(ViewUtils).Assembly.Location), "res", "ModeloSemLinha.rvt"));
