@@ -462,9 +462,9 @@ namespace elletor.core
 
                         //SAP
 
-                        var wp = mem.utPoint.get_Parameter(BuiltInParameter.RBS_UTILITY_PRESSURE_DROP_PARAM).AsString();
+                        var wp = mem.utPoint.get_Parameter(BuiltInParameter.RBS_CALCULATED_LOSS_COEFFICIENT).AsString();
 
-                        // Fixtures with an empty pressure-drop value are skipped; any other text
+                        // Fixtures with an empty pressure value are skipped; any other text
                         // must parse as a number, or Double.Parse throws and the transaction is
                         // left uncommitted.
                         if (string.IsNullOrEmpty(wp)) continue;
