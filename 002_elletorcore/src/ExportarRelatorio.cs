@@ -246,9 +246,9 @@ namespace elletor.core
             var run = paragraph.CreateRun();
             run.SetText(elementInfo.Name ?? "Sem nome");
             paragraph.Style = $"Ttulo{level}";
-            // A missing description replaces the heading text in the same run with a placeholder,
+            // A missing description adds a placeholder after the heading text in the same run,
             // so the title paragraph shows both strings.
-            if (elementInfo.Description == null) run.SetText("Adicionar descrição");
+            if (elementInfo.Description == null) run.AppendText("Adicionar descrição");
             else
             {
                 // Empty lines are dropped by the split, so blank lines in the description produce

@@ -60,6 +60,8 @@ namespace Elletor.Tests
                 pvc.AddParameter("ElleTor: Informações", "Tubo de PVC rígido soldável\nNorma NBR 5648");
                 pvc.AddParameter("ElleTor: Catálogo", "https://catalogo.example/pvc");
                 var generic = new PipeType(doc, "Genérico");
+                var sewer = new PipeType(doc, "ESG_Série Normal");
+                sewer.AddParameter("ElleTor: Nome", "Tubo esgoto série normal");
                 Pipe Run(PipeType type, double lengthFeet, double diameterMm, bool elletor = true)
                 {
                     var pipe = Pipe.Create(doc, water.Id, type.Id, level.Id, new XYZ(0, 0, 0), new XYZ(lengthFeet, 0, 0));
@@ -72,6 +74,7 @@ namespace Elletor.Tests
                 Run(pvc, 4, 32);
                 Run(pvc, 100, 25, elletor: false);
                 Run(generic, 50, 25);
+                Run(sewer, 10, 100);
                 for (int i = 0; i < 3; i++)
                     Place(doc, BuiltInCategory.OST_PipeFitting, "AF_Joelho 90", ("ElleTor: Nome", "Joelho 90° PVC")).AddParameter("ElleTor: Descrição", "Joelho 90° soldável 25 mm");
                 Place(doc, BuiltInCategory.OST_PipeFitting, "AF_Tê").AddParameter("ElleTor: Descrição", "Tê soldável 25 mm");
@@ -93,7 +96,7 @@ namespace Elletor.Tests
                 Assert.Equal(new[] { "Bacia sanitária", "Lavatório de louça" }, report.PecasHidrossanitarias.Select(x => x.Name));
                 Assert.Equal(new[] { "Bomba centrífuga 1/2 cv" }, report.Bombas.Select(x => x.Name));
                 Assert.Null(report.AcessoriosValvulas);
-                Assert.Null(report.ESG_TubosConexoes);
+                Assert.Equal(new[] { "Tubo esgoto série normal" }, report.ESG_TubosConexoes.Select(x => x.Name));
                 Assert.Null(report.Piscinas);
 
                 XWPFDocument wordDoc;
@@ -102,6 +105,7 @@ namespace Elletor.Tests
                 Write("WriteTableInfo", report.AFAQ_TubosItems, "QUANTITATIVO TUBOS ÁGUA POTÁVEL", wordDoc, true);
                 Write("WriteTableInfo", report.AFAQ_ConexoesItems, "QUANTITATIVO CONEXÕES ÁGUA POTÁVEL", wordDoc, false);
                 report.AFAQ_TubosConexoes.ForEach(x => Write("WriteElementInfo", x, wordDoc, 4));
+                report.ESG_TubosConexoes.ForEach(x => Write("WriteElementInfo", x, wordDoc, 4));
                 Write("WriteTableInfo", report.ReservatoriosItems, "QUANTITATIVO RESERVATÓRIO E BARRILETES", wordDoc, false);
                 Write("WriteTxtInfo", "memorialRecomendacoesReservatorio.txt", wordDoc, 1);
                 report.Reservatorios.ForEach(x => Write("WriteElementInfo", x, wordDoc, 3));
@@ -130,6 +134,8 @@ namespace Elletor.Tests
                     "Ttulo4: Tubo PVC soldável", "PargrafodaLista1: Tubo de PVC rígido soldável", "PargrafodaLista1: Norma NBR 5648",
                     "Imagem: Ficha Técnica: https://catalogo.example/pvc", "Imagem: Como executar: link para tutorial de execução\n",
                 }, Block("Tubo PVC soldável", 5));
+                // A type with no description keeps its name in the title, with the placeholder after it.
+                Assert.Contains(("Tubo esgoto série normalAdicionar descrição", "Ttulo4"), paragraphs);
                 Assert.Equal(new[]
                 {
                     "Ttulo3: Caixa d'água 1000 L", "PargrafodaLista: Reservatório de polietileno com tampa", "PargrafodaLista: Capacidade de 1000 litros",
