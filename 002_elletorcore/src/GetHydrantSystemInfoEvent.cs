@@ -278,7 +278,7 @@ namespace elletor.core
               e: changedE,
               dinMeters: changedD,
               lEquivalente: ltotal,
-             20) / 12600000;
+             20) / (3600d * 3600d);
 
 
 
