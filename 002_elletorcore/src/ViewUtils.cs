@@ -105,7 +105,7 @@ namespace elletor.core
             }
             catch
             {
-                string path = Properties.Settings.Default.templatesStorageUrl + @"templates/rte/" + RevitInfo.versionNum.ToString() + @"/ModeloSemLinha/ModeloSemLinhas.rvt";
+                string path;
                 int rvtversion = RevitInfo.versionNum;
                 // Steps back one version at a time until a template address answers or 2020 is
                 // reached. path keeps the last address tried, which the import below uses.
@@ -301,7 +301,7 @@ namespace elletor.core
             }
             catch
             {
-                string path = Properties.Settings.Default.templatesStorageUrl + @"templates/rte/" + RevitInfo.versionNum.ToString() + @"/ModeloSemLinha/ModeloSemLinhas.rvt";
+                string path;
                 int rvtversion = RevitInfo.versionNum;
                 while (!ConnectionStatus.CheckUrlStatus(path = Properties.Settings.Default.templatesStorageUrl + @"templates/rte/" + rvtversion.ToString() + @"/ModeloSemLinha/ModeloSemLinhas.rvt") && rvtversion > 2020)
                     rvtversion--;
