@@ -41,7 +41,7 @@ namespace elletor
             HidePanelCommand HideRegisterPage = new HidePanelCommand();
             HideRegisterPage.Execute(new UIApplication(sender as Autodesk.Revit.ApplicationServices.Application));
             UIApplication uiapp = new UIApplication(sender as Autodesk.Revit.ApplicationServices.Application);
-            Document doc = uiapp.ActiveUIDocument.Document;
+            Document doc = args.Document;
             // RevitInfo.currentPath and ProjectInfo.ProjectId are global values, so they always
             // describe the document opened, created or saved most recently, not necessarily the
             // one the user is viewing.
@@ -76,16 +76,16 @@ namespace elletor
         }
         /// <summary>
         /// Mirrors OnDocumentOpened for new documents. Here the path falls back to the Desktop
-        /// folder, but only when PathName is null, and the notices require only that a user object
-        /// exists.
+        /// folder while the new document has no path, and the notices require only that a user
+        /// object exists.
         /// </summary>
         private void OnDocumentCreated(object sender, DocumentCreatedEventArgs args)
         {
             HidePanelCommand HideRegisterPage = new HidePanelCommand();
             HideRegisterPage.Execute(new UIApplication(sender as Autodesk.Revit.ApplicationServices.Application));
             UIApplication uiapp = new UIApplication(sender as Autodesk.Revit.ApplicationServices.Application);
-            Document doc = uiapp.ActiveUIDocument.Document;
-            RevitInfo.currentPath = doc.PathName ?? Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+            Document doc = args.Document;
+            RevitInfo.currentPath = string.IsNullOrEmpty(doc.PathName) ? Environment.GetFolderPath(Environment.SpecialFolder.Desktop) : doc.PathName;
             ProjectInfo.ProjectId = ProjectInfo.GetProjectId(doc);
             if (Api.HasInternetConnection && LoginResponse.User != null)
             {
@@ -117,7 +117,7 @@ namespace elletor
         private void OnDocumentSaved(object sender, DocumentSavedEventArgs args)
         {
             UIApplication uiapp = new UIApplication(sender as Autodesk.Revit.ApplicationServices.Application);
-            Document doc = uiapp.ActiveUIDocument.Document;
+            Document doc = args.Document;
             try
             {
                 if (!doc.IsFamilyDocument)
@@ -565,7 +565,7 @@ namespace elletor
             // set here because stacked items use the small icon.
             PulldownButtonData pulldownNumerarConexoesCommand = RevitPushButton.CreatePullDownBtnData(PulldownNumerarConexoesDataModel);
             pulldownNumerarConexoesCommand.Image = ResourceImage.GetIcon("16_NumerarConexaoButton.png");
-            numberConnectionsPushButtonData2.SetContextualHelp(new ContextualHelp(ContextualHelpType.Url, "https://www.elletor.example/plugin/numerar-conexoes"));
+            pulldownNumerarConexoesCommand.SetContextualHelp(new ContextualHelp(ContextualHelpType.Url, "https://www.elletor.example/plugin/numerar-conexoes"));
 
             // ! NUMERAR COLUNAS
             RevitPushButtonDataModel numerarColunasDataModel = new RevitPushButtonDataModel()
