@@ -355,9 +355,9 @@ namespace elletor.core
                     memorialData.Add(GetMemorialData.GetUT_Data(finalSanitaryUnits[i], elementsUpstream[i], calculatePressureResult.IsTube[i], calculatePressureResult.Dn[i], calculatePressureResult.FixtureUnits[i], calculatePressureResult.Flow[i], calculatePressureResult.RealLength[i], calculatePressureResult.EqLength[i], calculatePressureResult.UpstreamPressure[i], calculatePressureResult.DownstramPressure[i], calculatePressureResult.TankPressure));
 
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-                    progressWindow?.Dispose();
+                    TaskDialog.Show("Aviso", "Não foi possível gerar o memorial do ponto " + finalSanitaryUnits[i].Name + "\n\n" + ex.Message);
                 }
             }
             // The original selection is passed on only when the caller supplied one. When the

@@ -44,15 +44,14 @@ namespace elletor.core
         public string Formula { get; set; }
 
         /// <summary>
-        /// The group and type arguments go through the no-op setters, so GroupName and TypeName
-        /// stay unset here.
+        /// The group and type arguments are stored by name, which Group and Type are rebuilt from.
         /// </summary>
         public CreateParameterData(bool isShared, bool isInstance, string name, string type, string group, string description = null, string formula = null)
         {
             IsShared = isShared;
             Name = name;
-            Group = new ParamGroup(group);
-            Type = new ParamType(type);
+            GroupName = group;
+            TypeName = type;
             Description = description;
             IsInstance = isInstance;
             Formula = formula;

@@ -302,10 +302,12 @@ namespace elletor.core
                 var card = border as FamilyCard;
                 List<string> familyPreperties = new List<string>() { family.FileName, PublicMethods.GetLatestUriDownload(family.downloadLinks) };
 
-                // The message appears when there is no download link, but the import is still
-                // raised with the empty link.
+                // Without a download link the message appears and nothing is imported.
                 if (String.IsNullOrEmpty(familyPreperties[1]))
+                {
                     System.Windows.MessageBox.Show("Não foi possível baixar essa família devido a um erro no servidor");
+                    return;
+                }
                 UseInfo.AddFamilyUseInfo(family.Id);
                 _importFamilyEvent.Raise(familyPreperties);
                 // Marks the card as downloaded as soon as the import is queued, before it
@@ -359,9 +361,9 @@ namespace elletor.core
             var boundObject = ((FrameworkElement)sender).DataContext;
             var groupName = boundObject as string;
 
-            // Only searches the filtered groups, so a chip for a group hidden by the current
-            // filter is not removed.
-            var group = _dataContext.groupList.FilteredItems.FirstOrDefault(x => x.Name == groupName);
+            // Searches every group, so a chip for a group hidden by the current filter is removed
+            // too.
+            var group = _dataContext.groupList.Source.FirstOrDefault(x => x.Name == groupName);
             if (group != null)
             {
                 group.isChecked = false;
@@ -371,7 +373,7 @@ namespace elletor.core
 
         private void LoadGroups(object sender, RoutedEventArgs e)
         {
-            var items = _dataContext.groupList.FilteredItems.Where(x => x.isChecked == true).ToList();
+            var items = (_dataContext.groupList.Source ?? new List<GroupItem>()).Where(x => x.isChecked == true).ToList();
             var listener = new List<List<string>>();
             foreach (var group in items)
             {

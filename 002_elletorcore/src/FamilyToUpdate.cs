@@ -136,7 +136,9 @@ namespace elletor.core
                     return;
                 }
             }
-            // Passing every check still leaves IsUpdated false and HasErrors true.
+            // Passing every check marks the family updated, with no errors.
+            status.IsUpdated = true;
+            status.HasErrors = false;
             Status = status;
         }
 

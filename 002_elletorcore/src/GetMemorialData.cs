@@ -63,9 +63,9 @@ namespace elletor.core
                 resultList.Add(symbol.LookupParameter("Velocidade")?.AsValueString());
                 if (speed != null)
                 {
-                    // Diameter from continuity, D = sqrt(4Q / (πv)), applied to Qn and speed as
-                    // read.
-                    resultList.Add(Math.Round(Math.Sqrt((double)(Qn * 4 / (speed * Math.PI))), 3).ToString());
+                    // Diameter from continuity, D = sqrt(4Q / (πv)), with Q the per-second flow
+                    // above.
+                    resultList.Add(Math.Round(Math.Sqrt((double)(Qn / 3600 * 4 / (speed * Math.PI))), 3).ToString());
                 }
             }
             resultList.Add(symbol.LookupParameter("DN adotado")?.AsValueString());

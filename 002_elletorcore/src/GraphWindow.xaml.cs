@@ -558,13 +558,17 @@ namespace elletor.core
                     catch { }
                     Image image = null;
 
-                    // The manufacturer image is added only when its URL is set, and clicking it
-                    // opens the manufacturer's site.
+                    // The manufacturer image is added only when its URL is set and it can be
+                    // fetched, like the logos above, and clicking it opens the manufacturer's site.
                     if (pumpItem.Pump.Manufacturer.URL_IMG_L != null)
                     {
-                        var imageData2 = ImageDataFactory.Create(new Uri(pumpItem.Pump.Manufacturer.URL_IMG_L));
-                        image = new Image(imageData2);
-                        image.SetAction(iText.Kernel.Pdf.Action.PdfAction.CreateURI(pumpItem.Pump.Manufacturer.URL_Site));
+                        try
+                        {
+                            var imageData2 = ImageDataFactory.Create(new Uri(pumpItem.Pump.Manufacturer.URL_IMG_L));
+                            image = new Image(imageData2);
+                            image.SetAction(iText.Kernel.Pdf.Action.PdfAction.CreateURI(pumpItem.Pump.Manufacturer.URL_Site));
+                        }
+                        catch { }
                     }
 
                     // Header layout: logo, title, then issue date with page number. table2 uses
@@ -573,7 +577,7 @@ namespace elletor.core
 
                     Cell cell;
 
-                    cell = new Cell(2, 1).Add(logo?.SetAutoScale(true));
+                    cell = logo != null ? new Cell(2, 1).Add(logo.SetAutoScale(true)) : new Cell(2, 1);
                     cell.SetBorder(Border.NO_BORDER).SetPaddingRight((float)10).SetHeight(60).SetVerticalAlignment(iText.Layout.Properties.VerticalAlignment.MIDDLE);
                     table.AddCell(cell);
                     // Kept so the second page's header can reuse the same logo cell.
@@ -641,6 +645,13 @@ namespace elletor.core
                         // The manufacturer image spans the label row and the value row.
                         cell = new Cell(2, 1).Add(image.SetWidth((float)100));
                         cell.SetBorder(Border.NO_BORDER).SetBorderRight(new SolidBorder(0.5f)).SetVerticalAlignment(iText.Layout.Properties.VerticalAlignment.MIDDLE).SetPaddingLeft((float)20).SetMaxHeight((float)100);
+                        tableWorks.AddCell(cell);
+                    }
+                    else
+                    {
+                        // An empty cell keeps the four columns of both rows in place.
+                        cell = new Cell(2, 1);
+                        cell.SetBorder(Border.NO_BORDER).SetBorderRight(new SolidBorder(0.5f));
                         tableWorks.AddCell(cell);
                     }
 

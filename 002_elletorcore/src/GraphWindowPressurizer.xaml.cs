@@ -78,8 +78,8 @@ namespace elletor.core
             int remain = (int)(pressurizerItem.maxFlow * 100) % 50;
             double finalFlow = pressurizerItem.maxFlow - (remain / 100);
             // The curve is sampled at about 50 points. For maxFlow 7.3 the step is 0.15, giving 0,
-            // 0.15, 0.3 and so on.
-            double step = Math.Round(pressurizerItem.maxFlow / 50d, 2);
+            // 0.15, 0.3 and so on. The step is at least 0.01, so a small maxFlow still advances.
+            double step = Math.Max(Math.Round(pressurizerItem.maxFlow / 50d, 2), 0.01);
 
             flows = new List<double>();
 

@@ -43,8 +43,10 @@ namespace elletor.core
         public void UpdateAllGroupsUserChanged(User user, bool isFirstTime = false)
         {
             // On a user change the groups are fetched again in the background while this loop
-            // still marks the current Source.
+            // still marks the current Source. Before the first fetch completes there is none; that
+            // fetch marks its groups for the user logged in then.
             if (!isFirstTime) LoadGroups();
+            if (this.Source == null) return;
             foreach (GroupItem group in this.Source)
             {
                 if (user != null)

@@ -193,8 +193,9 @@ namespace elletor.core
                 UseInfo.AddToolUseInfo(ToolsCode.TagSentidoFluxo.ToString());
                 TaskDialog.Show("Tags Adicionadas", String.Format("{0} tags adicionadas!", pipesLeftDownTag.Count + pipesRightUpTag.Count));
             }
-            catch (Exception)
+            catch (Exception exc)
             {
+                TaskDialog.Show("Erro", exc.Message.Contains("not locked") ? "A vista deve ser travada para adição de tags!\n\n " + exc.Message : exc.Message);
             }
         }
 

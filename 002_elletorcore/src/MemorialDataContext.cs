@@ -67,6 +67,7 @@ namespace elletor.core
                 if (memorial.WaterDistributionData != null)
                     WaterDistributionData = new ObservableCollection<string>(memorial.WaterDistributionData);
                 OnNotifyPropertyChanged(nameof(Source));
+                OnNotifyPropertyChanged(nameof(WaterDistributionData));
             }
 
         }

@@ -15,13 +15,14 @@ namespace elletor.core
     internal class Methods
     {
         /// <summary>
-        /// Only runs in a document that can be modified. It edits the family, sets the part type
+        /// Only runs in a document with no open transaction that is not read-only, as editing a
+        /// family requires. It edits the family, sets the part type
         /// and sets every connector to Global classification. Then it saves a copy to the temp
         /// folder and reloads it into doc. Any failure is swallowed.
         /// </summary>
         public static void EditConnectorSystemClassificationInFamily(FamilySymbol element, Document doc)
         {
-            if (!doc.IsModifiable || doc.IsReadOnly)
+            if (doc.IsModifiable || doc.IsReadOnly)
                 return;
 
             var family = element.Family;
@@ -540,10 +541,10 @@ namespace elletor.core
             List<FlowDirectionType> fluxo = new List<FlowDirectionType>();
             foreach (Connector con in Conexao)
             {
-                ptPontos.Add(Point.Create(con.Origin));
                 try
                 {
                     fluxo.Add(con.Direction);
+                    ptPontos.Add(Point.Create(con.Origin));
                 }
                 catch
                 {
@@ -743,9 +744,9 @@ namespace elletor.core
                 Parameter paramL2 = a.LookupParameter("COMPRIMENTO EQUIVALENTE 2");
                 var l = paramL;
                 // The second equivalent length only applies to three-connector elements that have
-                // a previous element and a filled second parameter. It is chosen when the flow
-                // turns by more than 10 degrees through the element.
-                if (ptIn?.Count + ptOut?.Count == 3 && i > 0 && paramL2?.HasValue == true)
+                // a previous and a next element and a filled second parameter. It is chosen when
+                // the flow turns by more than 10 degrees through the element.
+                if (ptIn?.Count + ptOut?.Count == 3 && i > 0 && i < elementsUpstream.Count - 1 && paramL2?.HasValue == true)
                 {
                     var angle = FlowAngleInT(ptIn.Concat(ptOut).ToList(), elementsUpstream[i - 1], elementsUpstream[i + 1]);
                     if (angle > 10)
@@ -765,10 +766,12 @@ namespace elletor.core
                 }
                 else
                 {
-                    // A zero entry keeps lEq aligned with dZ_conn. A fixture is reported as not
-                    // counted only when it is the last element in reversed order. Any other
+                    // A zero entry keeps lEq aligned with dZ_conn, unless the previous element
+                    // was also a non-pipe, whose entry this element joins. A fixture is reported
+                    // as not counted only when it is the last element in reversed order. Any other
                     // element without a length is always reported.
-                    lEq.Add(0);
+                    if (!joinElement.Any() || joinElement.Last())
+                        lEq.Add(0);
                     if (a.IsOfCategory(BuiltInCategory.OST_PlumbingFixtures) && (i == elementsUpstream.Count - 1))
                     {
                         NotCounted.Add(a);

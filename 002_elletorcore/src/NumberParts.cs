@@ -340,7 +340,7 @@ namespace elletor.core
                     catch
                     {
                         systemType = elementsList[i].get_Parameter(BuiltInParameter.RBS_PIPING_SYSTEM_TYPE_PARAM)
-                            .AsString();
+                            .AsValueString();
                         systemTypes.Add(systemType ?? "-");
                     }
                 }

@@ -13,13 +13,14 @@ namespace elletor.core
     {
         /// <summary>
         /// Opens the family for editing, adds or replaces each parameter, then loads the family
-        /// back into the project. Returns false if the family cannot be edited.
+        /// back into the project. Returns false if the family cannot be edited or reloaded.
         /// </summary>
         public static bool CreateFamilyParameters(Family family, List<CreateParameterData> familyParameters)
         {
             Document doc = family.Document;
+            if (family.IsEditable == false) return false;
             Document familyDoc = doc.EditFamily(family);
-            if (familyDoc is null || !(bool)familyDoc.IsFamilyDocument || family.IsEditable == false) return false;
+            if (familyDoc is null || !(bool)familyDoc.IsFamilyDocument) return false;
 
 
             // This can point the application at the add-in's own shared parameter file when none
@@ -28,6 +29,7 @@ namespace elletor.core
 
 
             FamilyManager familyManager = familyDoc.FamilyManager;
+            bool loaded = true;
             using (Transaction ts = new Transaction(familyDoc, "Create Parameters"))
             {
                 ts.Start();
@@ -43,19 +45,18 @@ namespace elletor.core
 
                 try
                 {
-                    // This reloads the edited family into the project through FamilyOption while
-                    // the transaction is still open. An error here is only shown in a message, and
-                    // the commit still runs.
+                    // The parameters are committed first, as reloading the edited family into the
+                    // project through FamilyOption needs. An error here is shown in a message, and
+                    // false is returned.
+                    ts.Commit();
                     familyDoc.LoadFamily(doc, new FamilyOption());
 
                 }
                 catch (Exception e)
                 {
                     MessageBox.Show(e.Message);
+                    loaded = false;
                 }
-
-
-                ts.Commit();
             }
 
             // The family document is closed without saving; the changes reach the project only
@@ -63,7 +64,7 @@ namespace elletor.core
             familyDoc.Close(false);
             familyDoc.Dispose();
 
-            return true;
+            return loaded;
         }
         public static bool CreateFamilyParameter(FamilyManager familyManager, CreateParameterData newParameter)
         {

@@ -49,7 +49,7 @@ namespace elletor.core
                     if (double.TryParse(value, NumberStyles.Number, CultureInfo.CurrentCulture, out double r))
                     {
                         FlowRateP = value;
-                        FlowRateD = double.Parse(value, CultureInfo.CurrentCulture);
+                        FlowRateD = r;
                         OnNotifyPropertyChanged();
 
                     }
@@ -80,7 +80,7 @@ namespace elletor.core
                     if (double.TryParse(value, NumberStyles.Number, CultureInfo.CurrentCulture, out double r))
                     {
                         PressureP = value;
-                        PressureD = double.Parse(value, CultureInfo.CurrentCulture);
+                        PressureD = r;
                         OnNotifyPropertyChanged();
 
                     }

@@ -73,7 +73,7 @@ namespace elletor.core
 
         /// <summary>
         /// Runs three passes: accessories and fittings, then plumbing fixtures, both counted in
-        /// units, then pipe lengths in metres for each pipe type.
+        /// units, then pipe lengths in metres for each pipe type with "ElleTor: Tipo de sistema" set.
         /// </summary>
         public static void GetFamiliesAndPipeUse(Document doc)
         {
@@ -153,7 +153,7 @@ namespace elletor.core
             collector = new FilteredElementCollector(doc);
             var classFilter = new ElementClassFilter(typeof(PipeType));
             var instancesInModel2 = collector.WherePasses(classFilter).ToList();
-            instancesInModel2.Where(x => x.LookupParameter("ElleTor: Tipo de sistema").HasValue);
+            instancesInModel2 = instancesInModel2.Where(x => x.LookupParameter("ElleTor: Tipo de sistema")?.HasValue == true).ToList();
             // Collects all pipes once for each pipe type, so the cost grows with types times
             // pipes.
             foreach (ElementType elementType in instancesInModel2.Cast<ElementType>())

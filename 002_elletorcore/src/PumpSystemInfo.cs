@@ -197,7 +197,7 @@ namespace elletor.core
                     if (double.TryParse(value, NumberStyles.Number, CultureInfo.CurrentCulture, out double r))
                     {
                         FlowRateP = value;
-                        FlowRateD = double.Parse(value, CultureInfo.CurrentCulture);
+                        FlowRateD = r;
                         // Q²/(2g·A²), where 19.62 = 2·9.81 and A = π·d²/4 uses the last DnI entry.
                         // The /3600 turns an hourly flow into per second. Example: 36 with d 0.1
                         // gives 0.0001 / (19.62 × 0.007854²) ≈ 0.0826.
@@ -206,7 +206,7 @@ namespace elletor.core
                         // ResidualPressure with the rounded figure (0.0826 becomes 0.08). HM below
                         // uses that rounded value.
                         ResidualPressure_Rounded = Math.Round(ResidualPressure, 2);
-                        if (!double.IsNaN(TemperatureD) || TemperatureD > 0)
+                        if (!double.IsNaN(TemperatureD) && TemperatureD > 0)
                         {
                             DH = FluidMechanics.GetDh(FlowRateD, E, DnI, LTotal, TemperatureD);
                             HM = DH + HG + ResidualPressure;
@@ -235,7 +235,7 @@ namespace elletor.core
                     if (double.TryParse(value, NumberStyles.Number, CultureInfo.CurrentCulture, out double r))
                     {
                         TemperatureP = value;
-                        TemperatureD = double.Parse(value, CultureInfo.CurrentCulture);
+                        TemperatureD = r;
                         // This uses the FlowRateD and ResidualPressure left by the last FlowRate
                         // entry. Both are 0 until a flow is entered.
                         DH = FluidMechanics.GetDh(FlowRateD, E, DnI, LTotal, TemperatureD);
@@ -266,7 +266,7 @@ namespace elletor.core
                     if (double.TryParse(value, NumberStyles.Number, CultureInfo.CurrentCulture, out double r))
                     {
                         NPSHP = value;
-                        NPSHD = double.Parse(value, CultureInfo.CurrentCulture);
+                        NPSHD = r;
                         OnNotifyPropertyChanged();
                     }
 

@@ -53,8 +53,8 @@ namespace elletor.core
 
             foreach (var room in rooms)
             {
-                // Both category lists name only conduit fittings, so the second list adds no other
-                // category.
+                // Conduit fittings are collected by their box, and conduits, the linear elements,
+                // by the room their ends lie in.
                 var curveCategories = new List<BuiltInCategory>
                 {
                     BuiltInCategory.OST_ConduitFitting
@@ -62,7 +62,7 @@ namespace elletor.core
 
                 var pipeCategories = new List<BuiltInCategory>
                 {
-                    BuiltInCategory.OST_ConduitFitting
+                    BuiltInCategory.OST_Conduit
                 };
 
                 var elementsInRoom = RoomUtils.GetElementsInRoom(room, curveCategories, pipeCategories);
@@ -171,10 +171,9 @@ namespace elletor.core
 
                     foreach (Connector conn in connectors)
                     {
-                        // BasisZ is the connector's unit direction; Z below 0.1 means less than
-                        // about 6 degrees above horizontal. A connector pointing straight down has
-                        // Z of -1 and also counts as horizontal.
-                        if (conn.CoordinateSystem.BasisZ.Z < .1)
+                        // BasisZ is the connector's unit direction; |Z| below 0.1 means less than
+                        // about 6 degrees from horizontal, up or down.
+                        if (Math.Abs(conn.CoordinateSystem.BasisZ.Z) < .1)
                         {
                             // One horizontal connector is enough to classify the whole element as
                             // horizontal.

@@ -27,8 +27,8 @@ public class TemplateItemList
     public TemplateItemList()
     {
         // LoadTemplates is not awaited, so the constructor returns before Source and
-        // TemplateTagNames are set; until the fetch completes, Source is null and any user-changed
-        // message that arrives iterates a null Source.
+        // TemplateTagNames are set; until the fetch completes, Source is null and a user-changed
+        // message that arrives is left to the fetch, which applies the user logged in then.
         LoadTemplates();
         // The handler applies the new user's permissions to every template and then rebuilds
         // FilteredTemplates, so the grouped view always reflects the latest user once Source is
@@ -179,6 +179,7 @@ public class TemplateItemList
     /// langword="null"/>, all templates will  be marked as non-downloadable.</param>
     public void UpdateAllTemplatesUserChanged(User user)
     {
+        if (Source == null) return;
         // A null user means signed out, so every template becomes non-downloadable, free ones
         // included.
         foreach (var template in Source)

@@ -206,8 +206,8 @@ namespace elletor.core
                 result.NewFittings.AddRange(newPipePartition.NewFittings);
             }
 
-            // Read again because the recursive call above may have shortened this pipe further.
-            double comprimento = UnitUtils.ConvertFromInternalUnits(pipe.get_Parameter(BuiltInParameter.CURVE_ELEM_LENGTH).AsDouble(), UnitTypes.Meters);
+            // The new piece is measured as well, since it can be the one that holds the long rest.
+            double comprimento = UnitUtils.ConvertFromInternalUnits(newPipe.get_Parameter(BuiltInParameter.CURVE_ELEM_LENGTH).AsDouble(), UnitTypes.Meters);
 
             if (comprimento > cutLength + offset)
             {

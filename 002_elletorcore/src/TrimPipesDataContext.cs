@@ -56,7 +56,7 @@ public class TrimPipesDataContext : INotifyPropertyChanged
             if (!double.TryParse(value, NumberStyles.Number, CultureInfo.CurrentCulture, out temp)) return;
             DefaultTrimDistanceP = value;
             // Uses the same culture as the check, so the number always matches the stored text.
-            DefaultTrimDistanceD = double.Parse(value, CultureInfo.CurrentCulture);
+            DefaultTrimDistanceD = temp;
 
             // The event names the text property only; the number properties never notify.
             OnNotifyPropertyChanged();
@@ -73,7 +73,7 @@ public class TrimPipesDataContext : INotifyPropertyChanged
             double temp;
             if (!double.TryParse(value, NumberStyles.Number, CultureInfo.CurrentCulture, out temp)) return;
             PVC_TrimDistanceP = value;
-            PVC_TrimDistanceD = double.Parse(value, CultureInfo.CurrentCulture);
+            PVC_TrimDistanceD = temp;
 
             OnNotifyPropertyChanged();
         }
@@ -88,7 +88,7 @@ public class TrimPipesDataContext : INotifyPropertyChanged
             double temp;
             if (!double.TryParse(value, NumberStyles.Number, CultureInfo.CurrentCulture, out temp)) return;
             Copper_TrimDistanceP = value;
-            Copper_TrimDistanceD = double.Parse(value, CultureInfo.CurrentCulture);
+            Copper_TrimDistanceD = temp;
 
             OnNotifyPropertyChanged();
         }
@@ -103,7 +103,7 @@ public class TrimPipesDataContext : INotifyPropertyChanged
             double temp;
             if (!double.TryParse(value, NumberStyles.Number, CultureInfo.CurrentCulture, out temp)) return;
             CPVC_TrimDistanceP = value;
-            CPVC_TrimDistanceD = double.Parse(value, CultureInfo.CurrentCulture);
+            CPVC_TrimDistanceD = temp;
 
             OnNotifyPropertyChanged();
         }
@@ -118,7 +118,7 @@ public class TrimPipesDataContext : INotifyPropertyChanged
             double temp;
             if (!double.TryParse(value, NumberStyles.Number, CultureInfo.CurrentCulture, out temp)) return;
             PPR_TrimDistanceP = value;
-            PPR_TrimDistanceD = double.Parse(value, CultureInfo.CurrentCulture);
+            PPR_TrimDistanceD = temp;
 
             OnNotifyPropertyChanged();
         }

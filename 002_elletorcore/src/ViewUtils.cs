@@ -91,9 +91,12 @@ namespace elletor.core
                 // deleting a view that is showing.
                 var oldview = uidoc.GetOpenUIViews().FirstOrDefault(x => x.ViewId == oldview3d.Id);
                 if (oldview != null) oldview.Close();
-                // This deletion runs outside any transaction started here, so it relies on the
-                // caller having one open.
-                doc.Delete(oldview3d.Id);
+                using (Transaction trans = new Transaction(doc, "Delete old view"))
+                {
+                    trans.Start();
+                    doc.Delete(oldview3d.Id);
+                    trans.Commit();
+                }
             }
 
             View _otherview;
@@ -291,7 +294,12 @@ namespace elletor.core
             {
                 var oldview = uidoc.GetOpenUIViews().FirstOrDefault(x => x.ViewId == oldview3d.Id);
                 if (oldview != null) oldview.Close();
-                doc.Delete(oldview3d.Id);
+                using (Transaction trans = new Transaction(doc, "Delete old view"))
+                {
+                    trans.Start();
+                    doc.Delete(oldview3d.Id);
+                    trans.Commit();
+                }
             }
 
             View otherview;

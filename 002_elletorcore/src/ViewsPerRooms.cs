@@ -36,11 +36,12 @@ namespace elletor.core
             }
             ElementMulticategoryFilter multiFilter = new ElementMulticategoryFilter(new List<BuiltInCategory>() { BuiltInCategory.OST_Walls, BuiltInCategory.OST_Roofs, BuiltInCategory.OST_Ceilings, BuiltInCategory.OST_Floors });
             List<Element> elements = new FilteredElementCollector(doc).WhereElementIsNotElementType().WherePasses(multiFilter).ToList();
+            Dictionary<Element, int> roomBounding = new Dictionary<Element, int>();
             if (elements.Count > 0)
             {
                 // Walls, roofs, ceilings and floors are set to not room-bounding in their own
-                // committed transaction, before the rooms' contents and boundaries are read. This
-                // change stays in the document even if view creation later fails.
+                // committed transaction, before the rooms' contents and boundaries are read. Each
+                // one's value is kept and set back once the views are made or have failed.
                 using (Transaction t = new Transaction(doc, "Set wall room bounding"))
                 {
                     t.Start();
@@ -50,6 +51,7 @@ namespace elletor.core
                         // parameter or rejects it shows an error without stopping the others.
                         try
                         {
+                            roomBounding[selectedElement] = selectedElement.get_Parameter(BuiltInParameter.WALL_ATTR_ROOM_BOUNDING).AsInteger();
                             selectedElement.get_Parameter(BuiltInParameter.WALL_ATTR_ROOM_BOUNDING).Set(0);
                         }
                         catch (Exception ex)
@@ -165,9 +167,10 @@ namespace elletor.core
                                 MathUtils.MinBoundingBoxResult minBoundingBox = MathUtils.GetMinimumBoundingBox(roomPoints);
                                 var insideRoomElements = RoomUtils.GetElementsInsideRoom(room, true, true);
                                 List<Autodesk.Revit.DB.Element> elementsInsideRoom = insideRoomElements.Item1;
-                                // The centroid is weighted by each element's bounding-box volume
-                                // and is null when the total volume is zero.
-                                XYZ centroid = ComputeCentroidOfElements(elementsInsideRoom);
+                                // The centroid is weighted by each element's bounding-box volume.
+                                // Without hydraulic elements, or with no volume, the centre of the
+                                // room's elements stands in for it.
+                                XYZ centroid = ComputeCentroidOfElements(elementsInsideRoom) ?? roomElements.average;
                              
 
                                 XYZ centroidInMinBBasis = MathUtils.TransformVectorToNewBasis(centroid, minBoundingBox.BasisX, minBoundingBox.BasisY, XYZ.BasisZ); 
@@ -228,7 +231,7 @@ namespace elletor.core
                                 MathUtils.MinBoundingBoxResult minBoundingBox = MathUtils.GetMinimumBoundingBox(roomPoints);
                                 var insideRoomElements = RoomUtils.GetElementsInsideRoom(room, true, true);
                                 List<Autodesk.Revit.DB.Element> elementsInsideRoom = insideRoomElements.Item1;
-                                XYZ centroid = ComputeCentroidOfElements(elementsInsideRoom);
+                                XYZ centroid = ComputeCentroidOfElements(elementsInsideRoom) ?? roomElements.average;
 
                                 XYZ centroidInMinBBasis = MathUtils.TransformVectorToNewBasis(centroid, minBoundingBox.BasisX, minBoundingBox.BasisY, XYZ.BasisZ);
                                 var size = minBoundingBox.Size;
@@ -364,15 +367,24 @@ namespace elletor.core
                         if (result.ShoudDelete)
                             doc.Delete(result.View.Id);
                     }
+                    foreach (var bounding in roomBounding)
+                        bounding.Key.get_Parameter(BuiltInParameter.WALL_ATTR_ROOM_BOUNDING).Set(bounding.Value);
                     trans.Commit();
                 }
                 catch (Exception ex)
                 {
                     // Rolling back discards every view created in this run, not just the one that
-                    // failed. A failure therefore leaves the document as it was before the view
-                    // transaction; the room-bounding change committed earlier is kept.
+                    // failed. The room-bounding values are then set back, so a failure leaves the
+                    // document as it was before the command.
                     if (trans.HasStarted())
                         trans.RollBack();
+                    using (Transaction t = new Transaction(doc, "Set wall room bounding"))
+                    {
+                        t.Start();
+                        foreach (var bounding in roomBounding)
+                            bounding.Key.get_Parameter(BuiltInParameter.WALL_ATTR_ROOM_BOUNDING).Set(bounding.Value);
+                        t.Commit();
+                    }
                     TaskDialog dialog = new TaskDialog("Aviso");
                     dialog.MainInstruction = "Não foi possível utilizar a ferramenta. Entre em contato com a equipe ElleTor.";
                     dialog.MainContent = ex.Message;
@@ -476,7 +488,7 @@ namespace elletor.core
             double totalVolume = 0;
             XYZ weightedSum = new XYZ(0, 0, 0);
 
-            foreach (Element element in elements)
+            foreach (Element element in elements ?? new List<Element>())
             {
                 BoundingBoxXYZ boundingBox = element.get_BoundingBox(null);
 

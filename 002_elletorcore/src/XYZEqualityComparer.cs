@@ -23,9 +23,13 @@ namespace elletor.core
             return x.IsAlmostEqualTo(y, tolerance);
         }
 
+        /// <summary>
+        /// Points equal within the tolerance can round apart on any grid, so every point shares
+        /// one hash code and Equals decides.
+        /// </summary>
         public int GetHashCode(XYZ obj)
         {
-            return obj.GetHashCode();
+            return 0;
         }
     }
 

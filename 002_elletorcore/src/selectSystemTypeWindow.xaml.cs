@@ -43,9 +43,9 @@ namespace elletor.core
         {
             int position = (sender as ComboBox).SelectedIndex;
 
-            // Index 0 counts as not chosen and keeps the warning visible, so the first system in
-            // the list also shows the warning.
-            if (position != 0) 
+            // The list has no placeholder entry, so any selected system hides the warning; -1
+            // means nothing is chosen.
+            if (position >= 0) 
                 comboWarning.Visibility = Visibility.Hidden;
             else
                 if (comboWarning != null) comboWarning.Visibility = Visibility.Visible;

@@ -99,9 +99,14 @@ namespace Elletor.Tests
                 new FamilyInstance(doc, basin).AddParameter(BuiltInParameter.DOOR_NUMBER, "").Element.AddParameter("ElleTor: Descrição", "Lavatório");
             var pvc = new PipeType(doc, "PVC soldável");
             pvc.AddParameter(BuiltInParameter.ALL_MODEL_MANUFACTURER, "Tubos BR");
+            pvc.AddParameter("ElleTor: Tipo de sistema", "AF");
             var cold = new PipingSystemType(doc, "Água fria", MEPSystemClassification.DomesticColdWater, "AF");
             Pipe.Create(doc, cold.Id, pvc.Id, ElementId.InvalidElementId, new XYZ(0, 0, 0), new XYZ(20 * 3.281, 0, 0));
             Pipe.Create(doc, cold.Id, pvc.Id, ElementId.InvalidElementId, new XYZ(0, 0, 0), new XYZ(0, 5 * 3.281, 0));
+            // A pipe type that is not from the catalogue is not counted.
+            var generic = new PipeType(doc, "Genérico");
+            generic.AddParameter(BuiltInParameter.ALL_MODEL_MANUFACTURER, "Genérica");
+            Pipe.Create(doc, cold.Id, generic.Id, ElementId.InvalidElementId, new XYZ(0, 0, 0), new XYZ(0, 0, 8 * 3.281));
 
             FamilyFavorites.AddedItems = new List<int> { 2 };
             FamilyFavorites.RemovedItems = new List<int>();

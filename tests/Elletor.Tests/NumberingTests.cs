@@ -130,7 +130,7 @@ namespace Elletor.Tests
                     fitting.AddConnector(point, (other.Origin - point).Normalize()).ConnectTo(end);
                 }
                 fitting.AddParameter("ElleTor: Descrição", description);
-                fitting.AddParameter("ElleTor: Tipo de sistema", systemType);
+                if (systemType != null) fitting.AddParameter("ElleTor: Tipo de sistema", systemType);
                 fitting.AddParameter(BuiltInParameter.ALL_MODEL_MARK, "");
                 return fitting;
             }
@@ -143,7 +143,8 @@ namespace Elletor.Tests
                 Fitting("Água Fria", "Tê 25 mm", 5, first, second),
                 Fitting("Água Fria", "Joelho 90 25 mm", 10, second, third),
                 Fitting("Água Fria", "Tê 25 mm", 15, third),
-                Fitting("Esgoto", "Joelho 90 100 mm", 35, sewerPipe),
+                // Without the named parameter, the fitting takes the system type of its pipe.
+                Fitting(null, "Joelho 90 100 mm", 35, sewerPipe),
             });
         }
 

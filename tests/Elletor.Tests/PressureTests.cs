@@ -100,6 +100,36 @@ namespace Elletor.Tests
         }
 
         [Fact]
+        public void EquivalentLengthsStayAlignedWithHeightsAndATeeAtTheEndTakesItsFirstLength()
+        {
+            var net = new Network();
+
+            // Reversed, the lavatory follows the tee with no pipe between them and has no length of its own.
+            var (lEq, dZ, notCounted, _) = Methods.GetLEquivalenteAndDz(new List<Element> { net.Lavatory, net.Tee, net.P2 });
+            Assert.Equal(new[] { 0.9 }, lEq);
+            Assert.Single(dZ);
+            Assert.Equal(new Element[] { net.Lavatory }, notCounted);
+
+            // Reversed, the tee comes last: there is no next element to measure the turn to.
+            Assert.Equal(new[] { 0.9 }, Methods.GetLEquivalenteAndDz(new List<Element> { net.Tee, net.P2 }).Item1);
+        }
+
+        [Fact]
+        public void ReservoirAnnotationGivesTheInletDiameterFromThePerSecondFlow()
+        {
+            var doc = new Document();
+            var family = new Family(doc, "Anotação") { FamilyCategory = Category.GetCategory(doc, BuiltInCategory.OST_GenericAnnotation) };
+            var note = new AnnotationSymbol(doc, new AnnotationSymbolType(doc, family, "Reservatório superior"));
+            note.AddParameter("Vazão Nominal (Qn)", 7.2);
+            note.AddParameter("Velocidade", 1.0);
+
+            List<string> data = GetMemorialData.GetWaterDistributionData(doc);
+
+            Assert.Equal(Math.Round(7.2 / 3600, 3).ToString(), data[data.Count - 4]);
+            Assert.Equal(Math.Round(Math.Sqrt(4 * 7.2 / 3600 / Math.PI), 3).ToString(), data[data.Count - 2]);
+        }
+
+        [Fact]
         public void PerPointOnlyTheChosenPointsArePathsAndTheirPressuresStayTheSame()
         {
             var net = new Network();
@@ -238,6 +268,8 @@ namespace Elletor.Tests
                 RevitInfo.versionNum = 2023;
                 ViewUtils.CreateSectionsView(uidoc, sections);
             }
+            // Made again, the view replaces the one before.
+            ViewUtils.CreateSectionsView(uidoc, sections);
             System.IO.File.Delete(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(ViewUtils).Assembly.Location), "res", "ModeloSemLinha.rvt"));
 
             View template = new FilteredElementCollector(doc).OfClass(typeof(View3D)).Cast<View>().Single(x => x.IsTemplate && x.Name == "ElleTor - Visualizador de Calculo");

@@ -107,13 +107,18 @@ namespace Elletor.Tests
             Assert.Equal(20, views["Banheiro 1 - PLANTA"].Scale);
             Assert.True(sink.IsHidden(views["Banheiro 1 - PLANTA"]));
             Assert.False(toilet.IsHidden(views["Banheiro 1 - PLANTA"]));
-            Assert.Equal(0, wall.get_Parameter(BuiltInParameter.WALL_ATTR_ROOM_BOUNDING).AsInteger());
+            // The walls bound the rooms again once the views are made.
+            Assert.Equal(1, wall.get_Parameter(BuiltInParameter.WALL_ATTR_ROOM_BOUNDING).AsInteger());
 
             var electricDoc = ViewsModel(out _, out var outlet, out _, out _);
+            // A room with no plumbing at all: its sections face the electrical items.
+            AddRoom(electricDoc, new FilteredElementCollector(electricDoc).OfClass(typeof(Level)).Cast<Level>().First(), "Sala", 20, 30);
+            Place(electricDoc, BuiltInCategory.OST_ElectricalFixtures, "Tomada", 25, 5, 3);
             Assert.True(ViewsPerRooms.Generate(Chosen(electricDoc, false, true)));
 
             var electricViews = ViewsByName(electricDoc);
-            Assert.Equal(new[] { "Banheiro 1 - FRONTAL 1", "Banheiro 1 - FRONTAL 2", "Banheiro 1 - ISOMÉTRICO", "Banheiro 1 - PLANTA" }, electricViews.Keys.OrderBy(x => x));
+            Assert.Equal(new[] { "Banheiro 1 - FRONTAL 1", "Banheiro 1 - FRONTAL 2", "Banheiro 1 - ISOMÉTRICO", "Banheiro 1 - PLANTA",
+                "Sala 3 - FRONTAL 1", "Sala 3 - FRONTAL 2", "Sala 3 - ISOMÉTRICO", "Sala 3 - PLANTA" }, electricViews.Keys.OrderBy(x => x));
             Assert.True(((View3D)electricViews["Banheiro 1 - ISOMÉTRICO"]).GetSectionBox().Min.IsAlmostEqualTo(outlet.get_BoundingBox(null).Min));
         }
 
@@ -135,6 +140,21 @@ namespace Elletor.Tests
             Assert.Equal(16, ViewsByName(doc).Count);
             Assert.NotSame(first, ViewsByName(doc)["Banheiro 1 - PLANTA"]);
             Assert.False(first.IsValidObject);
+        }
+
+        [Fact]
+        public void ConduitRunsSplitIntoHorizontalAndVerticalWhicheverWayTheirEndsFace()
+        {
+            var doc = new Document();
+            var level = new Level(doc, "Térreo", 0);
+            var riser = Conduit.Create(doc, ElementId.InvalidElementId, new XYZ(0, 0, 0), new XYZ(0, 0, 10), level.Id);
+            var run = Conduit.Create(doc, ElementId.InvalidElementId, new XYZ(0, 0, 10), new XYZ(10, 0, 10), level.Id);
+
+            var groups = SetConduitSize.GroupElementsByConnectorCoordinates(new List<Element> { riser, run }, 0.01);
+            var split = Assert.Single(SetConduitSize.SeparateHorizontalVertical(groups));
+
+            Assert.Equal(new[] { run.Id }, split.Item1.Select(x => x.Id));
+            Assert.Equal(new[] { riser.Id }, split.Item2.Select(x => x.Id));
         }
     }
 }

@@ -97,6 +97,12 @@ namespace Elletor.Tests
             Assert.Equal(leftDown.Id, tags.Single(x => x.TaggedLocalElementId == toTheLeft.Id).GetTypeId());
             Assert.DoesNotContain(tags, x => x.TaggedLocalElementId == otherSystem.Id);
             Assert.Contains("2 tags adicionadas!", text);
+
+            // A 3D view that is not locked takes no tags, and the user is told why.
+            doc.ActiveView = new View3D(doc);
+            text = Output(() => new InsertTagsEvent().Raise(new TagEventArguments { pipingSystemsNames = names, tagId = leftDown.Id.IntegerValue, tagName = leftDown.Name }));
+            Assert.Contains("A vista deve ser travada para adição de tags!", text);
+            Assert.Equal(2, doc.Elements.OfType<IndependentTag>().Count());
         }
 
         [Fact]

@@ -405,7 +405,7 @@ namespace elletor.core.Relatorios
             info.Description = !string.IsNullOrEmpty((elem as FamilyInstance)?.Symbol?.LookupParameter("ElleTor: Descrição")?.AsString()) ? (elem as FamilyInstance)?.Symbol?.LookupParameter("ElleTor: Descrição")?.AsString() : !string.IsNullOrEmpty(elem.LookupParameter("ElleTor: Descrição")?.AsString()) ? elem.LookupParameter("ElleTor: Descrição")?.AsString() : "Inserir a descrição do produto";
             // The image URL stays null when absent, unlike the catalogue and execution links,
             // which get placeholder text.
-            info.ImgURL = (elem as FamilyInstance)?.Symbol?.LookupParameter("ElleTor: Imagem")?.AsString() ?? (elem as FamilyInstance)?.Symbol?.LookupParameter("ElleTor: Imagem")?.AsString();
+            info.ImgURL = (elem as FamilyInstance)?.Symbol?.LookupParameter("ElleTor: Imagem")?.AsString() ?? elem.LookupParameter("ElleTor: Imagem")?.AsString();
             // The placeholder is used only when the parameter is missing. An existing empty value
             // is returned as is.
             info.Catalog = (elem as FamilyInstance)?.Symbol?.LookupParameter("ElleTor: Catálogo")?.AsString() ?? "link para catalogo";
