@@ -40,7 +40,6 @@ namespace elletor
 
             HidePanelCommand HideRegisterPage = new HidePanelCommand();
             HideRegisterPage.Execute(new UIApplication(sender as Autodesk.Revit.ApplicationServices.Application));
-            UIApplication uiapp = new UIApplication(sender as Autodesk.Revit.ApplicationServices.Application);
             Document doc = args.Document;
             // RevitInfo.currentPath and ProjectInfo.ProjectId are global values, so they always
             // describe the document opened, created or saved most recently, not necessarily the
@@ -83,7 +82,6 @@ namespace elletor
         {
             HidePanelCommand HideRegisterPage = new HidePanelCommand();
             HideRegisterPage.Execute(new UIApplication(sender as Autodesk.Revit.ApplicationServices.Application));
-            UIApplication uiapp = new UIApplication(sender as Autodesk.Revit.ApplicationServices.Application);
             Document doc = args.Document;
             RevitInfo.currentPath = string.IsNullOrEmpty(doc.PathName) ? Environment.GetFolderPath(Environment.SpecialFolder.Desktop) : doc.PathName;
             ProjectInfo.ProjectId = ProjectInfo.GetProjectId(doc);
@@ -116,7 +114,6 @@ namespace elletor
         /// </summary>
         private void OnDocumentSaved(object sender, DocumentSavedEventArgs args)
         {
-            UIApplication uiapp = new UIApplication(sender as Autodesk.Revit.ApplicationServices.Application);
             Document doc = args.Document;
             try
             {
