@@ -367,17 +367,25 @@ namespace elletor.core
                         if (result.ShoudDelete)
                             doc.Delete(result.View.Id);
                     }
-                    foreach (var bounding in roomBounding)
-                        bounding.Key.get_Parameter(BuiltInParameter.WALL_ATTR_ROOM_BOUNDING).Set(bounding.Value);
                     trans.Commit();
                 }
                 catch (Exception ex)
                 {
                     // Rolling back discards every view created in this run, not just the one that
-                    // failed. The room-bounding values are then set back, so a failure leaves the
+                    // failed. The room-bounding values are set back below, so a failure leaves the
                     // document as it was before the command.
                     if (trans.HasStarted())
                         trans.RollBack();
+                    TaskDialog dialog = new TaskDialog("Aviso");
+                    dialog.MainInstruction = "Não foi possível utilizar a ferramenta. Entre em contato com a equipe ElleTor.";
+                    dialog.MainContent = ex.Message;
+                    dialog.Show();
+                    return false;
+                }
+                finally
+                {
+                    // Whether the views were made or rolled back, the room-bounding values are
+                    // set back.
                     using (Transaction t = new Transaction(doc, "Set wall room bounding"))
                     {
                         t.Start();
@@ -385,11 +393,6 @@ namespace elletor.core
                             bounding.Key.get_Parameter(BuiltInParameter.WALL_ATTR_ROOM_BOUNDING).Set(bounding.Value);
                         t.Commit();
                     }
-                    TaskDialog dialog = new TaskDialog("Aviso");
-                    dialog.MainInstruction = "Não foi possível utilizar a ferramenta. Entre em contato com a equipe ElleTor.";
-                    dialog.MainContent = ex.Message;
-                    dialog.Show();
-                    return false;
                 }
                 
             }
