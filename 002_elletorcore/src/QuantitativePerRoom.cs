@@ -158,12 +158,12 @@ namespace elletor.core
                 var hideRoomButWithUnconnectedConduits = false;
                 var hideRoomButWithUnconnectedElectrical = false;
 
-                // When hidro is off, the flag stays false even if the room has no pipes. The hidro
-                // loops are then skipped entirely.
-                if (hidro && elementsInRoom.Conduits == null && elementsInRoom.Pipes == null)
+                // A discipline that is off counts as empty, so the room's elements of that kind are
+                // neither labelled nor scheduled.
+                if (!hidro || elementsInRoom.Conduits == null && elementsInRoom.Pipes == null)
                     hideRoomButWithUnconnectedConduits = true;
 
-                if (electric && elementsInRoom.ElectricalsGeneric == null && elementsInRoom.Electricals == null)
+                if (!electric || elementsInRoom.ElectricalsGeneric == null && elementsInRoom.Electricals == null)
                     hideRoomButWithUnconnectedElectrical = true;
 
 

@@ -31,12 +31,12 @@ namespace elletor.core
 
                 List<Element> providers_hydraulics = new List<Element> { };
 
-                // A room counts as skipped for plumbing only when that side is requested and both
+                // A room counts as skipped for plumbing when that side is not requested or both
                 // plumbing lookups came back null; an empty list still counts as valid.
-                bool hidro_invalid = hidro & level_wastehidraulics == null & level_devices == null;
+                bool hidro_invalid = !hidro | level_wastehidraulics == null & level_devices == null;
                 hidro_rooms_bool.Add(hidro_invalid);
 
-                bool electric_invalid = electric & level_feedelectricals == null & level_distelectricals == null;
+                bool electric_invalid = !electric | level_feedelectricals == null & level_distelectricals == null;
                 electric_rooms_bool.Add(electric_invalid);
 
                 // A room with nothing on a side gets a null entry in that side's list, so every
