@@ -38,8 +38,8 @@ namespace elletor
         private void OnDocumentOpened(object sender, DocumentOpenedEventArgs args)
         {
 
-            HidePanelCommand HideRegisterPage = new HidePanelCommand();
-            HideRegisterPage.Execute(new UIApplication(sender as Autodesk.Revit.ApplicationServices.Application));
+            HidePanelCommand hideRegisterPage = new HidePanelCommand();
+            hideRegisterPage.Execute(new UIApplication(sender as Autodesk.Revit.ApplicationServices.Application));
             Document doc = args.Document;
             // RevitInfo.currentPath and ProjectInfo.ProjectId are global values, so they always
             // describe the document opened, created or saved most recently, not necessarily the
@@ -80,8 +80,8 @@ namespace elletor
         /// </summary>
         private void OnDocumentCreated(object sender, DocumentCreatedEventArgs args)
         {
-            HidePanelCommand HideRegisterPage = new HidePanelCommand();
-            HideRegisterPage.Execute(new UIApplication(sender as Autodesk.Revit.ApplicationServices.Application));
+            HidePanelCommand hideRegisterPage = new HidePanelCommand();
+            hideRegisterPage.Execute(new UIApplication(sender as Autodesk.Revit.ApplicationServices.Application));
             Document doc = args.Document;
             RevitInfo.currentPath = string.IsNullOrEmpty(doc.PathName) ? Environment.GetFolderPath(Environment.SpecialFolder.Desktop) : doc.PathName;
             ProjectInfo.ProjectId = ProjectInfo.GetProjectId(doc);
@@ -188,16 +188,16 @@ namespace elletor
         /// </summary>
         public Result OnStartup(UIControlledApplication application)
         {
-              SetupInterface SetupInterface = new SetupInterface();
-              SetupInterface.Initialize(application);
+            SetupInterface setupInterface = new SetupInterface();
+            setupInterface.Initialize(application);
 
             if (Api.CheckInternetConnection())
                 GetRefreshToken.Init();
             else
                 TaskDialog.Show("Erro de conexão", "Verifique sua conexão e abra o Revit novamente para utilizar o plugin ElleTor.");
 
-            RegisterFamilyPageCommand FamilyPageCommand = new RegisterFamilyPageCommand();
-            FamilyPageCommand.Execute(application);
+            RegisterFamilyPageCommand familyPageCommand = new RegisterFamilyPageCommand();
+            familyPageCommand.Execute(application);
             RevitInfo.versionName = application.ControlledApplication.VersionName;
             // VersionNumber is parsed as an integer. A non-numeric value throws here, before any
             // document handlers are registered.
@@ -212,15 +212,15 @@ namespace elletor
             // called with true.
             dataUpdater.CheckForUpdate(false);
 
-            application.ControlledApplication.DocumentCreated += new EventHandler<DocumentCreatedEventArgs>(OnDocumentCreated);
-            application.ControlledApplication.DocumentOpened += new EventHandler<DocumentOpenedEventArgs>(OnDocumentOpened);
-            application.ControlledApplication.DocumentSaved += new EventHandler<DocumentSavedEventArgs>(OnDocumentSaved);
-            application.ControlledApplication.DocumentClosing += new EventHandler<DocumentClosingEventArgs>(OnDocumentClosing);
-            application.ApplicationClosing += new EventHandler<Autodesk.Revit.UI.Events.ApplicationClosingEventArgs>(OnApplicationClosing);
+            application.ControlledApplication.DocumentCreated += OnDocumentCreated;
+            application.ControlledApplication.DocumentOpened += OnDocumentOpened;
+            application.ControlledApplication.DocumentSaved += OnDocumentSaved;
+            application.ControlledApplication.DocumentClosing += OnDocumentClosing;
+            application.ApplicationClosing += OnApplicationClosing;
 
 
 
-            FailureTypes CreateNotificationsFailureTypes = new FailureTypes();
+            new FailureTypes();
 
             return Result.Succeeded;
         }
@@ -250,7 +250,7 @@ namespace elletor
             // Initialize must run only once, from OnStartup.
             string tabName = "ElleTor";
             app.CreateRibbonTab(tabName);
-            // Panel names must be unique within a tab. The untitled panels here and at configBtn
+            // Panel names must be unique within a tab. The untitled panels here and at configPanel
             // differ only in how many space and blank characters they contain, so changing those
             // counts can make two names collide.
             RibbonPanel userPanel = app.CreateRibbonPanel(tabName, "              ⠀               ");
@@ -260,7 +260,7 @@ namespace elletor
             RibbonPanel prodPanel = app.CreateRibbonPanel(tabName, "                     Produtividade                     ");
             RibbonPanel docsPanel = app.CreateRibbonPanel(tabName, "Documentação");
             RibbonPanel modPanel = app.CreateRibbonPanel(tabName, "                     Modelagem                     ");
-            RibbonPanel configBtn = app.CreateRibbonPanel(tabName, "⠀⠀⠀");
+            RibbonPanel configPanel = app.CreateRibbonPanel(tabName, "⠀⠀⠀");
 
             // ! LOGIN BUTTON
             RevitPushButtonDataModel loginBtnData = new RevitPushButtonDataModel()
@@ -368,8 +368,6 @@ namespace elletor
             inverterLuvasBtn.AvailabilityClassName = "elletor.core.CommandAvailability";
             inverterLuvasBtn.SetContextualHelp(new ContextualHelp(ContextualHelpType.Url, "https://www.elletor.example/plugin/inverter-luvas"));
 
-            inverterLuvasBtn.AvailabilityClassName = "elletor.core.CommandAvailability";
-
 
 
             // ! INSERIR BUCHAS
@@ -436,14 +434,14 @@ namespace elletor
 
 
             // ! PULLDOWN GERAR POR AMBIENTE
-            RevitPullButtonDataModel PulldownGenRoomCommandDataModel = new RevitPullButtonDataModel()
+            RevitPullButtonDataModel pulldownGenRoomCommandDataModel = new RevitPullButtonDataModel()
             {
                 Label = "Gerar por\nambiente",
                 Panel = docsPanel,
                 Tooltip = "Ferramentas para gerar automaticamente isométricos, plantas, cortes e quantitativos  por ambiente.",
                 IconImageName = "32_RoomUtils.png",
             };
-            PulldownButton pulldownGenRoomCommand = RevitPushButton.CreatePullDownBtn(PulldownGenRoomCommandDataModel);
+            PulldownButton pulldownGenRoomCommand = RevitPushButton.CreatePullDownBtn(pulldownGenRoomCommandDataModel);
             pulldownGenRoomCommand.SetContextualHelp(new ContextualHelp(ContextualHelpType.Url, "https://www.elletor.example/plugin/gerar-por-ambiente"));
 
             // The two commands were built as PushButtonData rather than placed on the panel, so
@@ -536,7 +534,7 @@ namespace elletor
             numberConnectionsPushButtonData.SetContextualHelp(new ContextualHelp(ContextualHelpType.Url, "https://www.elletor.example/plugin/numerar-conexoes"));
 
             // ! NUMERAR PEÇAS
-            RevitPushButtonDataModel numerarConexoesDataModel2 = new RevitPushButtonDataModel()
+            RevitPushButtonDataModel numberPartsDataModel = new RevitPushButtonDataModel()
             {
                 Label = "Novo numerar peças",
                 Panel = docsPanel,
@@ -545,13 +543,13 @@ namespace elletor
                 IconImageName = "16_NumerarConexaoButton.png",
 
             };
-            PushButtonData numberConnectionsPushButtonData2 = RevitPushButton.CreatePushButtonData(numerarConexoesDataModel2);
-            numberConnectionsPushButtonData2.Image = ResourceImage.GetIcon("16_NumerarConexaoButton.png");
-            numberConnectionsPushButtonData2.AvailabilityClassName = "elletor.core.CommandAvailability";
-            numberConnectionsPushButtonData2.SetContextualHelp(new ContextualHelp(ContextualHelpType.Url, "https://www.elletor.example/plugin/numerar-conexoes"));
+            PushButtonData numberPartsPushButtonData = RevitPushButton.CreatePushButtonData(numberPartsDataModel);
+            numberPartsPushButtonData.Image = ResourceImage.GetIcon("16_NumerarConexaoButton.png");
+            numberPartsPushButtonData.AvailabilityClassName = "elletor.core.CommandAvailability";
+            numberPartsPushButtonData.SetContextualHelp(new ContextualHelp(ContextualHelpType.Url, "https://www.elletor.example/plugin/numerar-conexoes"));
 
             // ! PULLDOWN NUMERAR CONEXOES
-            RevitPullButtonDataModel PulldownNumerarConexoesDataModel = new RevitPullButtonDataModel()
+            RevitPullButtonDataModel pulldownNumerarConexoesDataModel = new RevitPullButtonDataModel()
             {
                 Label = "Numerar peças",
                 Panel = docsPanel,
@@ -560,7 +558,7 @@ namespace elletor
             };
             // Built as pulldown data so it can be the first item of the stack below. Its image is
             // set here because stacked items use the small icon.
-            PulldownButtonData pulldownNumerarConexoesCommand = RevitPushButton.CreatePullDownBtnData(PulldownNumerarConexoesDataModel);
+            PulldownButtonData pulldownNumerarConexoesCommand = RevitPushButton.CreatePullDownBtnData(pulldownNumerarConexoesDataModel);
             pulldownNumerarConexoesCommand.Image = ResourceImage.GetIcon("16_NumerarConexaoButton.png");
             pulldownNumerarConexoesCommand.SetContextualHelp(new ContextualHelp(ContextualHelpType.Url, "https://www.elletor.example/plugin/numerar-conexoes"));
 
@@ -595,13 +593,13 @@ namespace elletor
             tagFluxoPushButtonData.AvailabilityClassName = "elletor.core.CommandAvailability";
             tagFluxoPushButtonData.SetContextualHelp(new ContextualHelp(ContextualHelpType.Url, "https://www.elletor.example/plugin/tag-sentido-fluxo"));
             // ! STACKBUTTON CONEXOES
-            IList<RibbonItem> number_connections_stackbutton = docsPanel.AddStackedItems(pulldownNumerarConexoesCommand, numberColumnsPushButtonData, tagFluxoPushButtonData);
-            PulldownButton number_connections_pulldown = number_connections_stackbutton[0] as PulldownButton;
+            IList<RibbonItem> numberConnectionsStack = docsPanel.AddStackedItems(pulldownNumerarConexoesCommand, numberColumnsPushButtonData, tagFluxoPushButtonData);
+            PulldownButton numberConnectionsPulldown = numberConnectionsStack[0] as PulldownButton;
             // Children can only be added to the built PulldownButton, not to its data, so this
             // must follow the stacking call. The insertion order decides the menu order: the new
             // command first, the old one second.
-            number_connections_pulldown.AddPushButton(numberConnectionsPushButtonData2);
-            number_connections_pulldown.AddPushButton(numberConnectionsPushButtonData);
+            numberConnectionsPulldown.AddPushButton(numberPartsPushButtonData);
+            numberConnectionsPulldown.AddPushButton(numberConnectionsPushButtonData);
 
 
             // ! IMPORT FAMILY PAGE
@@ -637,7 +635,7 @@ namespace elletor
             RevitPushButtonDataModel supportDataModel = new RevitPushButtonDataModel()
             {
                 Label = " suporte ",
-                Panel = configBtn,
+                Panel = configPanel,
                 Tooltip = "Documentação de como utilizar o plugin e fórum.",
                 CommandNamespacePath = "elletor.core.ShowSupportWindow",
                 IconImageName = "32_Config.png"
