@@ -29,11 +29,11 @@ namespace elletor.core
                 transaction.Start();
                 foreach (var luva in luvas)
                 {
-                    var invertedSystem = luva.LookupParameter("Inverter Sentido") ?? luva.LookupParameter("Inverter Sentido da Bucha");
-                    if (invertedSystem == null || invertedSystem.IsReadOnly) continue;
+                    var flipParameter = luva.LookupParameter("Inverter Sentido") ?? luva.LookupParameter("Inverter Sentido da Bucha");
+                    if (flipParameter == null || flipParameter.IsReadOnly) continue;
                     int mustBeInverted = AddBushings.BushingMustBeInverted(luva) ? 1 : 0;
-                    if (invertedSystem.AsInteger() == mustBeInverted) continue;
-                    invertedSystem.Set(mustBeInverted);
+                    if (flipParameter.AsInteger() == mustBeInverted) continue;
+                    flipParameter.Set(mustBeInverted);
                     flipped++;
                 }
                 transaction.Commit();
