@@ -51,9 +51,6 @@ namespace elletor.core
         public static void Execute(List<AddBushingsModel> model, UIDocument uiDocument)
         {
             Document document = uiDocument.Document;
-            // This filter is built but not passed to any collector here.
-            var ruleToFilterByParamName = ParameterFilterRuleFactory.CreateBeginsWithRule(new ElementId(BuiltInParameter.SYMBOL_NAME_PARAM), "UT_", true);
-            var parameterFilter = new ElementParameterFilter(ruleToFilterByParamName);
 
             List<Element> newBushings = new List<Element>();
 
@@ -63,13 +60,13 @@ namespace elletor.core
                 {
                     foreach (AddBushingsModel bushingData in model)
                     {
-                        var instancesOfBushing = new FilteredElementCollector(document)
+                        var fixtureInstances = new FilteredElementCollector(document)
                             .OfCategory(BuiltInCategory.OST_PlumbingFixtures)
                             .WhereElementIsNotElementType()
                             .Where(x => ((FamilyInstance)x).Symbol.Id.IntegerValue == bushingData.Element.Id.IntegerValue)
                             .ToList();
-                        if (instancesOfBushing.Count() == 0) continue;
-                        var sanitaryUnits = HidraulicUtils.GetListElementUpstream(instancesOfBushing, true);
+                        if (fixtureInstances.Count() == 0) continue;
+                        var sanitaryUnits = HidraulicUtils.GetListElementUpstream(fixtureInstances, true);
 
                         // Any path-tracing error is shown to the user, and this fixture type is
                         // skipped while the others continue.
@@ -86,7 +83,7 @@ namespace elletor.core
                         for (int i = validSanitaryUnits.Count - 1; i >= 0; i--)
                         {
                             // Both lists are trimmed by the same index so they stay aligned.
-                            if (ShouldConsiderPlumbingFixture(validSanitaryUnits[i]))
+                            if (ShouldRemovePath(validSanitaryUnits[i]))
                             {
                                 validSanitaryUnits.RemoveAt(i);
                                 finalSanitaryUnits.RemoveAt(i);
@@ -94,15 +91,15 @@ namespace elletor.core
                         }
 
                         // List of first fitting for each path
-                        var firstPipes = new List<Element>();
+                        var firstFittings = new List<Element>();
                         foreach (var path in validSanitaryUnits)
                         {
                             // The first pipe fitting along the path is taken. A null entry keeps
                             // the indexes aligned with finalSanitaryUnits.
                             if (path.Any(element => element.Category.Id == Category.GetCategory(document, BuiltInCategory.OST_PipeFitting).Id))
-                                firstPipes.Add(path.First(element => element.Category.Id == Category.GetCategory(document, BuiltInCategory.OST_PipeFitting).Id));
+                                firstFittings.Add(path.First(element => element.Category.Id == Category.GetCategory(document, BuiltInCategory.OST_PipeFitting).Id));
                             else
-                                firstPipes.Add(null);
+                                firstFittings.Add(null);
                         }
 
                         var fittingTypes = new FilteredElementCollector(document)
@@ -112,12 +109,12 @@ namespace elletor.core
                             .Where(element => FITTING_REPLACE_RULES.Values.Contains((element as Autodesk.Revit.DB.FamilySymbol).FamilyName + ":" + element.Name))
                             .ToList();
 
-                        for (int i = 0; i < firstPipes.Count(); i++)
+                        for (int i = 0; i < firstFittings.Count(); i++)
                         {
-                            if (firstPipes[i] == null) continue;
+                            if (firstFittings[i] == null) continue;
 
-                            Element firstPipe = firstPipes[i];
-                            Family family = (firstPipe as Autodesk.Revit.DB.FamilyInstance).Symbol.Family;
+                            Element firstFitting = firstFittings[i];
+                            Family family = (firstFitting as Autodesk.Revit.DB.FamilyInstance).Symbol.Family;
 
                             // The first key found in dictionary order wins, so a family name
                             // containing more than one key takes the earliest rule.
@@ -130,30 +127,29 @@ namespace elletor.core
                             if (newType == null) continue;
 
                             if (!transaction.HasStarted()) transaction.Start();
-                            firstPipe.ChangeTypeId(newType.Id);
+                            firstFitting.ChangeTypeId(newType.Id);
 
                             // Families expose the flip flag under one of two names.
-                            var invertedSystem = GetParameter(firstPipe, "Inverter Sentido") ?? GetParameter(firstPipe, "Inverter Sentido da Bucha");
-                            bool mustBeInverted = BushingMustBeInverted(firstPipe);
+                            var flipParameter = GetParameter(firstFitting, "Inverter Sentido") ?? GetParameter(firstFitting, "Inverter Sentido da Bucha");
+                            bool mustBeInverted = BushingMustBeInverted(firstFitting);
 
                             if (mustBeInverted)
                             {
-                                if (invertedSystem != null && !invertedSystem.IsReadOnly)
-                                    invertedSystem?.Set(1);
+                                if (flipParameter != null && !flipParameter.IsReadOnly)
+                                    flipParameter?.Set(1);
                             }
                             else
                             {
-                                if (invertedSystem != null && !invertedSystem.IsReadOnly)
-                                    invertedSystem?.Set(0);
+                                if (flipParameter != null && !flipParameter.IsReadOnly)
+                                    flipParameter?.Set(0);
                             }
 
                             // Errors while writing diameters are swallowed, so the type change and
                             // flip flag above are kept anyway.
                             try
                             {
-                                double dnMilimeters = bushingData.Dn;
                                 // Converts millimeters to feet; 20 mm is about 0.0656 ft.
-                                double newDnFeet = dnMilimeters * 0.0032808399;
+                                double newDnFeet = bushingData.Dn * 0.0032808399;
 
                                 // Fixture families use different parameter names for the
                                 // cold-water diameter; the first one found is used.
@@ -171,7 +167,7 @@ namespace elletor.core
 
                             // Counted only when the old family is not one of the target
                             // families, so fittings that already had a bushing are not counted again.
-                            if (!FITTING_REPLACE_RULES.Values.Any(key => key.Split(':')[0] == family.Name)) newBushings.Add(firstPipe);
+                            if (!FITTING_REPLACE_RULES.Values.Any(key => key.Split(':')[0] == family.Name)) newBushings.Add(firstFitting);
                         }
                     }
 
@@ -218,9 +214,9 @@ namespace elletor.core
         /// True when the path starts with a pipe whose ends differ in height by more than 0.16 ft
         /// (about 49 mm). Such paths are removed by the caller.
         /// </summary>
-        private static bool ShouldConsiderPlumbingFixture(List<Element> elements)
+        private static bool ShouldRemovePath(List<Element> elements)
         {
-            if (elements.FirstOrDefault() != null && (elements.FirstOrDefault() as Autodesk.Revit.DB.Plumbing.Pipe) is Autodesk.Revit.DB.Plumbing.Pipe pipe)
+            if (elements.FirstOrDefault() is Autodesk.Revit.DB.Plumbing.Pipe pipe)
             {
                 Curve curve = (pipe.Location as LocationCurve).Curve;
                 var dz = Math.Abs(curve.GetEndPoint(0).Z - curve.GetEndPoint(1).Z);
