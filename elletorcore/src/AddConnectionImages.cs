@@ -25,8 +25,7 @@ namespace elletor.core
 
         public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
-            var uidoc = commandData.Application.ActiveUIDocument;
-            var doc = uidoc.Document;
+            var doc = commandData.Application.ActiveUIDocument.Document;
 
             DirectoryInfo directory = new DirectoryInfo(destinationFolder + @"img_conn");
 
@@ -41,8 +40,7 @@ namespace elletor.core
             }
 
 
-            var revitDownload = Api.DownloadFile(zipFileUrl, destinationFolder + "img_conn.zip");
-            if (revitDownload == false)
+            if (Api.DownloadFile(zipFileUrl, destinationFolder + "img_conn.zip") == false)
                 return Result.Failed;
 
 
@@ -105,26 +103,26 @@ namespace elletor.core
                 BuiltInCategory.OST_PlumbingFixtures
             });
 
-            var familyInstaceListFiltered = collector.WherePasses(categoryFilter).WhereElementIsNotElementType().ToList();
+            var familyInstances = collector.WherePasses(categoryFilter).WhereElementIsNotElementType().ToList();
 
             // A missing description adds nothing after the space, so matching then relies on the
             // family name alone.
-            var familiesNamesAndDescription = familyInstaceListFiltered.Select(x => ElementUtils.GetFamilyName(x) + " " + x.LookupParameter("ElleTor: Descrição")?.AsString()).ToList();
+            var familiesNamesAndDescription = familyInstances.Select(x => ElementUtils.GetFamilyName(x) + " " + x.LookupParameter("ElleTor: Descrição")?.AsString()).ToList();
 
             // Changes the ordinal sign into the degree sign, so "90º" in a family text matches
             // "90°" in a file name.
-            familiesNamesAndDescription = familiesNamesAndDescription.Select(x => x = x.ToLower().Replace('º', '°')).ToList();
+            familiesNamesAndDescription = familiesNamesAndDescription.Select(x => x.ToLower().Replace('º', '°')).ToList();
 
             // The parameter is created when any instance lacks it; this is a project parameter
             // bound to all three categories.
-            var descriptionParameterExists = familyInstaceListFiltered.All(x => x.LookupParameter("ElleTor: Imagem para tabela") != null);
+            var imageParameterExists = familyInstances.All(x => x.LookupParameter("ElleTor: Imagem para tabela") != null);
 
             int count = 0;
             using (Transaction t = new Transaction(doc))
             {
                 t.Start("Set Images");
 
-                if (!descriptionParameterExists)
+                if (!imageParameterExists)
                 {
                     ParametersUtils.CreateProjectParameter(doc, "ElleTor: Imagem para tabela", new ParamGroup("Invalido"), "Invalido", true, new List<Category>
                     {
@@ -147,7 +145,7 @@ namespace elletor.core
                             {
                                 // A failed Set is ignored silently, and that match is left out of
                                 // the count.
-                                familyInstaceListFiltered[pos1].LookupParameter("ElleTor: Imagem para tabela").Set(imagesList[pos2].Id);
+                                familyInstances[pos1].LookupParameter("ElleTor: Imagem para tabela").Set(imagesList[pos2].Id);
                                 count++;
                             }
                             catch (Exception)
