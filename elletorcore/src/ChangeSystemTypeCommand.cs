@@ -11,7 +11,7 @@ namespace elletor.core
     public class ChangeSystemTypeModel
     {
         public List<Element> Elements { get; set; }
-        public PipingSystemType pipingSystem { get; set; }
+        public PipingSystemType SystemType { get; set; }
     }
 
     public class ChangeSystemTypeCommand
@@ -20,7 +20,7 @@ namespace elletor.core
         /// Disconnects the pipes from every element outside the list and returns the pairs cut:
         /// the pipes' connectors in the first list, the ones they were joined to in the second.
         /// </summary>
-        public static List<List<Connector>> DisconectFromElementsOutsideList(List<Pipe> pipes, List<ElementId> ids)
+        public static List<List<Connector>> DisconnectFromElementsOutsideList(List<Pipe> pipes, List<ElementId> ids)
         {
             List<Connector> pipeConnectors = new List<Connector>();
             List<Connector> outsideConnectors = new List<Connector>();

@@ -17,12 +17,12 @@ namespace elletor.core
         {
             Document doc = app.ActiveUIDocument.Document;
             List<Element> utilitiesAndTubes = args.Elements;
-            ElementId systemTypeId = args.pipingSystem.Id;
+            ElementId systemTypeId = args.SystemType.Id;
 
             List<Pipe> pipes = new List<Pipe>();
             // The two inner lists are read in parallel: index i of the first is rejoined to index
             // i of the second after the type change.
-            List<List<Connector>> _conns = new List<List<Connector>>();
+            List<List<Connector>> cutConnections = new List<List<Connector>>();
 
             try
             {
@@ -37,7 +37,7 @@ namespace elletor.core
 
                     // Pipes are cut loose from anything outside the selection first, so the new
                     // system type does not spread past the selected elements.
-                    _conns = ChangeSystemTypeCommand.DisconectFromElementsOutsideList(pipes, idList);
+                    cutConnections = ChangeSystemTypeCommand.DisconnectFromElementsOutsideList(pipes, idList);
 
                     // Throws when the selection holds no pipe or the first pipe belongs to no
                     // system; the outer catch then shows the message, and nothing is committed.
@@ -67,9 +67,9 @@ namespace elletor.core
 
                     // Rejoins the saved connector pairs inside the same transaction, so the model
                     // is left connected.
-                    for (int i = 0; i < _conns[0].Count; i++)
+                    for (int i = 0; i < cutConnections[0].Count; i++)
                     {
-                        _conns[0][i].ConnectTo(_conns[1][i]);
+                        cutConnections[0][i].ConnectTo(cutConnections[1][i]);
                     }
 
                     t1.Commit();

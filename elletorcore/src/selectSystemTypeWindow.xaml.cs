@@ -83,7 +83,7 @@ namespace elletor.core
             changeSystemTypeEvent.Raise(new ChangeSystemTypeModel()
             {
                 Elements = myElements, 
-                pipingSystem = selectedSystem
+                SystemType = selectedSystem
             });
 
             Close();
