@@ -28,9 +28,8 @@ namespace elletor.core
 
             td.AddCommandLink(TaskDialogCommandLinkId.CommandLink1, "Exibir peças numeradas.");
             td.CommonButtons = TaskDialogCommonButtons.Ok;
-            var result = td.Show();
 
-            if (result == TaskDialogResult.CommandLink1)
+            if (td.Show() == TaskDialogResult.CommandLink1)
             {
                 if (myResult is not null && myResult.Any())
                 {
@@ -46,7 +45,7 @@ namespace elletor.core
         /// group share one mark in the built-in Mark parameter.
         /// </summary>
         private static List<string?> SetNumbering(List<Grouping<string, Element>> groups, string prefix,
-            string paramName, bool numberingEnabled, bool isPlumblingFixture, bool isVertical = true)
+            string paramName, bool numberingEnabled, bool isPlumbingFixture, bool isVertical = true)
         {
             // For non-fixtures the counter runs across groups. With prefix "P" and groups A and B,
             // group A gets P1 and group B gets P2.
@@ -59,7 +58,7 @@ namespace elletor.core
                 // numbered. Marks already set in the failed group stay set.
                 try
                 {
-                    if (isPlumblingFixture)
+                    if (isPlumbingFixture)
                     {
                         // For fixtures the counter restarts for each group. A group of three with
                         // prefix "L" gets L1, L2 and L3 in spatial order.
@@ -119,8 +118,7 @@ namespace elletor.core
             var isPlumbingFixture = numerableParts?.Category == BuiltInCategory.OST_PlumbingFixtures;
 
             if (numerableParts == null) return;
-            var paramType = new ParamType("Text");
-            var paramDef = ParametersUtils.GetOrCreateSharedParameter(numerableParts.Doc, numerableParts.ParamName, paramType);
+            var paramDef = ParametersUtils.GetOrCreateSharedParameter(numerableParts.Doc, numerableParts.ParamName, new ParamType("Text"));
             var categories = CategoryUtils.PrepareCategorySet(numerableParts.Doc);
 
             using (var t = new Transaction(numerableParts.Doc, "Adicionar parâmetro a todas as categorias"))
@@ -168,12 +166,12 @@ namespace elletor.core
                     if (!t2.HasStarted()) t2.Start();
                     // Systems with an empty prefix are left out. Systems that share a prefix are
                     // numbered together in one sequence.
-                    var sortedGroups = numerableParts.NumerablePartsPerSystem.Where(
+                    var groupsByPrefix = numerableParts.NumerablePartsPerSystem.Where(
                             x => x.IsChecked && !string.IsNullOrEmpty(x.Prefix))
                         .GroupBy(x => x.Prefix)
                         .ToList();
 
-                    sortedGroups!.ForEach(group =>
+                    groupsByPrefix!.ForEach(group =>
                     {
                         result.AddRange(SetNumbering(
                             group.SelectMany(y => y.ElementsGroupedByName).ToList(),
@@ -182,7 +180,7 @@ namespace elletor.core
                             group.FirstOrDefault().ShouldNumberVertically));
                     });
 
-                    totalCount = sortedGroups.Sum(x => x.SelectMany(y => y.ElementsGroupedByName).Sum(g => g.Count));
+                    totalCount = groupsByPrefix.Sum(x => x.SelectMany(y => y.ElementsGroupedByName).Sum(g => g.Count));
                 }
                 else
                 {
@@ -244,7 +242,7 @@ namespace elletor.core
                     .OrderBy(x => x.Key)
                     .ToList();
 
-            var namesList = new List<NumerableParts>();
+            var partsPerSystem = new List<NumerableParts>();
 
             foreach (var system in groups)
             {
@@ -261,7 +259,7 @@ namespace elletor.core
                     Connector = conn
                 }).GroupBy(x => x.Name).Select(x => new Grouping<string, Element>(x.Key, x.Select(y => y.Connector)))
                     .OrderBy(x => x.Key).ToList();
-                namesList.Add(new NumerableParts
+                partsPerSystem.Add(new NumerableParts
                 {
                     Name = system.Key,
                     ElementsGroupedByName = list,
@@ -271,7 +269,7 @@ namespace elletor.core
                 });
             }
 
-            result.NumerablePartsPerSystem = namesList;
+            result.NumerablePartsPerSystem = partsPerSystem;
             // Without a saved choice, the general prefix is on only for fixtures.
             result.GeneralPrefix.IsChecked = selectedCategory?.GeneralPrefix?.IsChecked ?? category == BuiltInCategory.OST_PlumbingFixtures;
             result.GeneralPrefix.Prefix = selectedCategory?.GeneralPrefix?.Prefix;
@@ -388,36 +386,36 @@ namespace elletor.core
                     systemIndices.Add(res.ToList());
             }
 
-            var systSortedDesc = new List<List<string>>();
+            var systDescriptions = new List<List<string>>();
             var systSortedDescWithoutDuplicates = new List<List<string>>();
-            var systSortedAbbreviation = new List<List<string>>();
+            var systAbbreviations = new List<List<string>>();
 
             foreach (var systemIndexList in systemIndices)
             {
                 var items = new List<string>();
-                var ids = new List<string>();
+                var abbreviations = new List<string>();
                 foreach (var index in systemIndexList)
                 {
                     items.Add(descriptions[index]);
                     switch (systemTypes[index])
                     {
                         case "Água Fria":
-                            ids.Add("F");
+                            abbreviations.Add("F");
                             break;
                         case "Água quente":
-                            ids.Add("Q");
+                            abbreviations.Add("Q");
                             break;
                         case "Esgoto":
-                            ids.Add("E");
+                            abbreviations.Add("E");
                             break;
                         case "Pluvial":
-                            ids.Add("P");
+                            abbreviations.Add("P");
                             break;
                         case "Aço":
-                            ids.Add("A");
+                            abbreviations.Add("A");
                             break;
                         default:
-                            ids.Add("-");
+                            abbreviations.Add("-");
                             break;
                     }
                 }
@@ -428,8 +426,8 @@ namespace elletor.core
                 systSortedDescWithoutDuplicates.Add(items.Distinct().OrderBy(x =>
                     x.RemoveDiacriticsConn().PadNumbers().RemoveWhitespace().ToLower()).ToList());
 
-                    systSortedDesc.Add(items);
-                systSortedAbbreviation.Add(ids);
+                    systDescriptions.Add(items);
+                systAbbreviations.Add(abbreviations);
             }
 
             var counter = 0;
@@ -442,16 +440,16 @@ namespace elletor.core
                     {
                         for (var j = 0; j < systSortedDescWithoutDuplicates[k].Count; j++)
                         {
-                            for (var i = 0; i < systSortedDesc[k].Count; i++)
+                            for (var i = 0; i < systDescriptions[k].Count; i++)
                             {
-                                if (systSortedDesc[k][i] != systSortedDescWithoutDuplicates[k][j]) continue;
+                                if (systDescriptions[k][i] != systSortedDescWithoutDuplicates[k][j]) continue;
 
                                 // The index i in this system's list maps back to the element
                                 // through systemIndices.
                                 var parameter = elementsList[systemIndices[k][i]]
                                     .get_Parameter(BuiltInParameter.ALL_MODEL_MARK);
 
-                                parameter.Set(systSortedAbbreviation[k][i] + (j + 1));
+                                parameter.Set(systAbbreviations[k][i] + (j + 1));
                                 counter++;
                             }
                         }
