@@ -34,8 +34,7 @@ namespace elletor.core
         public static void Trim(TrimPipesDataContext dataContext)
         {
             var document = dataContext.Document;
-            var collector = new FilteredElementCollector(document);
-            var allPipes = collector
+            var allPipes = new FilteredElementCollector(document)
                 .OfCategory(BuiltInCategory.OST_PipeCurves)
                 .WhereElementIsNotElementType()
                 .ToElements()
@@ -154,8 +153,7 @@ namespace elletor.core
         {
             // The input is in meters and the API works in feet; 6 m is about 19.685 ft.
             double cutLengthFeet = UnitUtils.ConvertToInternalUnits(cutLength, UnitTypes.Meters); // Convert meters to feet
-            LocationCurve lc = pipe.Location as LocationCurve;
-            Line line = lc.Curve as Line;
+            Line line = (pipe.Location as LocationCurve).Curve as Line;
 
             // We can't partition a curved pipe with this method at the moment
             if (line == null)
@@ -193,27 +191,27 @@ namespace elletor.core
 
             // The length is read again after the break, because the original pipe now covers only
             // one of the pieces.
-            double comprimento0 = UnitUtils.ConvertFromInternalUnits(pipe.get_Parameter(BuiltInParameter.CURVE_ELEM_LENGTH).AsDouble(), UnitTypes.Meters);
+            double comprimentoOriginal = UnitUtils.ConvertFromInternalUnits(pipe.get_Parameter(BuiltInParameter.CURVE_ELEM_LENGTH).AsDouble(), UnitTypes.Meters);
 
             double offset = GetToleranceDistance(pipe);
 
-            if (comprimento0 > cutLength + offset)
+            if (comprimentoOriginal > cutLength + offset)
             {
                 // The nested result's OriginalPipe is dropped; only its new pipes and fittings are
                 // merged.
-                CutPipeResult newPipePartition = CutPipe(pipe, cutLength, document);
-                result.NewPipes.AddRange(newPipePartition.NewPipes);
-                result.NewFittings.AddRange(newPipePartition.NewFittings);
+                CutPipeResult originalPipePartition = CutPipe(pipe, cutLength, document);
+                result.NewPipes.AddRange(originalPipePartition.NewPipes);
+                result.NewFittings.AddRange(originalPipePartition.NewFittings);
             }
 
             // The new piece is measured as well, since it can be the one that holds the long rest.
-            double comprimento = UnitUtils.ConvertFromInternalUnits(newPipe.get_Parameter(BuiltInParameter.CURVE_ELEM_LENGTH).AsDouble(), UnitTypes.Meters);
+            double comprimentoNovo = UnitUtils.ConvertFromInternalUnits(newPipe.get_Parameter(BuiltInParameter.CURVE_ELEM_LENGTH).AsDouble(), UnitTypes.Meters);
 
-            if (comprimento > cutLength + offset)
+            if (comprimentoNovo > cutLength + offset)
             {
-                CutPipeResult newPipePartition2 = CutPipe(newPipe, cutLength, document);
-                result.NewPipes.AddRange(newPipePartition2.NewPipes);
-                result.NewFittings.AddRange(newPipePartition2.NewFittings);
+                CutPipeResult newPipePartition = CutPipe(newPipe, cutLength, document);
+                result.NewPipes.AddRange(newPipePartition.NewPipes);
+                result.NewFittings.AddRange(newPipePartition.NewFittings);
             }
 
             return result;
@@ -224,7 +222,6 @@ namespace elletor.core
         /// </summary>
         private static double GetToleranceDistance(Autodesk.Revit.DB.Plumbing.Pipe pipe)
         {
-            double diameter = UnitUtils.ConvertToInternalUnits(pipe.Diameter, UnitTypes.Meters);
             return 0.07;
         }
     }
