@@ -17,7 +17,7 @@ public class TrimPipesDataContext : INotifyPropertyChanged
     /// <summary>
     /// Each number starts equal to its text twin.
     /// </summary>
-    [JsonIgnore] public double DefaultTrimDistanceD { get; set; } = 6;
+    [JsonIgnore] public double DefaultTrimDistanceD { get; set; } = TrimPipes.DEFAULT_CUT_DISTANCE_IN_METERS;
 
     [JsonIgnore] private string DefaultTrimDistanceP { get; set; } = "6";
 
