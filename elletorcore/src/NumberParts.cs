@@ -197,7 +197,7 @@ namespace elletor.core
         /// Builds the dialog model for one category. Groups come from the model; the prefixes,
         /// checked states, parameter name and numbering switch are restored from the saved settings.
         /// </summary>
-        public static NumerablePartsCategory GetNumberablePartsPerCategory(BuiltInCategory category,
+        public static NumerablePartsCategory GetNumerablePartsPerCategory(BuiltInCategory category,
             Document doc)
         {
             // The display name doubles as the key for matching saved settings. Unknown categories

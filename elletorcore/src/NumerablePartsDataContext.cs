@@ -40,7 +40,7 @@ namespace elletor.core
             var result = new List<NumerablePartsCategory>();
             foreach (var category in categories)
             {
-                result.Add(NumberParts.GetNumberablePartsPerCategory(category, doc));
+                result.Add(NumberParts.GetNumerablePartsPerCategory(category, doc));
             }
             return result;
         }
