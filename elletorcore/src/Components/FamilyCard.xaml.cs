@@ -72,7 +72,6 @@ namespace elletor.core.Components
             if (FamilyFavorites.AddedItems.Contains(item.Id)) FamilyFavorites.AddedItems.Remove(item.Id);
 
             FamilyItemList.FavoriteItems.Remove(item);
-            FamilyFavorites fav = new FamilyFavorites();
         }
 
         private void MouseOver(object sender, MouseEventArgs e)
