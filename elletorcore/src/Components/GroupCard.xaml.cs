@@ -37,8 +37,7 @@ namespace elletor.core.Components
 
         private void goNext(object sender, MouseButtonEventArgs e)
         {
-            object sndr = (sender as FrameworkElement).DataContext;
-            GroupItem item = sndr as GroupItem;
+            GroupItem item = (sender as FrameworkElement).DataContext as GroupItem;
 
             // Moves forward and wraps after 3, so four images are cycled. For example, 3 goes to
             // 0.
@@ -53,8 +52,7 @@ namespace elletor.core.Components
         }
         private void goBack(object sender, MouseButtonEventArgs e)
         {
-            object sndr = (sender as FrameworkElement).DataContext;
-            GroupItem item = sndr as GroupItem;
+            GroupItem item = (sender as FrameworkElement).DataContext as GroupItem;
 
             sliderIndex--;
 
