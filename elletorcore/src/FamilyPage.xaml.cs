@@ -38,14 +38,11 @@ namespace elletor.core
 
             // Bound in code because these sources are fields and collections of the shared
             // context, not paths on the DataContext.
-            var boundSelectedGroupNames = new Binding() { Source = selectedGroupsNames };
-            selectedGroupItems.SetBinding(ItemsControl.ItemsSourceProperty, boundSelectedGroupNames);
+            selectedGroupItems.SetBinding(ItemsControl.ItemsSourceProperty, new Binding() { Source = selectedGroupsNames });
 
-            var boundData = new Binding() { Source = dataContext.groupList.FilteredItems };
-            groupsCheckboxes.SetBinding(ItemsControl.ItemsSourceProperty, boundData);
+            groupsCheckboxes.SetBinding(ItemsControl.ItemsSourceProperty, new Binding() { Source = dataContext.groupList.FilteredItems });
 
-            var boundFilters = new Binding() { Source = dataContext.familyList.Filters };
-            activeFiltersItems.SetBinding(ItemsControl.ItemsSourceProperty, boundFilters);
+            activeFiltersItems.SetBinding(ItemsControl.ItemsSourceProperty, new Binding() { Source = dataContext.familyList.Filters });
         }
 
         /// <summary>
@@ -254,8 +251,7 @@ namespace elletor.core
 
         private void HandleFilterByTag(object sender, RoutedEventArgs e)
         {
-            var boundObject = ((FrameworkElement)sender).DataContext;
-            var tag = boundObject as FamilyTag;
+            var tag = ((FrameworkElement)sender).DataContext as FamilyTag;
             FilterBtn.IsChecked = false;
             if (tag != null)
                 _dataContext.familyList.ToggleFilter(tag.Description);
@@ -283,8 +279,7 @@ namespace elletor.core
 
         private void HandleFilterByManufacturer(object sender, MouseButtonEventArgs e)
         {
-            var boundObject = ((FrameworkElement)sender).DataContext;
-            var manufacturer = boundObject as ManufacturerItem;
+            var manufacturer = ((FrameworkElement)sender).DataContext as ManufacturerItem;
             FilterBtn.IsChecked = false;
             if (manufacturer != null)
                 _dataContext.familyList.ToggleFilter(manufacturer.Name);
@@ -292,24 +287,21 @@ namespace elletor.core
 
         private void LoadFamily(object sender, MouseButtonEventArgs e)
         {
-            var boundObject = ((FrameworkElement)sender).DataContext;
-            var family = boundObject as FamilyItem;
+            var family = ((FrameworkElement)sender).DataContext as FamilyItem;
 
             // Only families the user may download are imported; others ignore the click.
             if (family != null && family.CanUserDownload)
             {
-                var border = ((Border)sender).Child;
-                var card = border as FamilyCard;
-                List<string> familyPreperties = new List<string>() { family.FileName, PublicMethods.GetLatestUriDownload(family.downloadLinks) };
+                List<string> familyProperties = new List<string>() { family.FileName, PublicMethods.GetLatestUriDownload(family.downloadLinks) };
 
                 // Without a download link the message appears and nothing is imported.
-                if (String.IsNullOrEmpty(familyPreperties[1]))
+                if (String.IsNullOrEmpty(familyProperties[1]))
                 {
                     System.Windows.MessageBox.Show("Não foi possível baixar essa família devido a um erro no servidor");
                     return;
                 }
                 UseInfo.AddFamilyUseInfo(family.Id);
-                _importFamilyEvent.Raise(familyPreperties);
+                _importFamilyEvent.Raise(familyProperties);
                 // Marks the card as downloaded as soon as the import is queued, before it
                 // finishes.
                 family.isDownloaded = Visibility.Visible;
@@ -330,8 +322,7 @@ namespace elletor.core
 
         private void GroupChecked(object sender, RoutedEventArgs e)
         {
-            var boundObject = (sender as CheckBox)?.DataContext;
-            var group = boundObject as GroupItem;
+            var group = (sender as CheckBox)?.DataContext as GroupItem;
             // A group the user may not download is unchecked at once, so it never shows in the
             // selected names.
             if (group != null && group.CanUserDownload)
@@ -347,8 +338,7 @@ namespace elletor.core
 
         private void GroupUnchecked(object sender, RoutedEventArgs e)
         {
-            var boundObject = ((FrameworkElement)sender).DataContext;
-            var group = boundObject as GroupItem;
+            var group = ((FrameworkElement)sender).DataContext as GroupItem;
             if (group != null && group.CanUserDownload)
             {
                 group.isChecked = false;
@@ -358,8 +348,7 @@ namespace elletor.core
 
         private void UncheckGroupFromText(object sender, MouseButtonEventArgs e)
         {
-            var boundObject = ((FrameworkElement)sender).DataContext;
-            var groupName = boundObject as string;
+            var groupName = ((FrameworkElement)sender).DataContext as string;
 
             // Searches every group, so a chip for a group hidden by the current filter is removed
             // too.
@@ -374,18 +363,18 @@ namespace elletor.core
         private void LoadGroups(object sender, RoutedEventArgs e)
         {
             var items = (_dataContext.groupList.Source ?? new List<GroupItem>()).Where(x => x.isChecked == true).ToList();
-            var listener = new List<List<string>>();
+            var groupsToImport = new List<List<string>>();
             foreach (var group in items)
             {
                 // Each entry is name, name again, and the latest download link, in the order the
                 // import event reads them.
-                listener.Add(new List<string>() { group.Name, group.Name, PublicMethods.GetLatestUriDownload(group.downloadLinks) });
+                groupsToImport.Add(new List<string>() { group.Name, group.Name, PublicMethods.GetLatestUriDownload(group.downloadLinks) });
                 UseInfo.AddGroupUseInfo(group.ID);
                 // Unchecking clears the selection for the next load; selectedGroupsNames is not
                 // touched here, so the chips stay.
                 group.isChecked = false;
             }
-            _importGroupEvent.Raise(listener);
+            _importGroupEvent.Raise(groupsToImport);
         }
     }
 }
