@@ -24,8 +24,7 @@ namespace elletor.core
         {
             if (Object.ReferenceEquals(family, null)) return 0;
 
-            int hash = family.Id.IntegerValue.GetHashCode();
-            return hash;
+            return family.Id.IntegerValue.GetHashCode();
         }
     }
 
@@ -108,11 +107,11 @@ namespace elletor.core
             string message = "";
             if (!subCategory.Category.AllowedRevitCategories.Contains((BuiltInCategory)CategoryId.IntegerValue))
             {
-                string categoryName = "";
+                string categoryNames = "";
                 // Builds a trailing-comma list of allowed category names for the message.
-                subCategory.Category.AllowedRevitCategories.ForEach(x => { categoryName += Category.GetCategory(Family.Document, x).Name + ", "; });
+                subCategory.Category.AllowedRevitCategories.ForEach(x => { categoryNames += Category.GetCategory(Family.Document, x).Name + ", "; });
                 // "&#10;" is an XML line-break entity for display in the bound UI.
-                message += $"- A categoria da família de '{subCategory.Name}' deve ser do(s) tipo(s): " + categoryName + " &#10;";
+                message += $"- A categoria da família de '{subCategory.Name}' deve ser do(s) tipo(s): " + categoryNames + " &#10;";
                 status.Message = message;
                 Status = status; return;
             }
@@ -148,7 +147,7 @@ namespace elletor.core
             try
             {
                 // Failures are shown to the user instead of being thrown to the caller.
-                bool flag = ParametersUtils.CreateFamilyParameters(this.Family, this.SelectedCategory.ParametersToCreate);
+                ParametersUtils.CreateFamilyParameters(this.Family, this.SelectedCategory.ParametersToCreate);
             }
             catch (Exception exc)
             {
