@@ -30,8 +30,7 @@ namespace elletor.core
         /// </summary>
         public void UpdateFamily(object sender, RoutedEventArgs e)
         {
-            var button = (Button)sender;
-            var family = button.DataContext as FamilyToUpdate;
+            var family = ((Button)sender).DataContext as FamilyToUpdate;
             if(family?.SelectedCategory != null)
             {
                 createParameters.Raise(family);
@@ -47,8 +46,7 @@ namespace elletor.core
             if (comboBox.SelectedItem != null)
             {
                 var family = comboBox.DataContext as FamilyToUpdate;
-                var category = comboBox.SelectedItem as FamilyCategory;
-                family.SelectedCategory = category;
+                family.SelectedCategory = comboBox.SelectedItem as FamilyCategory;
             }
         }
         /// <summary>
@@ -61,8 +59,7 @@ namespace elletor.core
             if (comboBox.SelectedItem != null)
             {
                 var family = comboBox.DataContext as FamilyToUpdate;
-                var category = comboBox.SelectedItem as FamilySubCategory;
-                family.SelectedSubCategory = category;
+                family.SelectedSubCategory = comboBox.SelectedItem as FamilySubCategory;
             }
         }
 
