@@ -32,8 +32,7 @@ namespace elletor.core
             // An existing file is reused, so a changed file on the server is not fetched again.
             if (!File.Exists(downloadPath))
             {
-                bool success = Api.DownloadFile(uri, downloadPath);
-                if (!success)
+                if (!Api.DownloadFile(uri, downloadPath))
                 {
                     return Result.Failed;
                 }
@@ -47,8 +46,7 @@ namespace elletor.core
                     loadTr.Start("Load Family");
                     // LoadFamily returns false when the family is already in the document; the
                     // lookup below then finds the loaded copy.
-                    var res = doc.LoadFamily(downloadPath, familyLoadOption, out family);
-                    if (!res)
+                    if (!doc.LoadFamily(downloadPath, familyLoadOption, out family))
                     {
                         family = PublicMethods.FindElementByName(doc, typeof(Family), familyName) as Family;
                         if (family == null)
@@ -71,11 +69,11 @@ namespace elletor.core
             var collector = new FilteredElementCollector(doc);
             // Picks the first symbol of the family, so a family with several types always places
             // its first one.
-            var empresaTypesList = collector
+            var familySymbol = collector
                 .OfClass(typeof(FamilySymbol))
                 .WhereElementIsElementType()
                 .FirstOrDefault(element => ElementUtils.GetFamilyName(element) == family.Name) as FamilySymbol;
-            if (empresaTypesList == null)
+            if (familySymbol == null)
             {
                 TaskDialog.Show("Aviso", "Não foi possível carregar a família. Símbolo da família baixada não encontrado.");
                 return Result.Failed;
@@ -90,13 +88,13 @@ namespace elletor.core
                     trans.Start();
                     // A symbol must be active before it can be placed; activation needs an open
                     // transaction.
-                    if (!empresaTypesList.IsActive)
-                        empresaTypesList.Activate();
+                    if (!familySymbol.IsActive)
+                        familySymbol.Activate();
                     trans.Commit();
                 }
 
                 // Runs outside any transaction, as placement prompts manage their own.
-                uidoc.PromptForFamilyInstancePlacement(empresaTypesList);
+                uidoc.PromptForFamilyInstancePlacement(familySymbol);
             }
             catch (Exception e)
             {
