@@ -15,13 +15,13 @@ namespace elletor.core
     {
         /// <summary>
         /// The file is saved as groupName; its placed elements are copied where they stand and
-        /// grouped, and the group type is named objName. A project that already has that group type
+        /// grouped, and the group type is named groupTypeName. A project that already has that group type
         /// keeps it.
         /// </summary>
-        public static Result ImportGroups(UIApplication app, string uri, string groupName, string objName)
+        public static Result ImportGroups(UIApplication app, string uri, string groupName, string groupTypeName)
         {
             var doc = app.ActiveUIDocument.Document;
-            if (new FilteredElementCollector(doc).OfClass(typeof(GroupType)).Any(x => x.Name == objName))
+            if (new FilteredElementCollector(doc).OfClass(typeof(GroupType)).Any(x => x.Name == groupTypeName))
                 return Result.Succeeded;
 
             string downloadPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\res\\" + StringUtils.MakeValidFileName(groupName) + ".rvt";
@@ -47,7 +47,7 @@ namespace elletor.core
                     tr.Start();
                     var copies = ElementTransformUtils.CopyElements(groupDoc, ids, doc, Transform.Identity, new CopyPasteOptions());
                     Group group = doc.Create.NewGroup(copies);
-                    group.GroupType.Name = objName;
+                    group.GroupType.Name = groupTypeName;
                     tr.Commit();
                 }
             }

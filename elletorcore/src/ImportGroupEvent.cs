@@ -20,14 +20,14 @@ namespace elletor.core
     public class ImportGroupEvent : ExternalEventWrapper<List<List<string>>>
     {
         public string groupName { get; set; }
-        public string objName { get; set; }
+        public string groupTypeName { get; set; }
         public string uri { get; set; }
 
         /// <summary>
-        /// Each inner list must hold group name, object name and URI in that order; fewer than
+        /// Each inner list must hold group name, group type name and URI in that order; fewer than
         /// three entries throws. After the loop the properties hold the last group's values.
         /// </summary>
-        public override void Execute(UIApplication app, List<List<string>> myargs)
+        public override void Execute(UIApplication app, List<List<string>> args)
         {
             UIDocument uiDoc = app.ActiveUIDocument;
             if (uiDoc == null)
@@ -35,12 +35,12 @@ namespace elletor.core
                 TaskDialog.Show("Erro", "Nenhum documento ativo encontrado");
                 return;
             }
-            foreach (List<string> group in myargs)
+            foreach (List<string> group in args)
             {
                 groupName = group[0];
-                objName = group[1];
+                groupTypeName = group[1];
                 uri = group[2];
-                elletor.core.ImportGroup.ImportGroups(app, uri, groupName, objName);
+                elletor.core.ImportGroup.ImportGroups(app, uri, groupName, groupTypeName);
             }
             
         }
