@@ -20,7 +20,7 @@ namespace elletor.core
             Document doc = family.Document;
             if (family.IsEditable == false) return false;
             Document familyDoc = doc.EditFamily(family);
-            if (familyDoc is null || !(bool)familyDoc.IsFamilyDocument) return false;
+            if (familyDoc is null || !familyDoc.IsFamilyDocument) return false;
 
 
             // This can point the application at the add-in's own shared parameter file when none
@@ -160,14 +160,14 @@ namespace elletor.core
         {
 
             string sharedParametersFileName = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\res\ElleTorParameters.txt";
-            string existingTempFileName = app.SharedParametersFilename;
+            string existingFileName = app.SharedParametersFilename;
 
-            if (existingTempFileName.Length == 0 || app.OpenSharedParameterFile() == null)
+            if (existingFileName.Length == 0 || app.OpenSharedParameterFile() == null)
             {
                 // if revit doesn't already have shared parameters file set, override it
                 if (!File.Exists(sharedParametersFileName))
                 {
-                    using (StreamWriter streamWriter = File.CreateText(sharedParametersFileName))
+                    using (File.CreateText(sharedParametersFileName))
                     {
                     }
                 }
@@ -254,8 +254,7 @@ namespace elletor.core
         }
         private static Definition GetDefinitionByName(Document document, string name)
         {
-            var definitions = document.ParameterBindings;
-            var iterator = definitions.ForwardIterator();
+            var iterator = document.ParameterBindings.ForwardIterator();
             while (iterator.MoveNext())
             {
                 var key = iterator.Key;
