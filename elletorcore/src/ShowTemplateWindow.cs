@@ -23,8 +23,7 @@ namespace elletor.core
                 return Result.Cancelled;
             }
 
-            var tempSWindow = new TemplateWindow(commandData.Application);
-            tempSWindow.ShowDialog();
+            new TemplateWindow(commandData.Application).ShowDialog();
             UseInfo.AddToolUseInfo(ToolsCode.ShowTemplateWindow.ToString());
             return Result.Succeeded;
         }
