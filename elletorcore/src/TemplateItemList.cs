@@ -107,7 +107,7 @@ public class TemplateItemList
     /// <item><description><see cref="TemplateTagColors.red"/> for "Água Quente"</description></item>
     /// <item><description><see cref="TemplateTagColors.green"/> for "Esgoto"</description></item>
     /// <item><description><see cref="TemplateTagColors.darkBlue"/> for "Pluvial"</description></item>
-    /// <item><description><see cref="TemplateTagColors.gray1"/> for "Aço"</description></item>
+    /// <item><description><see cref="TemplateTagColors.lightGray"/> for "Aço"</description></item>
     /// <item><description><see cref="TemplateTagColors.blue"/> for any other name</description></item>
     /// </list></returns>
     public List<TemplateTag> GetTagsNames()
@@ -139,7 +139,7 @@ public class TemplateItemList
                     tagNames.Add(new TemplateTag { TagName = tagName.ToUpper(), TagColor = TemplateTagColors.darkBlue });
                     break;
                 case "Aço":
-                    tagNames.Add(new TemplateTag { TagName = tagName.ToUpper(), TagColor = TemplateTagColors.gray1 });
+                    tagNames.Add(new TemplateTag { TagName = tagName.ToUpper(), TagColor = TemplateTagColors.lightGray });
                     break;
                 default:
                     tagNames.Add(new TemplateTag { TagName = tagName.ToUpper(), TagColor = TemplateTagColors.blue });

@@ -18,7 +18,7 @@ namespace elletor.core
         public const string red = "#C0392B";
         public const string green = "#27AE60";
         public const string darkBlue = "#1F3A5F";
-        public const string gray1 = "#95A5A6";
+        public const string lightGray = "#95A5A6";
         public const string blue = "#2E86C1";
     }
 }
