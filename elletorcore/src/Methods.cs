@@ -43,9 +43,9 @@ namespace elletor.core
                     owner.get_Parameter(BuiltInParameter.IFAMILY_PART_TYPE_PARAM).Set(4);
                     if (result.Count > 0)
                     {
-                        foreach (ConnectorElement element1 in result)
+                        foreach (ConnectorElement connectorElement in result)
                         {
-                            element1.SystemClassification = MEPSystemClassification.Global;
+                            connectorElement.SystemClassification = MEPSystemClassification.Global;
                         }
                     }
                     familyTransaction.Commit();
@@ -69,7 +69,7 @@ namespace elletor.core
         {
             ErrorMessage error = null;
             List<Element> result = new List<Element>();
-            List<ElementId> Last2Dist = new List<ElementId>();
+            List<ElementId> visitedIds = new List<ElementId>();
             Element next = myelement;
             int cont = 0;
             while (true)
@@ -113,7 +113,7 @@ namespace elletor.core
                 }
                 // Each element may appear only once. A repeated id ends the walk, which protects
                 // against cycles in the connector graph.
-                if (Last2Dist.Contains(next.Id))
+                if (visitedIds.Contains(next.Id))
                 {
                     error = new ErrorMessage("Elemento Duplicado ou sem vazão: " + next.Name, next.Id);
                     break;
@@ -121,7 +121,7 @@ namespace elletor.core
                 else
                 {
                     cont++;
-                    Last2Dist.Add(next.Id);
+                    visitedIds.Add(next.Id);
                     result.Add(next);
                 }
 
@@ -138,7 +138,7 @@ namespace elletor.core
         {
             ErrorMessage error = null;
             List<Element> result = new List<Element>();
-            List<ElementId> Last2Dist = new List<ElementId>();
+            List<ElementId> visitedIds = new List<ElementId>();
             Element next = myelement;
             int cont = 0;
             while (true)
@@ -174,7 +174,7 @@ namespace elletor.core
                     error = new ErrorMessage("A categoria do ultimo elemento não pode ser do tipo Tubulação: " + next.Name, last.Id);
                     break;
                 }
-                if (Last2Dist.Contains(next.Id))
+                if (visitedIds.Contains(next.Id))
                 {
                     error = new ErrorMessage("Elemento Duplicado ou sem vazão: " + next.Name, next.Id);
                     break;
@@ -182,7 +182,7 @@ namespace elletor.core
                 else
                 {
                     cont++;
-                    Last2Dist.Add(next.Id);
+                    visitedIds.Add(next.Id);
                     result.Add(next);
                 }
 
@@ -200,7 +200,7 @@ namespace elletor.core
         {
             ErrorMessage error = null;
             List<Element> result = new List<Element>();
-            List<ElementId> Last2Dist = new List<ElementId>();
+            List<ElementId> visitedIds = new List<ElementId>();
             Element next = myelement;
             int cont = 0;
             while (true)
@@ -234,7 +234,7 @@ namespace elletor.core
                     error = new ErrorMessage("A categoria do ultimo elemento não pode ser do tipo Tubulação: " + next.Name, last.Id);
                     break;
                 }
-                if (Last2Dist.Contains(next.Id))
+                if (visitedIds.Contains(next.Id))
                 {
                     error = new ErrorMessage("Elemento Duplicado ou sem vazão: " + next.Name, next.Id);
                     break;
@@ -242,7 +242,7 @@ namespace elletor.core
                 else
                 {
                     cont++;
-                    Last2Dist.Add(next.Id);
+                    visitedIds.Add(next.Id);
                     result.Add(next);
                 }
 
@@ -268,33 +268,33 @@ namespace elletor.core
             if (conMngr == null)
                 return null;
 
-            Connector next0 = null;
+            Connector pipingConnector = null;
             Element h = null;
-            var conector = FlowDirectionType.Out;
+            var outDirection = FlowDirectionType.Out;
 
             try
             {
                 ConnectorSet conjuntoConectores = conMngr.Connectors;
-                foreach (Connector conector1 in conjuntoConectores)
+                foreach (Connector ownConnector in conjuntoConectores)
                 {
-                    if (conector1.Domain != Domain.DomainPiping)
+                    if (ownConnector.Domain != Domain.DomainPiping)
                     { continue; }
-                    if (conector1.Direction == conector)
+                    if (ownConnector.Direction == outDirection)
                     { continue; }
-                    next0 = conector1;
+                    pipingConnector = ownConnector;
                 }
 
-                foreach (Connector conector2 in next0.AllRefs)
+                foreach (Connector linkedConnector in pipingConnector.AllRefs)
                 {
-                    if (conector2.Owner.Id.Equals(elem.Id))
+                    if (linkedConnector.Owner.Id.Equals(elem.Id))
                     {
                         continue;
                     }
-                    if (conector2.Owner.Name == "Autodesk.Revit.DB.Plumbing.Pipe")
+                    if (linkedConnector.Owner.Name == "Autodesk.Revit.DB.Plumbing.Pipe")
                     {
                         return null;
                     }
-                    h = conector2.Owner;
+                    h = linkedConnector.Owner;
                 }
                 return h;
             }
@@ -306,105 +306,105 @@ namespace elletor.core
                 switch (conjuntoConectores.Size)
                 {
                     case 1:
-                        foreach (Connector conector3 in conjuntoConectores)
+                        foreach (Connector ownConnector in conjuntoConectores)
                         {
-                            if (conector3.Domain != Domain.DomainPiping)
+                            if (ownConnector.Domain != Domain.DomainPiping)
                             { continue; }
-                            next0 = conector3;
+                            pipingConnector = ownConnector;
                         }
-                        if (next0 == null)
+                        if (pipingConnector == null)
                         {
                             return null;
                         }
                         // A connector linked only to a piping system, and not to another element,
                         // is treated as the end of the run.
-                        if (next0.AllRefs.Size == 1)
-                            if (next0.AllRefs.Cast<Connector>().Any(c => c.Owner.GetType() == typeof(Autodesk.Revit.DB.Plumbing.PipingSystem)))
+                        if (pipingConnector.AllRefs.Size == 1)
+                            if (pipingConnector.AllRefs.Cast<Connector>().Any(c => c.Owner.GetType() == typeof(Autodesk.Revit.DB.Plumbing.PipingSystem)))
                                 return null;
-                        foreach (Connector conector4 in next0.AllRefs)
+                        foreach (Connector linkedConnector in pipingConnector.AllRefs)
                         {
-                            if (conector4.Owner.Id.Equals(elem.Id))
+                            if (linkedConnector.Owner.Id.Equals(elem.Id))
                             {
                                 continue;
                             }
                             // Links to piping-system objects and back to elem itself are skipped.
                             // If several elements remain, the last one wins.
-                            if (conector4.Owner.GetType() == typeof(Autodesk.Revit.DB.Plumbing.PipingSystem))
+                            if (linkedConnector.Owner.GetType() == typeof(Autodesk.Revit.DB.Plumbing.PipingSystem))
                             {
                                 continue;
                             }
-                            h = conector4.Owner;
+                            h = linkedConnector.Owner;
                         }
                         return h;
                     case 2:
-                        foreach (Connector conector5 in conjuntoConectores)
+                        foreach (Connector ownConnector in conjuntoConectores)
                         {
-                            if (conector5.Domain != Domain.DomainPiping)
+                            if (ownConnector.Domain != Domain.DomainPiping)
                             { continue; }
-                            if (conector5.Direction == conector)
+                            if (ownConnector.Direction == outDirection)
                             { continue; }
-                            next0 = conector5;
+                            pipingConnector = ownConnector;
                         }
-                        if (next0 == null)
+                        if (pipingConnector == null)
                         {
                             return null;
                         }
-                        if (next0.AllRefs.Size == 1)
-                            foreach (Connector conector6 in next0.AllRefs)
-                                if (conector6.Owner.GetType() == typeof(Autodesk.Revit.DB.Plumbing.PipingSystem))
+                        if (pipingConnector.AllRefs.Size == 1)
+                            foreach (Connector linkedConnector in pipingConnector.AllRefs)
+                                if (linkedConnector.Owner.GetType() == typeof(Autodesk.Revit.DB.Plumbing.PipingSystem))
                                 {
                                     return null;
                                 }
 
-                        foreach (Connector conector7 in next0.AllRefs)
+                        foreach (Connector linkedConnector in pipingConnector.AllRefs)
                         {
-                            if (conector7.Owner.Id.Equals(elem.Id))
+                            if (linkedConnector.Owner.Id.Equals(elem.Id))
                             {
                                 continue;
                             }
                            
-                            if (conector7.Owner.GetType() == typeof(Autodesk.Revit.DB.Plumbing.PipingSystem))
+                            if (linkedConnector.Owner.GetType() == typeof(Autodesk.Revit.DB.Plumbing.PipingSystem))
                             {
                                 continue;
                             }
-                            h = conector7.Owner;
+                            h = linkedConnector.Owner;
                         }
                         return h;
                     default:
-                        foreach (Connector conector8 in conjuntoConectores)
+                        foreach (Connector ownConnector in conjuntoConectores)
                         {
-                            if (conector8.Domain != Domain.DomainPiping)
+                            if (ownConnector.Domain != Domain.DomainPiping)
                             { continue; }
-                            if (conector8.Direction == conector)
+                            if (ownConnector.Direction == outDirection)
                             { continue; }
-                            next0 = conector8;
+                            pipingConnector = ownConnector;
                         }
                        
-                        if (next0 == null) { return h; }
+                        if (pipingConnector == null) { return h; }
 
-                        if (next0.AllRefs.Size == 1)
+                        if (pipingConnector.AllRefs.Size == 1)
                         {
-                            foreach (Connector conector9 in next0.AllRefs)
+                            foreach (Connector linkedConnector in pipingConnector.AllRefs)
                             {
-                                if (conector9.Owner.GetType() == typeof(Autodesk.Revit.DB.Plumbing.PipingSystem))
+                                if (linkedConnector.Owner.GetType() == typeof(Autodesk.Revit.DB.Plumbing.PipingSystem))
                                 {
                                     return null;
                                 }
                             }
                         }
 
-                        foreach (Connector conector10 in next0.AllRefs)
+                        foreach (Connector linkedConnector in pipingConnector.AllRefs)
                         {
-                            if (conector10.Owner.Id.Equals(elem.Id))
+                            if (linkedConnector.Owner.Id.Equals(elem.Id))
                             {
                                 continue;
                             }
                            
-                            if (conector10.Owner.GetType() == typeof(Autodesk.Revit.DB.Plumbing.PipingSystem))
+                            if (linkedConnector.Owner.GetType() == typeof(Autodesk.Revit.DB.Plumbing.PipingSystem))
                             {
                                 continue;
                             }
-                            h = conector10.Owner;
+                            h = linkedConnector.Owner;
                         }
                         return h;
                 }
@@ -413,7 +413,7 @@ namespace elletor.core
 
         /// <summary>
         /// Same as NextElement, but it starts from the given connector. That connector is used only
-        /// when it is a piping connector that is not Out. Otherwise next0 stays null and the catch
+        /// when it is a piping connector that is not Out. Otherwise pipingConnector stays null and the catch
         /// path handles it.
         /// </summary>
         private static Element NextElementConn(Element elem, Connector connector)
@@ -423,29 +423,29 @@ namespace elletor.core
             if (conMngr == null)
                 return null;
 
-            Connector next0 = null;
+            Connector pipingConnector = null;
             Element h = null;
-            var conector = FlowDirectionType.Out;
+            var outDirection = FlowDirectionType.Out;
 
             try
             {
-                // When this condition fails, next0 stays null and the loop below throws, which
+                // When this condition fails, pipingConnector stays null and the loop below throws, which
                 // sends control to the catch branch.
-                if (connector.Direction != conector && connector.Domain == Domain.DomainPiping)
-                    next0 = connector;
+                if (connector.Direction != outDirection && connector.Domain == Domain.DomainPiping)
+                    pipingConnector = connector;
 
 
-                foreach (Connector conector2 in next0.AllRefs)
+                foreach (Connector linkedConnector in pipingConnector.AllRefs)
                 {
-                    if (conector2.Owner.Id.Equals(elem.Id))
+                    if (linkedConnector.Owner.Id.Equals(elem.Id))
                     {
                         continue;
                     }
-                    if (conector2.Owner.Name == "Autodesk.Revit.DB.Plumbing.Pipe")
+                    if (linkedConnector.Owner.Name == "Autodesk.Revit.DB.Plumbing.Pipe")
                     {
                         return null;
                     }
-                    h = conector2.Owner;
+                    h = linkedConnector.Owner;
                 }
                 return h;
             }
@@ -455,80 +455,80 @@ namespace elletor.core
                 switch (conjuntoConectores.Size)
                 {
                     case 1:
-                        foreach (Connector conector3 in conjuntoConectores)
+                        foreach (Connector ownConnector in conjuntoConectores)
                         {
-                            if (conector3.Domain != Domain.DomainPiping)
+                            if (ownConnector.Domain != Domain.DomainPiping)
                             { continue; }
-                            next0 = conector3;
+                            pipingConnector = ownConnector;
                         }
-                        if (next0 == null)
+                        if (pipingConnector == null)
                         {
                             return null;
                         }
-                        if (next0.AllRefs.Size == 1)
-                            if (next0.AllRefs.Cast<Connector>().Any(c => c.Owner.GetType() == typeof(Autodesk.Revit.DB.Plumbing.PipingSystem)))
+                        if (pipingConnector.AllRefs.Size == 1)
+                            if (pipingConnector.AllRefs.Cast<Connector>().Any(c => c.Owner.GetType() == typeof(Autodesk.Revit.DB.Plumbing.PipingSystem)))
                                 return null;
-                        foreach (Connector conector4 in next0.AllRefs)
+                        foreach (Connector linkedConnector in pipingConnector.AllRefs)
                         {
-                            if (conector4.Owner.Id.Equals(elem.Id))
+                            if (linkedConnector.Owner.Id.Equals(elem.Id))
                             {
                                 continue;
                             }
-                            if (conector4.Owner.GetType() == typeof(Autodesk.Revit.DB.Plumbing.PipingSystem))
+                            if (linkedConnector.Owner.GetType() == typeof(Autodesk.Revit.DB.Plumbing.PipingSystem))
                             {
                                 continue;
                             }
-                            h = conector4.Owner;
+                            h = linkedConnector.Owner;
                         }
                         return h;
                     case 2:
-                        if (connector.Direction != conector && connector.Domain == Domain.DomainPiping)
-                            next0 = connector;
-                        if (next0 == null)
+                        if (connector.Direction != outDirection && connector.Domain == Domain.DomainPiping)
+                            pipingConnector = connector;
+                        if (pipingConnector == null)
                         {
                             return null;
                         }
-                        if (next0.AllRefs.Size == 1)
-                            if (next0.AllRefs.Cast<Connector>().Any(c => c.Owner.GetType() == typeof(Autodesk.Revit.DB.Plumbing.PipingSystem)))
+                        if (pipingConnector.AllRefs.Size == 1)
+                            if (pipingConnector.AllRefs.Cast<Connector>().Any(c => c.Owner.GetType() == typeof(Autodesk.Revit.DB.Plumbing.PipingSystem)))
                                 return null;
 
-                        foreach (Connector conector7 in next0.AllRefs)
+                        foreach (Connector linkedConnector in pipingConnector.AllRefs)
                         {
-                            if (conector7.Owner.Id.Equals(elem.Id))
+                            if (linkedConnector.Owner.Id.Equals(elem.Id))
                             {
                                 continue;
                             }
 
-                            if (conector7.Owner.GetType() == typeof(Autodesk.Revit.DB.Plumbing.PipingSystem))
+                            if (linkedConnector.Owner.GetType() == typeof(Autodesk.Revit.DB.Plumbing.PipingSystem))
                             {
                                 continue;
                             }
-                            h = conector7.Owner;
+                            h = linkedConnector.Owner;
                         }
                         return h;
                     default:
-                        if (connector.Direction != conector && connector.Domain == Domain.DomainPiping)
-                            next0 = connector;
+                        if (connector.Direction != outDirection && connector.Domain == Domain.DomainPiping)
+                            pipingConnector = connector;
 
 
-                        if (next0 == null) { return h; }
+                        if (pipingConnector == null) { return h; }
 
-                        if (next0.AllRefs.Size == 1)
-                            if (next0.AllRefs.Cast<Connector>().Any(c => c.Owner.GetType() == typeof(Autodesk.Revit.DB.Plumbing.PipingSystem)))
+                        if (pipingConnector.AllRefs.Size == 1)
+                            if (pipingConnector.AllRefs.Cast<Connector>().Any(c => c.Owner.GetType() == typeof(Autodesk.Revit.DB.Plumbing.PipingSystem)))
                                 return null;
 
-                        foreach (Connector conector10 in next0.AllRefs)
+                        foreach (Connector linkedConnector in pipingConnector.AllRefs)
                         {
-                            if (conector10.Owner.Id.Equals(elem.Id))
+                            if (linkedConnector.Owner.Id.Equals(elem.Id))
                             {
                                 continue;
                             }
                          
-                            if (conector10.Owner.GetType() == typeof(Autodesk.Revit.DB.Plumbing.PipingSystem))
+                            if (linkedConnector.Owner.GetType() == typeof(Autodesk.Revit.DB.Plumbing.PipingSystem))
                             {
                                 continue;
                             }
-                            h = conector10.Owner;
+                            h = linkedConnector.Owner;
                         }
                         return h;
                 }
@@ -625,10 +625,10 @@ namespace elletor.core
         /// </summary>
         public static double AngleBetweenConnectors(XYZ ptIn, XYZ ptOut, XYZ ptDis)
         {
-            XYZ lastXKey = ptIn - ptOut;
-            XYZ IninOut = ptIn - ptDis;
-            XYZ outOut = ptDis - ptOut;
-            double newAngle = lastXKey.AngleTo(IninOut) - lastXKey.AngleTo(outOut);
+            XYZ outToIn = ptIn - ptOut;
+            XYZ disToIn = ptIn - ptDis;
+            XYZ outToDis = ptDis - ptOut;
+            double newAngle = outToIn.AngleTo(disToIn) - outToIn.AngleTo(outToDis);
             return Math.Abs(newAngle) * 180 / Math.PI;
         }
         public static double FlowAngleInT(List<Point> pt, Element last, Element next)
@@ -650,38 +650,38 @@ namespace elletor.core
         /// </summary>
         public static (XYZ, XYZ, XYZ) GetConnectedPoints(List<Point> pt, Element last, Element next)
         {
-            List<XYZ> nConextions = new List<XYZ>();
-            List<XYZ> iConextions = new List<XYZ>();
+            List<XYZ> lastConnections = new List<XYZ>();
+            List<XYZ> nextConnections = new List<XYZ>();
             foreach (Connector conector in PipeSystemUtils.GetConnectors(last))
             {
-                nConextions.Add(conector.Origin);
+                lastConnections.Add(conector.Origin);
             }
             foreach (Connector conector in PipeSystemUtils.GetConnectors(next))
             {
-                iConextions.Add(conector.Origin);
+                nextConnections.Add(conector.Origin);
             }
 
             var fPt = pt.Select(x => x.Coord).ToList(); // [P1, P2, P3]
 
-            XYZ lastXKey = null;
+            XYZ lastPt = null;
             XYZ inPt = null;
             XYZ outPt = null;
             foreach (var conn in fPt)
             {
-                if (nConextions.Any(x => XYZComparer.Compare(x, conn, 0.01312) == 0))
+                if (lastConnections.Any(x => XYZComparer.Compare(x, conn, XYZComparer.DEFAULT_TOLERANCE) == 0))
                 {
-                    lastXKey = conn;
+                    lastPt = conn;
                 }
-                if (iConextions.Any(x => XYZComparer.Compare(x, conn, 0.01312) == 0))
+                if (nextConnections.Any(x => XYZComparer.Compare(x, conn, XYZComparer.DEFAULT_TOLERANCE) == 0))
                 {
                     inPt = conn;
                 }
-                if (!iConextions.Any(x => XYZComparer.Compare(x, conn, 0.01312) == 0))
+                if (!nextConnections.Any(x => XYZComparer.Compare(x, conn, XYZComparer.DEFAULT_TOLERANCE) == 0))
                 {
                     outPt = conn;
                 }
             }
-            return (lastXKey, inPt, outPt);
+            return (lastPt, inPt, outPt);
         }
 
         /// <summary>
@@ -701,7 +701,7 @@ namespace elletor.core
                 if (ptOut.Count > 1)
                 {
                     var nextElementPoints = PipeSystemUtils.GetConnectorsPoints(nextElement);
-                    pOut = ptOut.FirstOrDefault(x => nextElementPoints.Any(y => XYZComparer.Compare(x.Coord, y, 0.01312) == 0))?.Coord;
+                    pOut = ptOut.FirstOrDefault(x => nextElementPoints.Any(y => XYZComparer.Compare(x.Coord, y, XYZComparer.DEFAULT_TOLERANCE) == 0))?.Coord;
                 }
 
                 var pInZ = pIn?.Z ?? ptIn.Max(x => x.Coord.Z);
@@ -782,7 +782,7 @@ namespace elletor.core
                     }
                 }
 
-                var lastElement = i < elementsUpstream.Count - 1 ? elementsUpstream[i + 1] : null;
+                var nextElement = i < elementsUpstream.Count - 1 ? elementsUpstream[i + 1] : null;
                 if (a.IsOfCategory(BuiltInCategory.OST_PlumbingFixtures))
                 {
                     // Fixtures have their inlet points dropped, so GetDz returns 0 for them
@@ -794,10 +794,10 @@ namespace elletor.core
                 // Height differences merge the same way lEq does, so both lists always have the
                 // same length.
                 if (joinElement.Any() && joinElement.Last() == false)
-                    dZ_conn[dZ_conn.Count - 1] = dZ_conn.Last() + GetDz(ptIn, ptOut, lastElement);
+                    dZ_conn[dZ_conn.Count - 1] = dZ_conn.Last() + GetDz(ptIn, ptOut, nextElement);
                 else
                 {
-                    dZ_conn.Add(GetDz(ptIn, ptOut, lastElement));
+                    dZ_conn.Add(GetDz(ptIn, ptOut, nextElement));
                 }
 
                 // Pushed after the merge checks, so the checks above always look at the element
