@@ -189,7 +189,7 @@ namespace elletor.core
                                 double diamInternoMetros = 0;
                                 double diamInternoParams = 0;
                                 var pointsPerFlow = Methods.GetPointsPerFlow(elementsUpstream[i][j]);
-                                pressureLoss += Methods.GetDz(pointsPerFlow.outFlowD1, pointsPerFlow.inFlowD2);
+                                pressureLoss += Methods.GetDz(pointsPerFlow.ptIn, pointsPerFlow.ptOut);
                                 // This walks back from the accessory to the nearest pipe. It adds
                                 // up the height change and equivalent length of each fitting in
                                 // between, and takes that pipe's diameter for the friction rate.
@@ -206,7 +206,7 @@ namespace elletor.core
                                         break;
                                     }
                                     var pointsPerFlowIterator = Methods.GetPointsPerFlow(elementsUpstream[i][k]);
-                                    pressureLoss += Methods.GetDz(pointsPerFlowIterator.outFlowD1, pointsPerFlowIterator.inFlowD2);
+                                    pressureLoss += Methods.GetDz(pointsPerFlowIterator.ptIn, pointsPerFlowIterator.ptOut);
                                     doCorrecao += elementsUpstream[i][k].LookupParameter("COMPRIMENTO EQUIVALENTE")?.AsDouble() ?? 0;
                                 }
                                 // This does the same accumulation on the other side of the valve,
@@ -218,7 +218,7 @@ namespace elletor.core
                                         break;
                                     }
                                     var pointsPerFlowIterator = Methods.GetPointsPerFlow(elementsUpstream[i][k]);
-                                    pressureLoss += Methods.GetDz(pointsPerFlowIterator.outFlowD1, pointsPerFlowIterator.inFlowD2);
+                                    pressureLoss += Methods.GetDz(pointsPerFlowIterator.ptIn, pointsPerFlowIterator.ptOut);
                                     doCorrecao += elementsUpstream[i][k].LookupParameter("COMPRIMENTO EQUIVALENTE")?.AsDouble() ?? 0;
                                 }
                                 dyTotalParentObjects.Add(pressureLoss);

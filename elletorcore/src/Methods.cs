@@ -554,7 +554,7 @@ namespace elletor.core
             }
             return (ptPontos, fluxo);
         }
-        public static (List<Point> outFlowD1, List<Point> inFlowD2) GetPointsPerFlow(Element e)
+        public static (List<Point> ptIn, List<Point> ptOut) GetPointsPerFlow(Element e)
         {
             ConnectorSet Conexao = PipeSystemUtils.GetConnectors(e);
             List<Point> ptIn = new List<Point>();
