@@ -185,9 +185,9 @@ namespace elletor.core
                                 elementsUpstreamOfVRP.Add(elementsUpstream[i].GetRange(j, elementsUpstream[i].Count - j));
                                 vrpParameter.Add(vrpParam);
                                 double pressureLoss = 0;
-                                double doCorrecao = 0;
-                                double diamInternoMetros = 0;
-                                double diamInternoParams = 0;
+                                double comprimentoEquivalente = 0;
+                                double diamInternoMm = 0;
+                                double vazao = 0;
                                 var pointsPerFlow = Methods.GetPointsPerFlow(elementsUpstream[i][j]);
                                 pressureLoss += Methods.GetDz(pointsPerFlow.ptIn, pointsPerFlow.ptOut);
                                 // This walks back from the accessory to the nearest pipe. It adds
@@ -198,16 +198,16 @@ namespace elletor.core
                                 {
                                     if (ElementUtils.IsOfCategory(elementsUpstream[i][k], BuiltInCategory.OST_PipeCurves))
                                     {
-                                        diamInternoMetros = UnitUtils.ConvertFromInternalUnits(elementsUpstream[i][k].get_Parameter(BuiltInParameter.RBS_PIPE_INNER_DIAM_PARAM).AsDouble(), UnitTypes.Millimeters);
+                                        diamInternoMm = UnitUtils.ConvertFromInternalUnits(elementsUpstream[i][k].get_Parameter(BuiltInParameter.RBS_PIPE_INNER_DIAM_PARAM).AsDouble(), UnitTypes.Millimeters);
                                         // 0.3f is a float literal, so it is widened to double
                                         // before the multiply. The result is passed on as the
                                         // first argument of the unit-loss formula.
-                                        diamInternoParams = Math.Sqrt((elementsUpstream[i][k].get_Parameter(BuiltInParameter.RBS_PIPE_FIXTURE_UNITS_PARAM).AsDouble())) * 0.3f;
+                                        vazao = Math.Sqrt((elementsUpstream[i][k].get_Parameter(BuiltInParameter.RBS_PIPE_FIXTURE_UNITS_PARAM).AsDouble())) * 0.3f;
                                         break;
                                     }
                                     var pointsPerFlowIterator = Methods.GetPointsPerFlow(elementsUpstream[i][k]);
                                     pressureLoss += Methods.GetDz(pointsPerFlowIterator.ptIn, pointsPerFlowIterator.ptOut);
-                                    doCorrecao += elementsUpstream[i][k].LookupParameter("COMPRIMENTO EQUIVALENTE")?.AsDouble() ?? 0;
+                                    comprimentoEquivalente += elementsUpstream[i][k].LookupParameter("COMPRIMENTO EQUIVALENTE")?.AsDouble() ?? 0;
                                 }
                                 // This does the same accumulation on the other side of the valve,
                                 // up to the first pipe. That pipe is not read for a diameter.
@@ -219,10 +219,10 @@ namespace elletor.core
                                     }
                                     var pointsPerFlowIterator = Methods.GetPointsPerFlow(elementsUpstream[i][k]);
                                     pressureLoss += Methods.GetDz(pointsPerFlowIterator.ptIn, pointsPerFlowIterator.ptOut);
-                                    doCorrecao += elementsUpstream[i][k].LookupParameter("COMPRIMENTO EQUIVALENTE")?.AsDouble() ?? 0;
+                                    comprimentoEquivalente += elementsUpstream[i][k].LookupParameter("COMPRIMENTO EQUIVALENTE")?.AsDouble() ?? 0;
                                 }
                                 dyTotalParentObjects.Add(pressureLoss);
-                                dyTotalVRPList.Add(Methods.PerdaDeCargaUnitariaAFAQ(new List<double>() { diamInternoParams }, new List<double>() { diamInternoMetros }).First() * doCorrecao);
+                                dyTotalVRPList.Add(Methods.PerdaDeCargaUnitariaAFAQ(new List<double>() { vazao }, new List<double>() { diamInternoMm }).First() * comprimentoEquivalente);
 
                             }
                         }
