@@ -305,11 +305,11 @@ namespace elletor.core.Utils
                 // several edges tie.
                 if (area < minArea)
                 {
-                    XYZ bmyxBasisX = new XYZ(Math.Cos(angle), Math.Sin(angle), 0);
-                    XYZ bmyxBasisY = new XYZ(-Math.Sin(angle), Math.Cos(angle), 0);
+                    XYZ basisX = new XYZ(Math.Cos(angle), Math.Sin(angle), 0);
+                    XYZ basisY = new XYZ(-Math.Sin(angle), Math.Cos(angle), 0);
                     minArea = area;
                     minBoundingBox = new MinBoundingBoxResult(new XYZ(minX, minY, 0), new XYZ(maxX, maxY, 0),
-                        bmyxBasisX, bmyxBasisY);
+                        basisX, basisY);
                 }
             }
 
