@@ -27,12 +27,12 @@ namespace elletor.core
             // type is reported once however many instances it has.
             FilterRule cmtCodeAbsence = ParameterFilterRuleFactory.CreateNotBeginsWithRule(new ElementId(BuiltInParameter.ALL_MODEL_TYPE_MARK), "UT_", true);
             ElementParameterFilter cmtCodeAbsenceFilter = new ElementParameterFilter(cmtCodeAbsence);
-            List<Element> elementTypeListRight = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_PlumbingFixtures).WhereElementIsElementType().WherePasses(cmtCodeAbsenceFilter).ToElements().ToList();
+            List<Element> elementTypeListWrong = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_PlumbingFixtures).WhereElementIsElementType().WherePasses(cmtCodeAbsenceFilter).ToElements().ToList();
 
 
-            if (elementTypeListRight.Any())
+            if (elementTypeListWrong.Any())
             {
-                errors.Add(new ProjectFailures("Peça hidrossanitária não começa com UT_", FailureSeverity.Warning, elementTypeListRight, "description"));
+                errors.Add(new ProjectFailures("Peça hidrossanitária não começa com UT_", FailureSeverity.Warning, elementTypeListWrong, "description"));
             }
                 
             // Each inner list is one path walked upstream from a fixture; its last element is
@@ -123,16 +123,6 @@ namespace elletor.core
                     "Clique em 'Exibir' para verificar o tubo."));
             }
 
-
-            FilteredElementCollector collector = new FilteredElementCollector(doc);
-
-            SharedParameterApplicableRule descFilterRule = new SharedParameterApplicableRule("ElleTor: Descrição");
-            ElementParameterFilter descFilter = new ElementParameterFilter(descFilterRule);
-
-            SharedParameterApplicableRule systemFilterRule = new SharedParameterApplicableRule("ElleTor: Tipo de sistema");
-            ElementParameterFilter systemFilter = new ElementParameterFilter(systemFilterRule);
-
-            LogicalOrFilter headerParameters = new LogicalOrFilter(descFilter, systemFilter);
 
             // The dialog opens even when the error list is empty, and the command succeeds
             // whatever it lists.
