@@ -911,18 +911,18 @@ namespace elletor.core
             // two entries, since Last() on an empty list throws.
             for (int i = 0; i < perdaUnitaria.Count - 1; i++)
             {
-                double lReal2 = perdaUnitaria[i] * lReal[i];
-                double lEq1 = perdaUnitaria[i] * lEq[i];
-                double lEq2 = perdaUnitaria[i + 1] * lEq[i + 1];
+                double perdaReal = perdaUnitaria[i] * lReal[i];
+                double perdaEq = perdaUnitaria[i] * lEq[i];
+                double perdaEqSeguinte = perdaUnitaria[i + 1] * lEq[i + 1];
                 if (i == 0)
                 {
-                    PMontanteTrecho = pReservatorio - dZconn[i] - lEq1; // P1 Montante
-                    PJusanteTrecho = PMontanteTrecho + (dZ[i] - dZconn[i + 1] - (lReal2 + lEq2));
+                    PMontanteTrecho = pReservatorio - dZconn[i] - perdaEq; // P1 Montante
+                    PJusanteTrecho = PMontanteTrecho + (dZ[i] - dZconn[i + 1] - (perdaReal + perdaEqSeguinte));
                 }
                 else
                 {
                     PMontanteTrecho = pJusantes.Last();
-                    PJusanteTrecho = PMontanteTrecho + (dZ[i] - dZconn[i + 1] - (lReal2 + lEq2));
+                    PJusanteTrecho = PMontanteTrecho + (dZ[i] - dZconn[i + 1] - (perdaReal + perdaEqSeguinte));
                 }
                 pMontantes.Add(PMontanteTrecho);
                 pJusantes.Add(PJusanteTrecho);
