@@ -12,7 +12,7 @@ namespace elletor.core
     [Transaction(TransactionMode.Manual)]
     public class RevitInfo : IExternalCommand
     {
-        public static string puglinVersion {
+        public static string pluginVersion {
             get => "1.6.2";
         }
 

@@ -15,7 +15,7 @@ namespace elletor.core
         public SupportWindow(string updateMsg)
         {
             InitializeComponent();
-            PluginVersion.Text = "ElleTor versão " + RevitInfo.puglinVersion;
+            PluginVersion.Text = "ElleTor versão " + RevitInfo.pluginVersion;
             UpdateMessage.Text = updateMsg;
         }
 

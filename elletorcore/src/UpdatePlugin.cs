@@ -45,10 +45,10 @@ namespace elletor.core
                 updateMsg = "Não foi possível verificar se há atualizações do plugin.";
                 return;
             }
-            latest.IsUpToDate = Version.Parse(latest.Version) <= Version.Parse(RevitInfo.puglinVersion);
+            latest.IsUpToDate = Version.Parse(latest.Version) <= Version.Parse(RevitInfo.pluginVersion);
             updateMsg = latest.IsUpToDate
-                ? $"O plugin está atualizado (versão {RevitInfo.puglinVersion})."
-                : $"Nova versão do plugin disponível: {latest.Version} (instalada: {RevitInfo.puglinVersion}).";
+                ? $"O plugin está atualizado (versão {RevitInfo.pluginVersion})."
+                : $"Nova versão do plugin disponível: {latest.Version} (instalada: {RevitInfo.pluginVersion}).";
             if (latest.IsUpToDate || !latest.ShowInUI)
                 return;
 
