@@ -152,11 +152,11 @@ namespace elletor.core
             // 3th LOOP (Pipes)
             collector = new FilteredElementCollector(doc);
             var classFilter = new ElementClassFilter(typeof(PipeType));
-            var instancesInModel2 = collector.WherePasses(classFilter).ToList();
-            instancesInModel2 = instancesInModel2.Where(x => x.LookupParameter("ElleTor: Tipo de sistema")?.HasValue == true).ToList();
+            var pipeTypes = collector.WherePasses(classFilter).ToList();
+            pipeTypes = pipeTypes.Where(x => x.LookupParameter("ElleTor: Tipo de sistema")?.HasValue == true).ToList();
             // Collects all pipes once for each pipe type, so the cost grows with types times
             // pipes.
-            foreach (ElementType elementType in instancesInModel2.Cast<ElementType>())
+            foreach (ElementType elementType in pipeTypes.Cast<ElementType>())
             {
                 collector = new FilteredElementCollector(doc);
                 var pipes = collector.OfClass(typeof(Pipe)).Where(e =>
@@ -178,13 +178,13 @@ namespace elletor.core
                 .Select(g => new
                 {
                     g,
-                    count = g.Sum(x => x.get_Parameter(BuiltInParameter.CURVE_ELEM_LENGTH).AsDouble()) // feet
+                    length = g.Sum(x => x.get_Parameter(BuiltInParameter.CURVE_ELEM_LENGTH).AsDouble()) // feet
                 })
                 .Select(a => new ElementInfoPost
                 {
                     Name = a.g.Key.name,
                     Type = a.g.Key.type,
-                    Quantity = Convert.ToInt32(a.count / 3.281), //metro
+                    Quantity = Convert.ToInt32(a.length / 3.281), //metro
                     Unity = "m",
                     Manufacturer = a.g.Key.manufacturer
                 });
