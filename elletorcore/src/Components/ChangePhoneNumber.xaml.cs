@@ -50,7 +50,7 @@ namespace elletor.core.Components
             warning.Visibility = Visibility.Visible;
         }
 
-        private void InputUserPhone_OnPreviewTextInput(object sender, KeyboardFocusChangedEventArgs e)
+        private void InputUserPhone_OnPreviewGotKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
         {
             // Runs on gaining keyboard focus, not on text input; seeds a plus only into an empty
             // box.
