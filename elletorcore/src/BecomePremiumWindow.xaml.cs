@@ -14,8 +14,7 @@ namespace elletor.core
 
 
 
-            ProductList productList = new ProductList();
-            this.DataContext = productList;
+            this.DataContext = new ProductList();
              
         }
 

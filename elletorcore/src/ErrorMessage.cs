@@ -28,8 +28,7 @@ namespace elletor.core
             td.MainInstruction = error.Message;
             td.AddCommandLink(TaskDialogCommandLinkId.CommandLink1, "Exibir elemento.");
             td.CommonButtons = TaskDialogCommonButtons.Ok;
-            TaskDialogResult tResult = td.Show();
-            switch (tResult)
+            switch (td.Show())
             {
                 case TaskDialogResult.CommandLink1:
                     if (error.Id != null)

@@ -12,8 +12,7 @@ namespace elletor.core
     {
         public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
-            var loginPage = new LoginPage();
-            loginPage.ShowDialog();
+            new LoginPage().ShowDialog();
             return Result.Succeeded;
         }
     }

@@ -12,8 +12,7 @@ namespace elletor.core
     {
         public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
-            var supportSWindow = new SupportWindow(UpdatePlugin.updateMsg);
-            supportSWindow.ShowDialog();
+            new SupportWindow(UpdatePlugin.updateMsg).ShowDialog();
             return Result.Succeeded;
         }
     }

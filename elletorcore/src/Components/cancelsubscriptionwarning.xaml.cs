@@ -128,8 +128,7 @@ namespace elletor.core.Components
 
         private void ForgotPassword(object sender, MouseButtonEventArgs e)
         {
-            var forgotPassword = new ForgotPassword();
-            forgotPassword.ShowDialog();       
+            new ForgotPassword().ShowDialog();
         }
         /// <summary>
         /// Counts ticks; with a 1-second interval and a single handler the warning hides after the
