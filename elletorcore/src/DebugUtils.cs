@@ -94,12 +94,12 @@ namespace elletor.core
         /// <summary>
         /// Returns the text instead of showing it, listing each element as family and type.
         /// </summary>
-        public static string ListElements(List<Element> myMatrix)
+        public static string ListElements(List<Element> myList)
         {
             string strRes = "Elementos a montante:\n\n";
 
-            for (var k = 0; k < myMatrix.Count; k++) { 
-                strRes += (k + 1) + "- " + ElementUtils.GetFamilyNameAndType(myMatrix[k]) + "\n";
+            for (var k = 0; k < myList.Count; k++) { 
+                strRes += (k + 1) + "- " + ElementUtils.GetFamilyNameAndType(myList[k]) + "\n";
             }
 
             return strRes;
