@@ -6,8 +6,6 @@ using System.Linq;
 namespace elletor.core {
     public class CalcularVazaoHidrante2 {
         public static async System.Threading.Tasks.Task<double> GetResult(Autodesk.Revit.UI.UIDocument uidoc, Element elementH1, Element elementH2, List<Element> elementsUpstreamH1, List<Element> elementsUpstreamH2, List<Element> pipesH1, List<Element> pipesH2, RevitTask setParametersTask) {
-            Document doc = uidoc.Document;
-
             //H1
 
             double H1DiameterValue = pipesH1.Last().get_Parameter(BuiltInParameter.RBS_PIPE_DIAMETER_PARAM).AsDouble();
@@ -50,8 +48,6 @@ namespace elletor.core {
 
             //PerdaDeCargaUnitaria H1
             List<double> sJTotalListH1 = Methods.PerdaDeCargaUnitaria(diameters_intListH1, diameters_mmListH1, lengths_m).Item1;
-            // The same calculation runs a second time only to read its check list (Item2).
-            List<double> sJTotalListCheckH1 = Methods.PerdaDeCargaUnitaria(diameters_intListH1, diameters_mmListH1, lengths_m).Item2;
 
             //Hf h2
 
@@ -81,10 +77,10 @@ namespace elletor.core {
             var DzCheck = LeqAndDz.Item2;
 
             //Comprimento total H1
-            List<double> sJT = Methods.GetLTotal(lengths_m, lengths_mTotal);
+            List<double> ljTotalH1 = Methods.GetLTotal(lengths_m, lengths_mTotal);
 
             //Hf total entre H1 à reservatorio
-            List<double> hfTotalH1 = Methods.PerdaCargaTotal(sJTotalListH1, sJT);
+            List<double> hfTotalH1 = Methods.PerdaCargaTotal(sJTotalListH1, ljTotalH1);
 
             //Get Dz and Dh
             var settingDz_DH = Methods.GetDz_dH(nivelH1, hfTotalH1, DzCheck, 0);
