@@ -40,29 +40,29 @@ namespace elletor.core
 
             // The upstream lists are indexed like allHydrants, which the index1 and index2 lookups
             // below rely on.
-            var flowsResult = HidraulicUtils.GetListElementUpstream(allHydrants);
+            var upstreamResult = HidraulicUtils.GetListElementUpstream(allHydrants);
 
-            if (!string.IsNullOrEmpty(flowsResult.ErrorMessage?.Message) || flowsResult.ElementsUpstream == null)
+            if (!string.IsNullOrEmpty(upstreamResult.ErrorMessage?.Message) || upstreamResult.ElementsUpstream == null)
             {
-                ErrorMessage.Show(flowsResult.ErrorMessage, uidoc);
+                ErrorMessage.Show(upstreamResult.ErrorMessage, uidoc);
                 return null;
             }
 
-            if (flowsResult.ElementsUpstream.Count == 0)
+            if (upstreamResult.ElementsUpstream.Count == 0)
             {
                 TaskDialog.Show("Erro", "Não foi possível encontrar elementos a montante dos pontos de utilização. Verifique se a tubulação que sai dos pontos chega no reservatório!");
                 return null;
             }
 
-            var elementsUpstream = flowsResult.ElementsUpstream;
+            var elementsUpstream = upstreamResult.ElementsUpstream;
 
             var flowsMax = new List<double>();
-            var flowMin = new List<double>();
+            var nozzlePressures = new List<double>();
             foreach (var hydrant in allHydrants)
             {
                 // Converts L/min to m³/s, e.g. 300 LPM / 60000 = 0.005.
                 flowsMax.Add(hydrant.LookupParameter("Vazão H1 (LPM)").AsDouble() / 60000);
-                flowMin.Add(hydrant.LookupParameter("Pressão mínima calculada no esguicho (mca)").AsDouble());
+                nozzlePressures.Add(hydrant.LookupParameter("Pressão mínima calculada no esguicho (mca)").AsDouble());
             }
 
 
@@ -75,17 +75,15 @@ namespace elletor.core
                 new SetParameterVariables(paramName: "H2", valueInt: 0, elements: allHydrants)
             };
 
-            bool teste = false;
             try
             {
                 // Clears both flags on every hydrant first so only the newly chosen pair stays
                 // marked.
-                teste = await setParametersTask.Run(app => SetParameterEvent.SetParameters(app, setAllHydrantsParameters));
+                await setParametersTask.Run(app => SetParameterEvent.SetParameters(app, setAllHydrantsParameters));
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                var mess = ex.Message;
             }
 
 
@@ -128,23 +126,21 @@ namespace elletor.core
             #region SEt Info
             //MARK WORST PRESSURE HYDRANTS
 
-            var setLestFavorableHydrantsParameters = new List<SetParameterVariables>()
+            var setLeastFavorableHydrantsParameters = new List<SetParameterVariables>()
             {
                 new SetParameterVariables(paramName: "H1", valueInt: 1, elements: new List<Element>{H1}),
                 new SetParameterVariables(paramName: "H2", valueInt: 1, elements: new List<Element>{H2} )
             };
 
-            bool teste2 = false;
             try
             {
-                teste2 = await setParametersTask.Run(app => SetParameterEvent.SetParameters(app, setLestFavorableHydrantsParameters));
+                await setParametersTask.Run(app => SetParameterEvent.SetParameters(app, setLeastFavorableHydrantsParameters));
                 // Blocks for a second after the write; removing it changes timing before the
                 // parameters of H1 and H2 are read below.
                 Thread.Sleep(1000);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                var mess = ex.Message;
             }
 
             #endregion
@@ -180,21 +176,21 @@ namespace elletor.core
                 ID = H1.Id
             };
 
-            var secondTypeH1 = doc.GetElement(H2.GetTypeId()) as ElementType;
-            var secondTypeEspH1 = ElementUtils.LookUpTypeParameter(secondTypeH1, "Ø Esguicho (mm)").AsDouble();
-            var secondTypeMangH1 = ElementUtils.LookUpTypeParameter(secondTypeH1, "Ø Mangueira (mm)").AsDouble();
-            var secondTypeMinPressH1 = ElementUtils.LookUpParameter(H2, "Pressão mínima em H1 (mca)").AsDouble();
-            var secondTypeMinPressH1Esgl = ElementUtils.LookUpParameter(H2, "Pressão mínima calculada no esguicho (mca)").AsDouble();
-            var secondTypeHMangH1 = ElementUtils.LookUpParameter(H2, "▲H na mangueira").AsDouble();
-            var secondTypeMinVazH1 = ElementUtils.LookUpParameter(H2, "Vazão H1 (LPM)").AsDouble();
+            var secondTypeH2 = doc.GetElement(H2.GetTypeId()) as ElementType;
+            var secondTypeEspH2 = ElementUtils.LookUpTypeParameter(secondTypeH2, "Ø Esguicho (mm)").AsDouble();
+            var secondTypeMangH2 = ElementUtils.LookUpTypeParameter(secondTypeH2, "Ø Mangueira (mm)").AsDouble();
+            var secondTypeMinPressH2 = ElementUtils.LookUpParameter(H2, "Pressão mínima em H1 (mca)").AsDouble();
+            var secondTypeMinPressH2Esgl = ElementUtils.LookUpParameter(H2, "Pressão mínima calculada no esguicho (mca)").AsDouble();
+            var secondTypeHMangH2 = ElementUtils.LookUpParameter(H2, "▲H na mangueira").AsDouble();
+            var secondTypeMinVazH2 = ElementUtils.LookUpParameter(H2, "Vazão H1 (LPM)").AsDouble();
             var secondHydrant = new HydrantInfo()
             {
-                DiamEsguicho = secondTypeEspH1,
-                DiamMangueira = secondTypeMangH1,
-                PressaoMinH = secondTypeMinPressH1,
-                PressaoMinEsg = secondTypeMinPressH1Esgl,
-                VazaoMin = secondTypeMinVazH1,
-                PerdaCargaMangueira = secondTypeHMangH1,
+                DiamEsguicho = secondTypeEspH2,
+                DiamMangueira = secondTypeMangH2,
+                PressaoMinH = secondTypeMinPressH2,
+                PressaoMinEsg = secondTypeMinPressH2Esgl,
+                VazaoMin = secondTypeMinVazH2,
+                PerdaCargaMangueira = secondTypeHMangH2,
                 DnI = pressResult.Dn[index2],
                 E = pressResult.E[index2],
                 LTotal = pressResult.TotalLength[index2],
@@ -223,11 +219,10 @@ namespace elletor.core
 
             // Total flow through the shared stretch is H1's minimum flow plus the computed H2
             // flow.
-            var qH2 = vazaoH2 + firstHydrant.VazaoMin;
+            var qTotal = vazaoH2 + firstHydrant.VazaoMin;
 
             //Define te pipes that will be calculated the singular / secondary perda de carga
             var fittings = new List<Element>();
-            var selectedPipes = new List<int>();
             var usedPipes = new List<int>();
 
             // Elements on H1's path that also lie on H2's path form the common stretch whose local
@@ -237,7 +232,6 @@ namespace elletor.core
                 if (elementsUpstream[index2].Select(x => x.Id.IntegerValue).Contains(elementsUpstream[index1][i].Id.IntegerValue))
                 {
                     fittings.Add(elementsUpstream[index1][i]);
-                    selectedPipes.Add(i);
                 }
             }
             // Indexes of H1's pipes also carrying H2's flow; they select diameters, roughness and
@@ -252,7 +246,6 @@ namespace elletor.core
             var changedD = new List<double>();
             var changedE = new List<double>();
             var changedReal = new List<double>();
-            var changedDn = new List<double>();
 
 
             foreach (int changedPipeIndex in usedPipes)
@@ -267,14 +260,14 @@ namespace elletor.core
             // LEQUIVALENTE = LPerda + lsingular
 
             var singularPerdaCarga = Methods.GetLEquivalenteAndDz(fittings);
-            changedDn = singularPerdaCarga.Item1;
+            var changedLeq = singularPerdaCarga.Item1;
             // Equivalent length adds the fittings' equivalent lengths to the real pipe lengths of
             // the shared stretch.
-            var ltotal = Methods.GetLTotal(changedReal, changedDn);
+            var ltotal = Methods.GetLTotal(changedReal, changedLeq);
 
-            // Loss on the shared stretch at the combined flow qH2.
+            // Loss on the shared stretch at the combined flow qTotal.
             var xh1h2 = FluidMechanics.GetDHSum(
-              qBeforeinLPM: qH2,
+              qBeforeinLPM: qTotal,
               e: changedE,
               dinMeters: changedD,
               lEquivalente: ltotal,
