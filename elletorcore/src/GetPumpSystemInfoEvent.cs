@@ -61,21 +61,21 @@ namespace elletor.core
             // Holds one flag per element, set when that element is a pipe, so two pipes in a row
             // can be found without a fitting between them. Every pipe after the first in such a
             // run is collected.
-            List<bool> dontShowMultipleConsecutiveErrors = new List<bool>();
+            List<bool> isPipe = new List<bool>();
             for (int i = 0; i < elements.Count; i++)
             {
                 if (elements[i].IsOfCategory(BuiltInCategory.OST_PipeCurves))
                 {
-                    if (dontShowMultipleConsecutiveErrors.Any() && dontShowMultipleConsecutiveErrors.Last() == true)
+                    if (isPipe.Any() && isPipe.Last() == true)
                     {
                         ConsecutiveOfPipe.Add(elements[i]);
                     }
                     
-                    dontShowMultipleConsecutiveErrors.Add(true);
+                    isPipe.Add(true);
                 }
                 else
                 {
-                    dontShowMultipleConsecutiveErrors.Add(false);
+                    isPipe.Add(false);
                 }
                     
             }
@@ -137,33 +137,33 @@ namespace elletor.core
                 return null;
             }
 
-            var result1 = HidraulicUtils.GetPipingSystemVariables(elementUpstream.ElementsUpstream);
+            var pipingSystem = HidraulicUtils.GetPipingSystemVariables(elementUpstream.ElementsUpstream);
 
             // TESTA PARAMETROS OBRIGATORIOS
-            if (result1.Error != null)
+            if (pipingSystem.Error != null)
             {
-                ErrorMessage.Show(result1.Error, uidoc);
+                ErrorMessage.Show(pipingSystem.Error, uidoc);
                 return null;
             }
 
             #region Extract the most relevant information
 
             // Only the first path's values are used, matching the element list checked above.
-            List<double> niveisNeg = result1.NiveisNeg.First();
-            List<double> dnM = result1.DnM.First();
-            List<double> rugosidade = result1.Rugosidade.First();
-            List<double> lReal = result1.LReal.First();
+            List<double> niveisNeg = pipingSystem.NiveisNeg.First();
+            List<double> dnM = pipingSystem.DnM.First();
+            List<double> rugosidade = pipingSystem.Rugosidade.First();
+            List<double> lReal = pipingSystem.LReal.First();
 
-            var result2 = Methods.GetLEquivalenteAndDz(elements);
-            List<double> lEquivalente = result2.Item1;
-            List<double> deltaZ = result2.Item2;
+            var leqAndDz = Methods.GetLEquivalenteAndDz(elements);
+            List<double> lEquivalente = leqAndDz.Item1;
+            List<double> deltaZ = leqAndDz.Item2;
 
             // Elements lacking an equivalent length are reported once per family, but the run goes
             // on with the values that were returned.
-            if (result2.Item3.Count > 0)
+            if (leqAndDz.Item3.Count > 0)
             {
                 List<Element> errorMessageElements = new List<Element>();
-                foreach (var elemError in result2.Item3)
+                foreach (var elemError in leqAndDz.Item3)
                 {
                     if (!errorMessageElements.Any(e => Methods.IsTheSameFamily(elemError, e)))
                         errorMessageElements.Add(elemError);
@@ -191,8 +191,7 @@ namespace elletor.core
             // infinity.
             for (int i = 0; i < lTotal.Count(); i++)
             {
-                var x = lTotal[i] * 0.0826 / Math.Pow(DnI[i], 5);
-                X.Add(x);
+                X.Add(lTotal[i] * 0.0826 / Math.Pow(DnI[i], 5));
             }
 
             string name = ElementUtils.GetFamilyName(finalElement);
