@@ -148,7 +148,7 @@ namespace elletor.core
         /// </summary>
         private void UpdateChartHmHydrant(HydrantGraphInfo graphInfo)
         {
-            var ValuesX2 = new LiveCharts.ChartValues<ObservablePoint>();
+            var pumpCurve = new LiveCharts.ChartValues<ObservablePoint>();
 
             foreach (var flow in this.flows)
             {
@@ -156,7 +156,7 @@ namespace elletor.core
                 // m³/h as on the x axis.
                 var height = pumpItem.Pump.aH * Math.Pow(flow, 3) + pumpItem.Pump.bH * Math.Pow(flow, 2) + pumpItem.Pump.cH * flow + pumpItem.Pump.dH;
 
-                ValuesX2.Add(new ObservablePoint(flow, height));
+                pumpCurve.Add(new ObservablePoint(flow, height));
             }
 
             this.SeriesCollection = new SeriesCollection
@@ -166,7 +166,7 @@ namespace elletor.core
                     // The coral series are the system curves, blue is the XF curve and the thick
                     // red series are the updated curves. The circle marks the working point.
                     Title = "Curva da Bomba",
-                    Values = ValuesX2,
+                    Values = pumpCurve,
                     PointGeometry= null,
                     StrokeThickness = 4,
                     Fill= Brushes.Transparent,
@@ -262,36 +262,36 @@ namespace elletor.core
                 arrH.Add(coef * Math.Pow(flow, 2) + pumpItem.Hg);
             }
 
-            var ValuesX2 = new LiveCharts.ChartValues<ObservablePoint>();
-            var ValuesX = new LiveCharts.ChartValues<ObservablePoint>();
+            var pumpCurve = new LiveCharts.ChartValues<ObservablePoint>();
+            var systemCurve = new LiveCharts.ChartValues<ObservablePoint>();
             for (int i = 0; i < flows.Count; i++)
             {
-                if (ValuesX2.Count() > 1 && i == 0)
+                if (pumpCurve.Count() > 1 && i == 0)
                 {
                     break;
                 }
 
-                ValuesX2.Add(new ObservablePoint(flows[i], arrHm[i]));
+                pumpCurve.Add(new ObservablePoint(flows[i], arrHm[i]));
 
                 // System curve points are kept only while they stay below the pump head at the
                 // first flow step plus 10 m. This stops a steep system curve from stretching the y
                 // axis far above the pump curve.
                 if (arrH[i] < arrHm[0] + 10)
-                    ValuesX.Add(new ObservablePoint(flows[i], arrH[i]));
+                    systemCurve.Add(new ObservablePoint(flows[i], arrH[i]));
             }
 
-            var ValuesX3 = new LiveCharts.ChartValues<ObservablePoint>();
+            var workPoint = new LiveCharts.ChartValues<ObservablePoint>();
 
             // The operating point is drawn from the stored Q and Hm, not from an intersection
             // computed here.
-            ValuesX3.Add(new ObservablePoint(pumpItem.Q, pumpItem.Hm));
+            workPoint.Add(new ObservablePoint(pumpItem.Q, pumpItem.Hm));
 
             this.SeriesCollection = new SeriesCollection
             {
                 new LineSeries
                 {
                     Title = "Curva da Bomba",
-                    Values = ValuesX2,
+                    Values = pumpCurve,
                     PointGeometry= null,
                     StrokeThickness = 4,
                     Fill= Brushes.Transparent,
@@ -299,7 +299,7 @@ namespace elletor.core
                 new LineSeries
                 {
                     Title = "Curva do Sistema",
-                    Values = ValuesX,
+                    Values = systemCurve,
                     PointGeometry= null,
                     StrokeThickness = 4,
                     Fill= Brushes.Transparent,
@@ -308,7 +308,7 @@ namespace elletor.core
                 new LineSeries
                 {
                     Title = "Ponto de trabalho",
-                    Values = ValuesX3,
+                    Values = workPoint,
                     PointGeometry= DefaultGeometries.Circle,
                     PointGeometrySize=15
                 }
@@ -319,37 +319,37 @@ namespace elletor.core
         /// </summary>
         private void UpdateChartNPSH(PumpItem pumpItem)
         {
-            var arrHm = new List<double>();
+            var arrNpsh = new List<double>();
 
             foreach (var flow in this.flows)
-                arrHm.Add(pumpItem.Pump.aNPSH * Math.Pow(flow, 3) + pumpItem.Pump.bNPSH * Math.Pow(flow, 2) + pumpItem.Pump.cNPSH * flow + pumpItem.Pump.dNPSH);
+                arrNpsh.Add(pumpItem.Pump.aNPSH * Math.Pow(flow, 3) + pumpItem.Pump.bNPSH * Math.Pow(flow, 2) + pumpItem.Pump.cNPSH * flow + pumpItem.Pump.dNPSH);
 
-            var ValuesX = new LiveCharts.ChartValues<ObservablePoint>();
+            var npshCurve = new LiveCharts.ChartValues<ObservablePoint>();
 
             for (int i = 0; i < flows.Count; i++)
             {
-                if (ValuesX.Count() > 1 && i == 0)
+                if (npshCurve.Count() > 1 && i == 0)
                 {
                     break;
                 }
 
-                ValuesX.Add(new ObservablePoint(flows[i], arrHm[i]));
+                npshCurve.Add(new ObservablePoint(flows[i], arrNpsh[i]));
             }
 
-            var ValuesX2 = new LiveCharts.ChartValues<ObservablePoint>();
+            var workPoint = new LiveCharts.ChartValues<ObservablePoint>();
 
             // NPSH at the working flow from the same cubic, rounded to four decimals so the point
             // label stays short.
             var NPSH = Math.Round(pumpItem.Pump.aNPSH * Math.Pow(pumpItem.Q, 3) + pumpItem.Pump.bNPSH * Math.Pow(pumpItem.Q, 2) + pumpItem.Pump.cNPSH * pumpItem.Q + pumpItem.Pump.dNPSH, 4);
 
-            ValuesX2.Add(new ObservablePoint(pumpItem.Q, NPSH));
+            workPoint.Add(new ObservablePoint(pumpItem.Q, NPSH));
 
             this.SeriesCollectionNpsh = new SeriesCollection
             {
                 new LineSeries
                 {
                     Title = "NPSH (mca)",
-                    Values = ValuesX,
+                    Values = npshCurve,
                     PointGeometry= null,
                     StrokeThickness = 4,
                     Fill= Brushes.Transparent,
@@ -357,7 +357,7 @@ namespace elletor.core
                 new LineSeries
                 {
                     Title = "Ponto de trabalho",
-                    Values = ValuesX2,
+                    Values = workPoint,
                     PointGeometry= DefaultGeometries.Circle,
                     PointGeometrySize=15
                 }
@@ -370,37 +370,37 @@ namespace elletor.core
         /// </summary>
         private void UpdateChartR(PumpItem pumpItem)
         {
-            var arrHm = new List<double>();
+            var arrR = new List<double>();
 
             foreach (var flow in this.flows)
-                arrHm.Add(pumpItem.Pump.aR * Math.Pow(flow, 3) + pumpItem.Pump.bR * Math.Pow(flow, 2) + pumpItem.Pump.cR * flow + pumpItem.Pump.dR);
+                arrR.Add(pumpItem.Pump.aR * Math.Pow(flow, 3) + pumpItem.Pump.bR * Math.Pow(flow, 2) + pumpItem.Pump.cR * flow + pumpItem.Pump.dR);
 
-            var ValuesX = new LiveCharts.ChartValues<ObservablePoint>();
+            var efficiencyCurve = new LiveCharts.ChartValues<ObservablePoint>();
 
             for (int i = 0; i < flows.Count; i++)
             {
-                if (ValuesX.Count() > 1 && i == 0)
+                if (efficiencyCurve.Count() > 1 && i == 0)
                 {
                     break;
                 }
 
-                ValuesX.Add(new ObservablePoint(flows[i], arrHm[i]));
+                efficiencyCurve.Add(new ObservablePoint(flows[i], arrR[i]));
             }
 
-            var ValuesX2 = new LiveCharts.ChartValues<ObservablePoint>();
+            var workPoint = new LiveCharts.ChartValues<ObservablePoint>();
 
             // Efficiency at the working flow, rounded to four decimals in the same way as the NPSH
             // point.
             var R = Math.Round(pumpItem.Pump.aR * Math.Pow(pumpItem.Q, 3) + pumpItem.Pump.bR * Math.Pow(pumpItem.Q, 2) + pumpItem.Pump.cR * pumpItem.Q + pumpItem.Pump.dR, 4);
 
-            ValuesX2.Add(new ObservablePoint(pumpItem.Q, R));
+            workPoint.Add(new ObservablePoint(pumpItem.Q, R));
 
             this.SeriesCollectionR = new SeriesCollection
             {
                 new LineSeries
                 {
                     Title = "Rendimento (%)",
-                    Values = ValuesX,
+                    Values = efficiencyCurve,
                     PointGeometry= null,
                     StrokeThickness = 4,
                     Fill= Brushes.Transparent,
@@ -408,7 +408,7 @@ namespace elletor.core
                 new LineSeries
                 {
                     Title = "Ponto de trabalho",
-                    Values = ValuesX2,
+                    Values = workPoint,
                     PointGeometry= DefaultGeometries.Circle,
                     PointGeometrySize=15
                 }
@@ -505,10 +505,9 @@ namespace elletor.core
 
                 if (result == System.Windows.Forms.DialogResult.OK)
                 {
-                    var path_ = dlg.SelectedPath;
                     // The pump name passes through MakeValidFileNameLmt before it becomes the file
                     // name, since the raw name goes straight into the path.
-                    string dest = path_ + "\\" + elletor.core.Utils.StringUtils.MakeValidFileNameLmt(pumpItem.Pump.Name) + ".pdf";
+                    string dest = dlg.SelectedPath + "\\" + elletor.core.Utils.StringUtils.MakeValidFileNameLmt(pumpItem.Pump.Name) + ".pdf";
 
                     PdfWriter writer = new PdfWriter(dest);
                     PdfDocument pdf = new PdfDocument(writer);
@@ -564,8 +563,8 @@ namespace elletor.core
                     {
                         try
                         {
-                            var imageData2 = ImageDataFactory.Create(new Uri(pumpItem.Pump.Manufacturer.URL_IMG_L));
-                            image = new Image(imageData2);
+                            var imageDataManufacturer = ImageDataFactory.Create(new Uri(pumpItem.Pump.Manufacturer.URL_IMG_L));
+                            image = new Image(imageDataManufacturer);
                             image.SetAction(iText.Kernel.Pdf.Action.PdfAction.CreateURI(pumpItem.Pump.Manufacturer.URL_Site));
                         }
                         catch { }
