@@ -38,7 +38,7 @@ namespace elletor.core
             InitializeComponent();
             this.pressurizerItem = pressurizerItem;
             UseInfo.AddPressurizerUseInfo(pressurizerItem.ID);
-            pumpName.Text = pressurizerItem.Name;
+            pressurizerName.Text = pressurizerItem.Name;
 
             double maxFlow = pressurizerItem.maxFlow;
 
@@ -115,11 +115,11 @@ namespace elletor.core
                     break;
             }
 
-            var twoValues = new ChartValues<ObservablePoint>();
-            double flow1 = pressurizerItem.FlowRateD;
+            var workPoint = new ChartValues<ObservablePoint>();
+            double designFlow = pressurizerItem.FlowRateD;
             // The operating point uses the same cubic, evaluated at the design flow FlowRateD.
-            double hm1 = pressurizerItem.aH * Math.Pow(flow1, 3) + pressurizerItem.bH * Math.Pow(flow1, 2) + pressurizerItem.cH * flow1 + pressurizerItem.dH;
-            twoValues.Add(new ObservablePoint(flow1, hm1));
+            double designHm = pressurizerItem.aH * Math.Pow(designFlow, 3) + pressurizerItem.bH * Math.Pow(designFlow, 2) + pressurizerItem.cH * designFlow + pressurizerItem.dH;
+            workPoint.Add(new ObservablePoint(designFlow, designHm));
 
 
             SeriesCollection = new SeriesCollection
@@ -136,7 +136,7 @@ namespace elletor.core
                 new LiveCharts.Wpf.LineSeries
                 {
                     Title = "Ponto de trabalho",
-                    Values = twoValues,
+                    Values = workPoint,
                     PointGeometry = LiveCharts.Wpf.DefaultGeometries.Circle,
                     PointGeometrySize = 15
                 }
