@@ -32,7 +32,7 @@ namespace elletor.core
         public List<double> roughness { get; set; }
         public List<double> diameter { get; set; }
         public List<double> lTotal { get; set; }
-        public double HydrantXH2H2 { get; set; }
+        public double HydrantXH1H2 { get; set; }
         public HydrantGraphInfo hydrantGraphInfo { get; set; }
 
         public double QRound => Math.Round(Q, 2);

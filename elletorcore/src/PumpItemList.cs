@@ -181,7 +181,7 @@ namespace elletor.core
 
             foreach (var item in SourceCalculateHydrants)
             {
-                item.HydrantXH2H2 = hydrantSystemInfo.XH1H2;
+                item.HydrantXH1H2 = hydrantSystemInfo.XH1H2;
                 FilteredItemsHydrant.Add(item);
             }
             FilteredItemsLimitedHydrants = new ObservableCollection<PumpItem>(FilteredItemsHydrant.Take(listSizeHydrant));

@@ -154,7 +154,7 @@ namespace Elletor.Tests
             Assert.Equal(33.394, first.Hm, 3);
             Assert.Equal(7.78, first.powerRound);
             Assert.Equal(50.354, list.FilteredItemsHydrant[1].Q, 3);
-            Assert.All(list.FilteredItemsHydrant, x => Assert.Equal(0.01, x.HydrantXH2H2));
+            Assert.All(list.FilteredItemsHydrant, x => Assert.Equal(0.01, x.HydrantXH1H2));
             var point = Assert.Single(first.hydrantGraphInfo.intersectionPoint);
             Assert.Equal((first.Q, first.Hm), (point.X, point.Y));
             var post = JObject.Parse(fx.WaitForPost("pumps/searchresults").Body);
