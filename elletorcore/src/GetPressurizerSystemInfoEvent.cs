@@ -25,8 +25,7 @@ namespace elletor.core
             Reference pickedReference = selection.PickObject(ObjectType.Element, selFilter, "Selecione o ponto final do sistema");
             if (pickedReference!=null)
             {
-                Element endElement = doc.GetElement(pickedReference);
-                return endElement;
+                return doc.GetElement(pickedReference);
                 
             }
             return null;

@@ -121,8 +121,7 @@ namespace elletor.core
                 MessageBox.Show(e.Message);
             }
 
-            var allpumps = new List<List<PumpItem>>() { items, itemsHydrant, itemsPisc };
-            return allpumps;
+            return new List<List<PumpItem>>() { items, itemsHydrant, itemsPisc };
         }
 
         private void CalculatePumps(PumpSystemInfoPost pumpSystemInfo)

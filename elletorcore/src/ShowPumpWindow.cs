@@ -13,8 +13,7 @@ namespace elletor.core
     {
         public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
-            var pumpWindow = new PumpWindow(commandData.Application.ActiveUIDocument);
-            pumpWindow.Show();
+            new PumpWindow(commandData.Application.ActiveUIDocument).Show();
             return Result.Succeeded;
         }
     }

@@ -34,9 +34,7 @@ namespace elletor.core.Components
         {
             PumpItem item= this.DataContext as PumpItem;
 
-            Button Button = sender as Button;
-            
-            DependencyObject DepObj = Button as FrameworkElement;
+            DependencyObject DepObj = sender as Button;
             // Walks up the visual tree from the clicked button to the nearest ItemsControl,
             // stopping at the root. If no ItemsControl is found, no chart opens.
             while (DepObj != null && !(DepObj is System.Windows.Controls.ItemsControl) && VisualTreeHelper.GetParent(DepObj) != null)
