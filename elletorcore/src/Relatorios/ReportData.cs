@@ -23,11 +23,11 @@ namespace elletor.core.Relatorios
             AllElementsToReport allElements = new AllElementsToReport();
             FilteredElementCollector col = new FilteredElementCollector(doc);
 
-            List<Element> elements_grids = col.OfCategory(BuiltInCategory.OST_Sheets).ToList();
+            List<Element> sheets = col.OfCategory(BuiltInCategory.OST_Sheets).ToList();
             // A missing sheet number or name becomes an empty part of the label, because
             // concatenating null in C# yields an empty string.
-            List<string> sheets_grids = elements_grids.Select(x => "Folha " + x.get_Parameter(BuiltInParameter.SHEET_NUMBER)?.AsString() + " - " + x.get_Parameter(BuiltInParameter.SHEET_NAME)?.AsString()).ToList();
-            allElements.AllSheets = StringUtils.OrderStrings(sheets_grids).ToList();
+            List<string> sheetLabels = sheets.Select(x => "Folha " + x.get_Parameter(BuiltInParameter.SHEET_NUMBER)?.AsString() + " - " + x.get_Parameter(BuiltInParameter.SHEET_NAME)?.AsString()).ToList();
+            allElements.AllSheets = StringUtils.OrderStrings(sheetLabels).ToList();
 
             // A fresh collector is needed before every query because OfCategory, OfClass and
             // WherePasses narrow the collector they are called on, so reusing one would stack the
@@ -47,10 +47,10 @@ namespace elletor.core.Relatorios
             ElementParameterFilter aconeesgoto1 = new ElementParameterFilter(acone);
             ElementParameterFilter aconeesgoto2 = new ElementParameterFilter(acone2);
 
-            ElementLogicalFilter elematquaforaquaccol1 = new LogicalOrFilter(aq1, aqforaq1);
-            ElementLogicalFilter final1 = new LogicalOrFilter(elematquaforaquaccol1, aconeesgoto1);
-            ElementLogicalFilter elematquaforaquaccol2 = new LogicalOrFilter(aq2, aqforaq2);
-            ElementLogicalFilter final2 = new LogicalOrFilter(elematquaforaquaccol2, aconeesgoto2);
+            ElementLogicalFilter aqOrAfTypeFilter = new LogicalOrFilter(aq1, aqforaq1);
+            ElementLogicalFilter typeNameFilter = new LogicalOrFilter(aqOrAfTypeFilter, aconeesgoto1);
+            ElementLogicalFilter aqOrAfFamilyFilter = new LogicalOrFilter(aq2, aqforaq2);
+            ElementLogicalFilter familyNameFilter = new LogicalOrFilter(aqOrAfFamilyFilter, aconeesgoto2);
 
 
             #endregion
@@ -59,7 +59,7 @@ namespace elletor.core.Relatorios
             // Pipe types are chosen by type name prefix (AQ_, AF_ or ACO_). Fittings below are
             // chosen by family name prefix with the same three values. Types with no qualifying
             // instances are dropped so that empty types get no report entry.
-            List<ElementType> pipeTypesTubos = col.OfClass(typeof(PipeType)).WhereElementIsElementType().WherePasses(final1).Cast<ElementType>().Where(elementType => TypeHasInstances(elementType, BuiltInCategory.OST_PipeCurves)).ToList();
+            List<ElementType> pipeTypesTubos = col.OfClass(typeof(PipeType)).WhereElementIsElementType().WherePasses(typeNameFilter).Cast<ElementType>().Where(elementType => TypeHasInstances(elementType, BuiltInCategory.OST_PipeCurves)).ToList();
             if (pipeTypesTubos.Any())
             {
 
@@ -88,8 +88,8 @@ namespace elletor.core.Relatorios
 
             col = new FilteredElementCollector(doc);
             // Fittings whose family name starts with AQ_, AF_ or ACO_. Fittings are instances, so
-            // the family name rule from final2 applies here, not the type name rule.
-            List<Element> connectionTubos = col.OfCategory(BuiltInCategory.OST_PipeFitting).WhereElementIsNotElementType().WherePasses(final2).ToList();
+            // the family name rule from familyNameFilter applies here, not the type name rule.
+            List<Element> connectionTubos = col.OfCategory(BuiltInCategory.OST_PipeFitting).WhereElementIsNotElementType().WherePasses(familyNameFilter).ToList();
 
             if (connectionTubos.Any())
             {
@@ -123,7 +123,7 @@ namespace elletor.core.Relatorios
             {
                 var elementsEsgoto = pipeTypesEsgoto.Select(x => TypeInstances(x, doc, BuiltInCategory.OST_PipeCurves));
                 var ElementsEsgotoPipes = elementsEsgoto.ToList().SelectMany(y => y).ToList();
-                var separatedPipeElements1 = ElementsEsgotoPipes.Select(x => {
+                var separatedPipeElements = ElementsEsgotoPipes.Select(x => {
                     return new ElementsInfo()
                     {
                         Name = ((Pipe)x).PipeType.get_Parameter(BuiltInParameter.RBS_SYSTEM_NAME_PARAM)?.AsString() ?? x.Name,
@@ -131,7 +131,7 @@ namespace elletor.core.Relatorios
                         Quantity = Math.Round(UnitUtils.ConvertFromInternalUnits(x.get_Parameter(BuiltInParameter.CURVE_ELEM_LENGTH).AsDouble(), UnitTypes.Meters), 1)
                     };
                 });
-                allElements.ESG_TubosItems = separatedPipeElements1.GroupBy(g => new { g.Name, g.Type }).Select(gr => new ElementsInfo { Name = gr.Key.Name, Type = gr.Key.Type, Quantity = Math.Round(gr.Sum(i => i.Quantity),2) }).ToList();
+                allElements.ESG_TubosItems = separatedPipeElements.GroupBy(g => new { g.Name, g.Type }).Select(gr => new ElementsInfo { Name = gr.Key.Name, Type = gr.Key.Type, Quantity = Math.Round(gr.Sum(i => i.Quantity),2) }).ToList();
 
                 allElements.ESG_TubosConexoes = pipeTypesEsgoto.Select(x => GetElementTypeInfo(x,true)).ToList();
             }
@@ -174,11 +174,11 @@ namespace elletor.core.Relatorios
                 var separatedPipeElements = elementInstances.Select(x => {
                     // The diameter text is computed once here and reused in Type, with the same
                     // one-decimal rounding as the other pipe sections.
-                    var i1 = Math.Round(UnitUtils.ConvertFromInternalUnits(x.get_Parameter(BuiltInParameter.RBS_PIPE_DIAMETER_PARAM).AsDouble(), UnitTypes.Millimeters), 1).ToString();
+                    var diameter = Math.Round(UnitUtils.ConvertFromInternalUnits(x.get_Parameter(BuiltInParameter.RBS_PIPE_DIAMETER_PARAM).AsDouble(), UnitTypes.Millimeters), 1).ToString();
                     return new ElementsInfo()
                     {
                         Name = ((Pipe)x).PipeType.get_Parameter(BuiltInParameter.RBS_SYSTEM_NAME_PARAM)?.AsString() ?? x.Name,
-                        Type = i1 + " mm",
+                        Type = diameter + " mm",
                         Quantity = Math.Round(UnitUtils.ConvertFromInternalUnits(x.get_Parameter(BuiltInParameter.CURVE_ELEM_LENGTH).AsDouble(), UnitTypes.Meters), 1)
                     };
                 });
@@ -210,8 +210,8 @@ namespace elletor.core.Relatorios
 
             col = new FilteredElementCollector(doc);
             // Valves are pipe accessories whose family name starts with VLV_.
-            FilterRule valve1 = ParametersUtils.CreateBeginsFilterRule(new ElementId(BuiltInParameter.ELEM_FAMILY_PARAM), "VLV_");
-            ElementParameterFilter valvula = new ElementParameterFilter(valve1);
+            FilterRule valveRule = ParametersUtils.CreateBeginsFilterRule(new ElementId(BuiltInParameter.ELEM_FAMILY_PARAM), "VLV_");
+            ElementParameterFilter valvula = new ElementParameterFilter(valveRule);
             List<Element> valves = col.OfCategory(BuiltInCategory.OST_PipeAccessory).WhereElementIsNotElementType().WherePasses(valvula).ToList();
             if (valves.Any())
             {
@@ -240,7 +240,7 @@ namespace elletor.core.Relatorios
             List<Element> Bombas = col.OfCategory(BuiltInCategory.OST_PipeAccessory).WhereElementIsNotElementType().WherePasses(bombas).ToList();
             if (Bombas.Any())
             {
-                var elementsValves = Bombas.Select(x => {
+                var elementsPumps = Bombas.Select(x => {
                     return new ElementsInfo()
                     {
                         Name = (x as FamilyInstance).Symbol.LookupParameter("ElleTor: Nome")?.AsString() ?? (x as FamilyInstance)?.Symbol?.FamilyName ?? x.Name,
@@ -248,7 +248,7 @@ namespace elletor.core.Relatorios
                         Element = x
                     };
                 });
-                allElements.BombasItems = elementsValves.GroupBy(g => new { g.Name, g.Description }).Select(gr => new ElementsInfo { Name = gr.Key.Name, Type = gr.Key.Description, Quantity = gr.Count(), Element = gr.First().Element }).ToList();
+                allElements.BombasItems = elementsPumps.GroupBy(g => new { g.Name, g.Description }).Select(gr => new ElementsInfo { Name = gr.Key.Name, Type = gr.Key.Description, Quantity = gr.Count(), Element = gr.First().Element }).ToList();
                 allElements.Bombas = allElements.BombasItems.GroupBy(x => x.Name).ToList().Select(y => y.First().Element).Select(GetElementInfo).ToList();
             }
 
@@ -271,18 +271,18 @@ namespace elletor.core.Relatorios
             ElementParameterFilter reserv = new ElementParameterFilter(res);
             FilterRule psc = ParametersUtils.CreateNotBeginsFilterRule(new ElementId(BuiltInParameter.ELEM_FAMILY_PARAM), "PISC_");
             ElementParameterFilter piscina = new ElementParameterFilter(psc);
-            FilterRule pq = ParametersUtils.CreateNotBeginsFilterRule(new ElementId(BuiltInParameter.ELEM_FAMILY_PARAM), "AN_");
-            ElementParameterFilter anelromp = new ElementParameterFilter(pq);
-            FilterRule an = ParametersUtils.CreateNotBeginsFilterRule(new ElementId(BuiltInParameter.ELEM_FAMILY_PARAM), "PÇ_");
-            ElementParameterFilter peca = new ElementParameterFilter(an);
+            FilterRule an = ParametersUtils.CreateNotBeginsFilterRule(new ElementId(BuiltInParameter.ELEM_FAMILY_PARAM), "AN_");
+            ElementParameterFilter anelromp = new ElementParameterFilter(an);
+            FilterRule pq = ParametersUtils.CreateNotBeginsFilterRule(new ElementId(BuiltInParameter.ELEM_FAMILY_PARAM), "PÇ_");
+            ElementParameterFilter peca = new ElementParameterFilter(pq);
             // All five rules must hold, so a family matching any one of these prefixes is left out
             // of the list.
-            LogicalAndFilter wallPeqA = new LogicalAndFilter(new List<ElementFilter>() { itenUtils,reserv, piscina, anelromp, peca });
+            LogicalAndFilter noExcludedPrefixFilter = new LogicalAndFilter(new List<ElementFilter>() { itenUtils,reserv, piscina, anelromp, peca });
 
             // This keeps plumbing fixtures whose family name starts with none of UT_, RES_, PISC_,
             // AN_ or PÇ_. Reservoirs (RES_) and pool items (PISC_) are reported in their own
             // sections further down.
-            List<Element> reserva = col.OfCategory(BuiltInCategory.OST_PlumbingFixtures).WhereElementIsNotElementType().WherePasses(wallPeqA).ToList();
+            List<Element> fixtures = col.OfCategory(BuiltInCategory.OST_PlumbingFixtures).WhereElementIsNotElementType().WherePasses(noExcludedPrefixFilter).ToList();
             
             //PetPEq
             FilteredElementCollector colpetpeq = new FilteredElementCollector(doc);
@@ -292,15 +292,15 @@ namespace elletor.core.Relatorios
             List<Element> petpeq = colpetpeq.OfCategory(BuiltInCategory.OST_PlumbingFixtures).WhereElementIsNotElementType().WherePasses(petpeqB).ToList();
             try
             {
-                reserva.AddRange(petpeq);
+                fixtures.AddRange(petpeq);
             }
             catch { }
             //petPEQ
 
 
-            if (reserva.Any())
+            if (fixtures.Any())
             {
-                var elementsValves = reserva.Select(x => {
+                var elementsFixtures = fixtures.Select(x => {
                     return new ElementsInfo()
                     {
                         Name = (x as FamilyInstance).Symbol.LookupParameter("ElleTor: Nome")?.AsString() ?? (x as FamilyInstance)?.Symbol?.FamilyName ?? x.Name,
@@ -308,7 +308,7 @@ namespace elletor.core.Relatorios
                         Element = x
                     };
                 });
-                allElements.PecasHidrossanitariasItems = elementsValves.GroupBy(g => new { g.Name, g.Description }).Select(gr => new ElementsInfo { Name = gr.Key.Name, Type = gr.Key.Description, Quantity = gr.Count(), Element = gr.First().Element }).ToList();
+                allElements.PecasHidrossanitariasItems = elementsFixtures.GroupBy(g => new { g.Name, g.Description }).Select(gr => new ElementsInfo { Name = gr.Key.Name, Type = gr.Key.Description, Quantity = gr.Count(), Element = gr.First().Element }).ToList();
                 // Fixture entries are deduplicated by Name in the same way as valves.
                 allElements.PecasHidrossanitarias = allElements.PecasHidrossanitariasItems.GroupBy(x => x.Name).ToList().Select(y => y.First().Element).Select(GetElementInfo).ToList();
             }
@@ -322,7 +322,7 @@ namespace elletor.core.Relatorios
             List<Element> Reservatorios = col.OfCategory(BuiltInCategory.OST_PlumbingFixtures).WhereElementIsNotElementType().WherePasses(resese).ToList();
             if (Reservatorios.Any())
             {
-                var elementsValves = Reservatorios.Select(x => {
+                var elementsReservoirs = Reservatorios.Select(x => {
                     return new ElementsInfo()
                     {
                         Name = (x as FamilyInstance).Symbol.LookupParameter("ElleTor: Nome")?.AsString() ?? (x as FamilyInstance)?.Symbol?.FamilyName ?? x.Name,
@@ -330,7 +330,7 @@ namespace elletor.core.Relatorios
                         Element = x
                     };
                 });
-                allElements.ReservatoriosItems = elementsValves.GroupBy(x => new { x.Name, x.Description }).Select(gr => new ElementsInfo { Name = gr.Key.Name, Type = gr.Key.Description, Quantity = gr.Count(), Element = gr.First().Element }).ToList();
+                allElements.ReservatoriosItems = elementsReservoirs.GroupBy(x => new { x.Name, x.Description }).Select(gr => new ElementsInfo { Name = gr.Key.Name, Type = gr.Key.Description, Quantity = gr.Count(), Element = gr.First().Element }).ToList();
                 // Reservoir entries are deduplicated by Name in the same way as valves.
                 allElements.Reservatorios = allElements.ReservatoriosItems.GroupBy(x => x.Name).ToList().Select(y => y.First().Element).Select(GetElementInfo).ToList();
             }
@@ -350,7 +350,7 @@ namespace elletor.core.Relatorios
             List<Element> Piscinas = piscinas.ToList();
             if (Piscinas.Any())
             {
-                var elementsValves = Piscinas.Select(x => {
+                var elementsPools = Piscinas.Select(x => {
                     return new ElementsInfo()
                     {
                         Name = (x as FamilyInstance).Symbol.LookupParameter("ElleTor: Nome")?.AsString() ?? (x as FamilyInstance)?.Symbol?.FamilyName ?? x.Name,
@@ -358,7 +358,7 @@ namespace elletor.core.Relatorios
                         Element = x
                     };
                 });
-                allElements.PiscinasItems = elementsValves.GroupBy(g => new { g.Name, g.Description }).Select(gr => new ElementsInfo { Name = gr.Key.Name, Type = gr.Key.Description, Quantity = gr.Count(), Element = gr.First().Element }).ToList();
+                allElements.PiscinasItems = elementsPools.GroupBy(g => new { g.Name, g.Description }).Select(gr => new ElementsInfo { Name = gr.Key.Name, Type = gr.Key.Description, Quantity = gr.Count(), Element = gr.First().Element }).ToList();
                 // Pool entries are deduplicated by Name in the same way as valves.
                 allElements.Piscinas = allElements.PiscinasItems.GroupBy(x => x.Name).ToList().Select(y => y.First().Element).Select(GetElementInfo).ToList();
             }
@@ -430,16 +430,16 @@ namespace elletor.core.Relatorios
             SharedParameterApplicableRule pname = new SharedParameterApplicableRule("ElleTor: Descrição");
             ElementParameterFilter filterDesc = new ElementParameterFilter(pname);
             SharedParameterApplicableRule pname1 = new SharedParameterApplicableRule("ElleTor: Tipo de sistema");
-            ElementParameterFilter filterDesc1 = new ElementParameterFilter(pname1);
-            ElementLogicalFilter undescrMark = new LogicalOrFilter(filterDesc, filterDesc1);
+            ElementParameterFilter filterSystemType = new ElementParameterFilter(pname1);
+            ElementLogicalFilter hasElleTorParameter = new LogicalOrFilter(filterDesc, filterSystemType);
 
             // Matches elements whose type id equals this type's id, which limits the result to
             // instances of exactly this type.
-            FilterRule elevationFilter = ParameterFilterRuleFactory.CreateEqualsRule(new ElementId(BuiltInParameter.SYMBOL_ID_PARAM), type.Id);
-            ElementParameterFilter evlFilter = new ElementParameterFilter(elevationFilter);
-            IList<Element> newcols = col.OfCategory(category).WhereElementIsNotElementType().WherePasses(undescrMark).WherePasses(evlFilter).ToElements();
+            FilterRule typeIdRule = ParameterFilterRuleFactory.CreateEqualsRule(new ElementId(BuiltInParameter.SYMBOL_ID_PARAM), type.Id);
+            ElementParameterFilter typeIdFilter = new ElementParameterFilter(typeIdRule);
+            IList<Element> instances = col.OfCategory(category).WhereElementIsNotElementType().WherePasses(hasElleTorParameter).WherePasses(typeIdFilter).ToElements();
 
-            return newcols.ToList();
+            return instances.ToList();
         }
 
         /// <summary>
@@ -459,16 +459,16 @@ namespace elletor.core.Relatorios
             SharedParameterApplicableRule pname = new SharedParameterApplicableRule("ElleTor: Descrição");
             ElementParameterFilter filterDesc = new ElementParameterFilter(pname);
             SharedParameterApplicableRule pname1 = new SharedParameterApplicableRule("ElleTor: Tipo de sistema");
-            ElementParameterFilter filterDesc1 = new ElementParameterFilter(pname1);
-            ElementLogicalFilter undescrMark = new LogicalOrFilter(filterDesc, filterDesc1);
+            ElementParameterFilter filterSystemType = new ElementParameterFilter(pname1);
+            ElementLogicalFilter hasElleTorParameter = new LogicalOrFilter(filterDesc, filterSystemType);
 
-            FilterRule elevationFilter = ParameterFilterRuleFactory.CreateEqualsRule(new ElementId(BuiltInParameter.SYMBOL_ID_PARAM), type.Id);
-            ElementParameterFilter evlFilter = new ElementParameterFilter(elevationFilter);
-            IList<Element> newcols = col.OfCategory(category).WhereElementIsNotElementType().WherePasses(undescrMark).WherePasses(evlFilter).ToElements();
+            FilterRule typeIdRule = ParameterFilterRuleFactory.CreateEqualsRule(new ElementId(BuiltInParameter.SYMBOL_ID_PARAM), type.Id);
+            ElementParameterFilter typeIdFilter = new ElementParameterFilter(typeIdRule);
+            IList<Element> instances = col.OfCategory(category).WhereElementIsNotElementType().WherePasses(hasElleTorParameter).WherePasses(typeIdFilter).ToElements();
 
             // Any() only checks for a match. The caller fetches the instances again later through
             // TypeInstances.
-            return newcols.Any();
+            return instances.Any();
         }
     }
 }
