@@ -30,7 +30,7 @@ namespace elletor.core
             {
                 // The template is opened read-only and copied into memory by XWPFDocument. This
                 // means the saved report never overwrites the template.
-                using (FileStream plantImage = new FileStream(fileName, FileMode.Open, FileAccess.Read))
+                using (FileStream templateStream = new FileStream(fileName, FileMode.Open, FileAccess.Read))
                 {
                     try
                     {
@@ -43,8 +43,8 @@ namespace elletor.core
                     }
                     catch { }
 
-                    wordDoc = new XWPFDocument(new FileInputStream(plantImage));
-                    plantImage.Close();
+                    wordDoc = new XWPFDocument(new FileInputStream(templateStream));
+                    templateStream.Close();
                 }
             }
             catch
@@ -221,9 +221,9 @@ namespace elletor.core
                 {
                     System.Diagnostics.Process.Start(saveFileDialog.FileName);
                 }
-                catch (Exception ex2)
+                catch (Exception ex)
                 {
-                    MessageBox.Show(ex2.Message, "Não foi possível salvar o arquivo.");
+                    MessageBox.Show(ex.Message, "Não foi possível salvar o arquivo.");
                 }
             }
             UseInfo.AddToolUseInfo(ToolsCode.ExportarRelatorio.ToString());
@@ -337,7 +337,7 @@ namespace elletor.core
         private void WriteTxtInfo(string path, XWPFDocument wordDoc, int id)
         {
             XWPFNumbering numbering = wordDoc.CreateNumbering();
-            var abstractNum1 = new NPOI.OpenXmlFormats.Wordprocessing.CT_AbstractNum()
+            var abstractNum = new NPOI.OpenXmlFormats.Wordprocessing.CT_AbstractNum()
             {
                 multiLevelType = new NPOI.OpenXmlFormats.Wordprocessing.CT_MultiLevelType
                 {
@@ -356,7 +356,7 @@ namespace elletor.core
                     }
                 },
             };
-            String abstractNumID = numbering.AddAbstractNum(new XWPFAbstractNum(abstractNum1));
+            String abstractNumID = numbering.AddAbstractNum(new XWPFAbstractNum(abstractNum));
             string numID = numbering.AddNum(abstractNumID);
             // This first paragraph remains empty even if the file cannot be read, since errors
             // from reading it are ignored.
@@ -423,7 +423,7 @@ namespace elletor.core
             cell = table.Rows[1].GetCell(1);
             SetCellStyle(cell, "#E7E6E6", "Estilo2", "DESCRIÇÃO");
             table.Rows[1].Height = 450;
-            List<int> columnsWithoutData = new List<int>();
+            List<int> rowsWithoutData = new List<int>();
             for (int i = 0; i < uniqueElementInfo.Count; i++)
             {
                 if (uniqueElementInfo[i].Name.Contains("Inexistente") || uniqueElementInfo[i].Type.Contains("Inexistente"))
@@ -431,7 +431,7 @@ namespace elletor.core
                     // Placeholder entries get an empty row in the table at first; that row is
                     // removed after the loop instead of being skipped at creation, so the i + 2
                     // mapping stays valid.
-                    columnsWithoutData.Add(i + 2);
+                    rowsWithoutData.Add(i + 2);
                     continue;
                 }
                 var row = table.Rows[i + 2];
@@ -452,8 +452,8 @@ namespace elletor.core
             }
             // Rows are removed from the highest index down. Removing a lower row first would shift
             // the later indices and delete the wrong rows.
-            columnsWithoutData.Reverse();
-            columnsWithoutData.ForEach(x => table.RemoveRow(x));
+            rowsWithoutData.Reverse();
+            rowsWithoutData.ForEach(x => table.RemoveRow(x));
             var para = wordDoc.CreateParagraph();
             var run = para.CreateRun();
             run.AddCarriageReturn();
