@@ -64,7 +64,7 @@ namespace elletor.core
 
             
             //Preencher N tabelas criadas a paritr do template com os dados de memoria de calculo
-            foreach (SanitaryUnitMemorial id in memorialUTs)
+            foreach (SanitaryUnitMemorial unit in memorialUTs)
             {
                 // For every unit after the first, an empty table is appended so the document has a
                 // table slot at index count for SetTable below. The first unit reuses slot 0,
@@ -82,18 +82,18 @@ namespace elletor.core
                 XWPFTableRow tableRow = tables[count].GetRow(0);
                 XWPFTableCell tableCell = tableRow.GetCell(0);
 
-                string setText = id.Name + " - " + id.Level;
+                string title = unit.Name + " - " + unit.Level;
                 // "-" marks a unit without an ambient, so no suffix is added.
-                if (id.Ambient != "-")
+                if (unit.Ambient != "-")
                 {
-                    setText += " - " + id.Ambient;
+                    title += " - " + unit.Ambient;
                 }
 
 
-                tableCell.SetText(setText);
+                tableCell.SetText(title);
 
                 //Preencher trecho do material AQ com cor
-                if (id.isAQ)
+                if (unit.isAQ)
                 {
                     // For AQ material, the title cell and both header rows (1 and 2) get a red
                     // fill across all columns.
@@ -112,7 +112,7 @@ namespace elletor.core
                 }
 
                 //Preencher N linhas com os dados dos sections (trechos)
-                foreach (Section_Data section in id.sections)
+                foreach (Section_Data section in unit.sections)
                 {
                     //Adicionar linha na tabela a paritr do template
                     tableRow = tables[count].CreateRow();
