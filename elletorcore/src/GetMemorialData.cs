@@ -220,8 +220,8 @@ namespace elletor.core
             // ignoring case.
             memorial.isAQ = memorial.elementsUpstream.Any(v =>
             {
-                var temp = v.GetFamilyNameAndType().ToLower();
-                return temp.Contains("boiler") || temp.Contains("aquecedor") || temp.Contains("termossolar");
+                var familyAndType = v.GetFamilyNameAndType().ToLower();
+                return familyAndType.Contains("boiler") || familyAndType.Contains("aquecedor") || familyAndType.Contains("termossolar");
             });
 
             return memorial;
@@ -259,16 +259,14 @@ namespace elletor.core
         /// </summary>
         public override void Execute(UIApplication app, ObservableCollection<SanitaryUnitMemorial> args)
         {
-            UIDocument activeUIDocument = app.ActiveUIDocument;
-            ViewUtils.CreatePressureView(activeUIDocument, args.ToList());
+            ViewUtils.CreatePressureView(app.ActiveUIDocument, args.ToList());
         }
     }
     public class CreateSectionsViewEvent : ExternalEventWrapper<SanitaryUnitMemorial>
     {
         public override void Execute(UIApplication app, SanitaryUnitMemorial memorial)
         {
-            UIDocument activeUIDocument = app.ActiveUIDocument;
-            ViewUtils.CreateSectionsView(activeUIDocument, memorial.sections);
+            ViewUtils.CreateSectionsView(app.ActiveUIDocument, memorial.sections);
         }
     }
 }
