@@ -31,13 +31,13 @@ namespace elletor.core
             
             InitializeComponent();
 
-            DisplayTreeViewItem();
+            DisplaySchedules();
 
            
             
         }
 
-        public void DisplayTreeViewItem()
+        public void DisplaySchedules()
         {
             // Schedules are sorted by name here, so the list shows them alphabetically.
             var list = new FilteredElementCollector(document).OfClass(typeof(ViewSchedule))
@@ -69,13 +69,13 @@ namespace elletor.core
             // checked in.
             var list = mySchedules.Items.OfType<ScheduleItem>().Where(x => x.IsChecked).OrderBy(x => x.Name).ToList();
 
-            var mycurrentSchedules = list.Select(x=> x.viewSchedule).ToList();
+            var selectedSchedules = list.Select(x=> x.viewSchedule).ToList();
 
             // The window closes only after an export; with nothing checked it stays open and shows
             // the warning.
-            if(mycurrentSchedules.Count > 0)
+            if(selectedSchedules.Count > 0)
             {
-                ExportExcelMethods.ExportSchedules(uidocument, mycurrentSchedules);
+                ExportExcelMethods.ExportSchedules(uidocument, selectedSchedules);
 
                 Close();
             }
@@ -132,7 +132,7 @@ namespace elletor.core
         {
             // Reaching 4 hides the warning, stops the timer and resets the counter for the next
             // warning.
-            if ((counter == 4))
+            if (counter == 4)
             {
                 counter = 0;
                 txtWarning.Visibility = System.Windows.Visibility.Hidden;
