@@ -63,7 +63,7 @@ namespace elletor.core
                 // handlers attached, _counter moves faster and the warning is hidden sooner.
                 _dispatcherTimer.Start();
                 _dispatcherTimer.Interval = new TimeSpan(0, 0, 1);
-                _dispatcherTimer.Tick += new EventHandler(dispatcherTimer_Tick);
+                _dispatcherTimer.Tick += dispatcherTimer_Tick;
             }
         }
 
