@@ -22,8 +22,7 @@ namespace elletor.core
                 return Result.Cancelled;
             }
 
-            var revitDoc = commandData.Application.ActiveUIDocument;
-            var schedView = new ScheduleWindow(revitDoc);
+            var schedView = new ScheduleWindow(commandData.Application.ActiveUIDocument);
             schedView.ShowDialog();
             UseInfo.AddToolUseInfo(ToolsCode.ShowSchedulesPage.ToString());
             return Result.Succeeded;
