@@ -113,11 +113,11 @@ namespace elletor.core.Relatorios
 
             FilterRule esgoto = ParametersUtils.CreateBeginsFilterRule(new ElementId(BuiltInParameter.ALL_MODEL_TYPE_NAME), "ESG_");
             FilterRule esgoto2 = ParametersUtils.CreateBeginsFilterRule(new ElementId(BuiltInParameter.ALL_MODEL_FAMILY_NAME), "ESG_");
-            ElementParameterFilter aqesg = new ElementParameterFilter(esgoto);
-            ElementParameterFilter aqesg2 = new ElementParameterFilter(esgoto2);
+            ElementParameterFilter esgTypeFilter = new ElementParameterFilter(esgoto);
+            ElementParameterFilter esgFamilyFilter = new ElementParameterFilter(esgoto2);
             // Only the type name rule (ESG_) is used for sewage pipe types. The family name rule
             // is applied to the fittings instead.
-            List<ElementType> pipeTypesEsgoto = col.OfClass(typeof(PipeType)).WhereElementIsElementType().WherePasses(aqesg).Cast<ElementType>().Where(elementType => TypeHasInstances(elementType, BuiltInCategory.OST_PipeCurves)).ToList();
+            List<ElementType> pipeTypesEsgoto = col.OfClass(typeof(PipeType)).WhereElementIsElementType().WherePasses(esgTypeFilter).Cast<ElementType>().Where(elementType => TypeHasInstances(elementType, BuiltInCategory.OST_PipeCurves)).ToList();
 
             if (pipeTypesEsgoto.Any())
             {
@@ -139,7 +139,7 @@ namespace elletor.core.Relatorios
 
             col = new FilteredElementCollector(doc);
             // Sewage fittings are matched by family name prefix ESG_.
-            List<Element> connectionEsgoto = col.OfCategory(BuiltInCategory.OST_PipeFitting).WhereElementIsNotElementType().WherePasses(aqesg2).ToList();
+            List<Element> connectionEsgoto = col.OfCategory(BuiltInCategory.OST_PipeFitting).WhereElementIsNotElementType().WherePasses(esgFamilyFilter).ToList();
 
             if (connectionEsgoto.Any())
             {
@@ -234,8 +234,8 @@ namespace elletor.core.Relatorios
             // Análoga a parte de Valvulas
 
             col = new FilteredElementCollector(doc);
-            FilterRule bpb = ParametersUtils.CreateBeginsFilterRule(new ElementId(BuiltInParameter.ELEM_FAMILY_PARAM), "BMB_");
-            ElementParameterFilter bombas = new ElementParameterFilter(bpb);
+            FilterRule pumpRule = ParametersUtils.CreateBeginsFilterRule(new ElementId(BuiltInParameter.ELEM_FAMILY_PARAM), "BMB_");
+            ElementParameterFilter bombas = new ElementParameterFilter(pumpRule);
             // Pumps are also pipe accessories, matched by family name prefix BMB_.
             List<Element> Bombas = col.OfCategory(BuiltInCategory.OST_PipeAccessory).WhereElementIsNotElementType().WherePasses(bombas).ToList();
             if (Bombas.Any())
@@ -315,11 +315,11 @@ namespace elletor.core.Relatorios
 
             //Personalizado
             col = new FilteredElementCollector(doc);
-            FilterRule rese = ParametersUtils.CreateBeginsFilterRule(new ElementId(BuiltInParameter.ELEM_FAMILY_PARAM), "RES_");
-            ElementParameterFilter resese = new ElementParameterFilter(rese);
+            FilterRule reservoirRule = ParametersUtils.CreateBeginsFilterRule(new ElementId(BuiltInParameter.ELEM_FAMILY_PARAM), "RES_");
+            ElementParameterFilter reservoirFilter = new ElementParameterFilter(reservoirRule);
             // Reservoirs are plumbing fixtures with family name prefix RES_. They were excluded
             // from the fixtures list above, so each one is counted only here.
-            List<Element> Reservatorios = col.OfCategory(BuiltInCategory.OST_PlumbingFixtures).WhereElementIsNotElementType().WherePasses(resese).ToList();
+            List<Element> Reservatorios = col.OfCategory(BuiltInCategory.OST_PlumbingFixtures).WhereElementIsNotElementType().WherePasses(reservoirFilter).ToList();
             if (Reservatorios.Any())
             {
                 var elementsReservoirs = Reservatorios.Select(x => {
@@ -337,15 +337,15 @@ namespace elletor.core.Relatorios
 
             //Personalizado
             col = new FilteredElementCollector(doc);
-            FilterRule psce = ParametersUtils.CreateBeginsFilterRule(new ElementId(BuiltInParameter.ELEM_FAMILY_PARAM), "PISC_");
-            ElementParameterFilter piscinasg = new ElementParameterFilter(psce);
+            FilterRule poolRule = ParametersUtils.CreateBeginsFilterRule(new ElementId(BuiltInParameter.ELEM_FAMILY_PARAM), "PISC_");
+            ElementParameterFilter poolFilter = new ElementParameterFilter(poolRule);
             // Pool items can be either plumbing fixtures or pipe accessories, so both categories
             // are searched for the PISC_ family prefix.
             FilteredElementCollector piscinas = col.WherePasses(new ElementMulticategoryFilter(new List<BuiltInCategory>
             {
                 BuiltInCategory.OST_PlumbingFixtures,
                 BuiltInCategory.OST_PipeAccessory
-            })).WhereElementIsNotElementType().WherePasses(piscinasg);
+            })).WhereElementIsNotElementType().WherePasses(poolFilter);
 
             List<Element> Piscinas = piscinas.ToList();
             if (Piscinas.Any())
