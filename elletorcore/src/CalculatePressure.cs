@@ -252,7 +252,7 @@ namespace elletor.core
                     // the height change across the fittings around it, minus the friction over
                     // their equivalent length. The three lists share index i with
                     // elementsUpstreamOfVRP, so they must always be filled together.
-                    double pressaoVRP = result.DownstramPressure[i].Last() - dyTotalParentObjects[i] - dyTotalVRPList[i];
+                    double pressaoVRP = result.DownstreamPressure[i].Last() - dyTotalParentObjects[i] - dyTotalVRPList[i];
                     vrpParameter[i].Set(pressaoVRP);
                 }
                 transaction.Commit();
@@ -308,7 +308,7 @@ namespace elletor.core
                             Parameter? pressaoJusanteParameter = pipes[i][j].LookupParameter("PRESSÃO JUSANTE (mca)");
                             if (pressaoJusanteParameter != null)
                             {
-                                pressaoJusanteParameter.Set(Math.Round(calculatePressureResult.DownstramPressure[i][j], 2));
+                                pressaoJusanteParameter.Set(Math.Round(calculatePressureResult.DownstreamPressure[i][j], 2));
                             }
                         }
                     }
@@ -332,8 +332,8 @@ namespace elletor.core
                         var pressureParameter = finalSanitaryUnits[i].get_Parameter(BuiltInParameter.RBS_CALCULATED_LOSS_COEFFICIENT);
                         // The fixture's pressure is written as text with a comma decimal
                         // separator. For example, 12.345 becomes "12,35", and an empty path gives
-                        // "0". DownstramPressure[i] is assumed to belong to finalSanitaryUnits[i].
-                        var roundedPressure = Math.Round(calculatePressureResult.DownstramPressure[i].LastOrDefault(), 2).ToString(System.Globalization.CultureInfo.InvariantCulture).Replace('.', ',');
+                        // "0". DownstreamPressure[i] is assumed to belong to finalSanitaryUnits[i].
+                        var roundedPressure = Math.Round(calculatePressureResult.DownstreamPressure[i].LastOrDefault(), 2).ToString(System.Globalization.CultureInfo.InvariantCulture).Replace('.', ',');
                         pressureParameter?.Set(roundedPressure);
                     }
                     transaction.Commit();
@@ -352,7 +352,7 @@ namespace elletor.core
             {
                 try
                 {
-                    memorialData.Add(GetMemorialData.GetUT_Data(finalSanitaryUnits[i], elementsUpstream[i], calculatePressureResult.IsTube[i], calculatePressureResult.Dn[i], calculatePressureResult.FixtureUnits[i], calculatePressureResult.Flow[i], calculatePressureResult.RealLength[i], calculatePressureResult.EqLength[i], calculatePressureResult.UpstreamPressure[i], calculatePressureResult.DownstramPressure[i], calculatePressureResult.TankPressure));
+                    memorialData.Add(GetMemorialData.GetUT_Data(finalSanitaryUnits[i], elementsUpstream[i], calculatePressureResult.IsTube[i], calculatePressureResult.Dn[i], calculatePressureResult.FixtureUnits[i], calculatePressureResult.Flow[i], calculatePressureResult.RealLength[i], calculatePressureResult.EqLength[i], calculatePressureResult.UpstreamPressure[i], calculatePressureResult.DownstreamPressure[i], calculatePressureResult.TankPressure));
 
                 }
                 catch (Exception ex)

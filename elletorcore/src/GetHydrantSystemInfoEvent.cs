@@ -105,7 +105,7 @@ namespace elletor.core
 
 
             // At least two downstream pressures are needed to pick H1 and H2.
-            if (pressResult == null || pressResult.DownstramPressure.Count < 2)
+            if (pressResult == null || pressResult.DownstreamPressure.Count < 2)
             {
                 return null;
             }
@@ -113,7 +113,7 @@ namespace elletor.core
 
             // Each entry's last value is the pressure at its hydrant end; ascending order puts the
             // worst first.
-            var pressoes = pressResult.DownstramPressure.Select((s, index) => new { press = s.Last(), index = index }).OrderBy(x => x.press);
+            var pressoes = pressResult.DownstreamPressure.Select((s, index) => new { press = s.Last(), index = index }).OrderBy(x => x.press);
 
             // The lowest pressure becomes H1, the second lowest H2.
             var index1 = pressoes.First().index;

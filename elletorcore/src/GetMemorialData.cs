@@ -240,7 +240,7 @@ namespace elletor.core
         public List<List<double>> EqLength { get; set; }
         public List<Element> EqLengthError { get; set; }
         public List<List<double>> TotalLength { get; set; }
-        public List<List<double>> DownstramPressure { get; set; }
+        public List<List<double>> DownstreamPressure { get; set; }
         public List<List<double>> UpstreamPressure { get; set; }
         public double TankPressure { get; set; }
         public ErrorMessage Error { get; set; } = null;

@@ -53,7 +53,7 @@ namespace elletor.core
                 Pipes = new List<List<Element>>(), IsTube = new List<List<bool>>(), Dn = new List<List<double>>(), Flow = new List<List<double>>(),
                 FixtureUnits = new List<List<double>>(), E = new List<List<double>>(), HG = new List<double>(), RealLength = new List<List<double>>(),
                 EqLength = new List<List<double>>(), EqLengthError = new List<Element>(), TotalLength = new List<List<double>>(),
-                DownstramPressure = new List<List<double>>(), UpstreamPressure = new List<List<double>>(), TankPressure = 0
+                DownstreamPressure = new List<List<double>>(), UpstreamPressure = new List<List<double>>(), TankPressure = 0
             };
             progressWindow?.SetText($"Calculando pressões em {elementsUpstream.Count} trechos...", 10);
 
@@ -89,7 +89,7 @@ namespace elletor.core
                 result.TotalLength.Add(Methods.GetLTotal(lReal, lEq));
                 result.HG.Add(dZconn.Sum() - nivel.Sum());
                 result.UpstreamPressure.Add(pMontante);
-                result.DownstramPressure.Add(pJusante);
+                result.DownstreamPressure.Add(pJusante);
                 result.EqLengthError.AddRange(notCounted.Where(x => !result.EqLengthError.Any(y => y.Id == x.Id)));
             }
             return result;

@@ -88,14 +88,14 @@ namespace Elletor.Tests
             double a1 = a0 - (J(0.7, 25) * 3.9 + J(0.3, 20) * 0.9);
             double a2 = a1 - J(0.3, 20) * 2.95;
             Near(new[] { 0, a0, a1 }, result.UpstreamPressure[0]);
-            Near(new[] { a0, a1, a2 }, result.DownstramPressure[0]);
+            Near(new[] { a0, a1, a2 }, result.DownstreamPressure[0]);
 
             // Shower: the tee's branch counts its second equivalent length, 2.4 m.
             double b1 = a0 - (J(0.7, 25) * 3.9 + J(0.4, 20) * 2.4);
             double b2 = b1 + 0.05 - (J(0.4, 20) * 1.9 + J(0.4, 20) * 1.0);
             double b3 = b2 + 1.95 - J(0.4, 20) * 1.95;
             Near(new[] { 0, a0, b1, b2 }, result.UpstreamPressure[1]);
-            Near(new[] { a0, b1, b2, b3 }, result.DownstramPressure[1]);
+            Near(new[] { a0, b1, b2, b3 }, result.DownstreamPressure[1]);
             Near(new[] { 0, 1.2, 2.4, 1.0 }, result.EqLength[1]);
         }
 
@@ -139,8 +139,8 @@ namespace Elletor.Tests
             CalculatePressureResult result = HidraulicUtils.CalculatePressures(chosen.ElementsUpstream, null, false);
 
             Assert.Equal(new Element[] { net.Shower }, chosen.FinalSanitaryUnits);
-            Assert.Single(result.DownstramPressure);
-            Near(all.DownstramPressure[1], result.DownstramPressure[0]);
+            Assert.Single(result.DownstreamPressure);
+            Near(all.DownstreamPressure[1], result.DownstreamPressure[0]);
         }
 
         [Fact]
@@ -198,7 +198,7 @@ namespace Elletor.Tests
 
             Assert.Equal("Não foi possível efetuar os cálculos pois existem tubos em sequência no seu projeto.", result.Error.Message);
             Assert.Equal(p12.Id, result.Error.Id);
-            Assert.Empty(result.DownstramPressure);
+            Assert.Empty(result.DownstreamPressure);
         }
 
         [Fact]
@@ -218,9 +218,9 @@ namespace Elletor.Tests
 
             double j = J(0.3, 25);
             double arriving = 17.95 + 0.1 - (j * 17.95 + j * 5);
-            Near(new[] { arriving, arriving + 0.95 - j * 0.95 }, valvePass.DownstramPressure[0]);
+            Near(new[] { arriving, arriving + 0.95 - j * 0.95 }, valvePass.DownstreamPressure[0]);
             Near(new[] { 0, 10.0 }, full.UpstreamPressure[0]);
-            Near(new[] { arriving, 10.0 + 0.95 - j * 0.95 }, full.DownstramPressure[0]);
+            Near(new[] { arriving, 10.0 + 0.95 - j * 0.95 }, full.DownstreamPressure[0]);
         }
 
         [Fact]
