@@ -31,7 +31,7 @@ namespace elletor.core
         public string Name { get; set; }
         public int ID { get; set; }
 
-        public bool ShoudAddIcon
+        public bool ShouldAddIcon
         {
             get
             {
@@ -119,7 +119,7 @@ namespace elletor.core
                 
                 foreach (var pipingSystem in system)
                 {
-                    // Only leaves get an ID; the root and headings keep 0, so ShoudAddIcon is true
+                    // Only leaves get an ID; the root and headings keep 0, so ShouldAddIcon is true
                     // only for leaves.
                     heading.Children.Add(new SystemTreeViewModel(name: pipingSystem.Name, id: pipingSystem.Id.IntegerValue));
                 }
