@@ -55,23 +55,23 @@ namespace elletor.core
             {
                 // Conduit fittings are collected by their box, and conduits, the linear elements,
                 // by the room their ends lie in.
-                var curveCategories = new List<BuiltInCategory>
+                var fittingCategories = new List<BuiltInCategory>
                 {
                     BuiltInCategory.OST_ConduitFitting
                 };
 
-                var pipeCategories = new List<BuiltInCategory>
+                var conduitCategories = new List<BuiltInCategory>
                 {
                     BuiltInCategory.OST_Conduit
                 };
 
-                var elementsInRoom = RoomUtils.GetElementsInRoom(room, curveCategories, pipeCategories);
+                var elementsInRoom = RoomUtils.GetElementsInRoom(room, fittingCategories, conduitCategories);
 
                 // Tolerance is in Revit internal units (feet), so 0.01 is about 3 mm between
                 // connector origins.
                 var groups = GroupElementsByConnectorCoordinates(elementsInRoom, 0.01);
 
-                var separateGroups = SeparateHorizontalVertical(groups);
+                SeparateHorizontalVertical(groups);
 
 
             }
