@@ -17,30 +17,30 @@ namespace elletor.core
         /// </summary>
         public static string GetViewUniqueName(string name, Document doc)
         {
-            int _i = 1;
-            int _ii = 100;
+            int suffix = 1;
+            int attemptsLeft = 100;
 
             // Names are read once, so the loop checks candidates against the views that existed on
             // entry.
-            var elems = new FilteredElementCollector(doc).OfClass(typeof(View)).Cast<View>().Select(x => x.Name).ToList();
+            var viewNames = new FilteredElementCollector(doc).OfClass(typeof(View)).Cast<View>().Select(x => x.Name).ToList();
 
             // Each pass changes only the last character, so a name ending in 9 becomes "10" in the
             // digit's place: "View 9" turns into "View 10", and "View 10" then turns into "View
             // 11" because only the final digit is parsed.
-            while (elems.Contains(name))
+            while (viewNames.Contains(name))
             {
                 // Caps the search at 99 renames; if every candidate is taken the method gives up
                 // and returns the current name with " *" appended, which may itself already exist.
-                _ii--;
-                if (_ii == 0) return name + " *";
+                attemptsLeft--;
+                if (attemptsLeft == 0) return name + " *";
                 // A name ending in a digit gets that digit bumped; any other name gets " 1", " 2"
                 // and so on appended, after which the digit branch takes over.
                 if (Char.IsDigit(name[name.Length - 1]))
                 {
-                    int _new_num = Int32.Parse(name[name.Length - 1].ToString());
-                    name = name.Remove(name.Length - 1) + (_new_num + 1).ToString();
+                    int lastDigit = Int32.Parse(name[name.Length - 1].ToString());
+                    name = name.Remove(name.Length - 1) + (lastDigit + 1).ToString();
                 }
-                else { name = name + " " + _i.ToString(); _i++; }
+                else { name = name + " " + suffix.ToString(); suffix++; }
             }
             return name;
         }
@@ -70,12 +70,12 @@ namespace elletor.core
         {
             List<Color> colors = new List<Color>()
             {
-                new Color((byte) 34, (byte) 37, (byte) 77),
-                new Color((byte) 30, (byte) 92, (byte) 168),
-                new Color((byte) 144, (byte) 88, (byte) 159),
-                new Color((byte) 236, (byte) 101, (byte) 162),
-                new Color((byte) 243, (byte) 160, (byte) 180),
-                new Color((byte) 250, (byte) 200, (byte) 200),
+                new Color(34, 37, 77),
+                new Color(30, 92, 168),
+                new Color(144, 88, 159),
+                new Color(236, 101, 162),
+                new Color(243, 160, 180),
+                new Color(250, 200, 200),
             };
 
             var doc = uidoc.Document;
@@ -160,9 +160,8 @@ namespace elletor.core
                     // default name.
                     iso.Name = defaultViewName;
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
-                    string message = e.Message;
                 }
 
                 if (iso.CanModifyDetailLevel()) iso.DetailLevel = ViewDetailLevel.Fine;
@@ -174,7 +173,7 @@ namespace elletor.core
                 iso.Scale = 50;
 
                 OverrideGraphicSettings overrideColor = new OverrideGraphicSettings();
-                Color colorYellow = new Color(254, 217, 15);
+                Color sectionColor = new Color(254, 217, 15);
 
                 // Style for elements outside every section: grey, halftone and 95% transparent.
                 OverrideGraphicSettings good = new OverrideGraphicSettings();
@@ -194,17 +193,17 @@ namespace elletor.core
                 foreach(var section in sections)
                 {
                     // Palette index wraps around, so the seventh section reuses the first colour.
-                    colorYellow = colors[index];
+                    sectionColor = colors[index];
 
-                    overrideColor.SetProjectionLineColor(colorYellow);
-                    overrideColor.SetCutLineColor(colorYellow);
+                    overrideColor.SetProjectionLineColor(sectionColor);
+                    overrideColor.SetCutLineColor(sectionColor);
 
                     overrideColor.SetSurfaceForegroundPatternId(solidFillPattern.Id);
                     overrideColor.SetSurfaceBackgroundPatternId(solidFillPattern.Id);
-                    overrideColor.SetSurfaceForegroundPatternColor(colorYellow);
-                    overrideColor.SetSurfaceBackgroundPatternColor(colorYellow);
-                    overrideColor.SetCutBackgroundPatternColor(colorYellow);
-                    overrideColor.SetCutForegroundPatternColor(colorYellow);
+                    overrideColor.SetSurfaceForegroundPatternColor(sectionColor);
+                    overrideColor.SetSurfaceBackgroundPatternColor(sectionColor);
+                    overrideColor.SetCutBackgroundPatternColor(sectionColor);
+                    overrideColor.SetCutForegroundPatternColor(sectionColor);
 
                     foreach (var el in section.Elements)
                     {
@@ -250,7 +249,7 @@ namespace elletor.core
 
             //UI
 
-            var DisplayingViewNote = uidoc.Document.GetDefaultElementTypeId(ElementTypeGroup.TextNoteType);
+            var textNoteTypeId = uidoc.Document.GetDefaultElementTypeId(ElementTypeGroup.TextNoteType);
             using (Transaction trans = new Transaction(uidoc.Document, "Creating a Text note"))
             {
                 trans.Start();
@@ -264,14 +263,14 @@ namespace elletor.core
                     // dash puts the same text at both ends.
                     if (i == 0)
                     {
-                        TextNote textNote = TextNote.Create(uidoc.Document, iso.Id, connectors.First(), sections[i].Name.Split('-').First(), DisplayingViewNote);
+                        TextNote.Create(uidoc.Document, iso.Id, connectors.First(), sections[i].Name.Split('-').First(), textNoteTypeId);
 
-                        textNote = TextNote.Create(uidoc.Document, iso.Id, connectors.Last(), sections[i].Name.Split('-').Last(), DisplayingViewNote);
+                        TextNote.Create(uidoc.Document, iso.Id, connectors.Last(), sections[i].Name.Split('-').Last(), textNoteTypeId);
 
                     }
                     else
                     {
-                        TextNote textNote = TextNote.Create(uidoc.Document, iso.Id, connectors.Last(), sections[i].Name.Split('-').Last(), DisplayingViewNote);
+                        TextNote.Create(uidoc.Document, iso.Id, connectors.Last(), sections[i].Name.Split('-').Last(), textNoteTypeId);
                     }
                 }
                 trans.Commit();
@@ -370,15 +369,15 @@ namespace elletor.core
 
                     iso.ViewTemplateId = otherview.Id;
 
-                    OverrideGraphicSettings colorblue = new OverrideGraphicSettings();
-                    Color mycolorblue = new Color(0, 255, 0);
-                    colorblue.SetProjectionLineColor(mycolorblue);
-                    colorblue.SetSurfaceForegroundPatternColor(mycolorblue);
-                    colorblue.SetSurfaceForegroundPatternId(solidFillPattern.Id);
-                    colorblue.SetSurfaceBackgroundPatternId(solidFillPattern.Id);
-                    colorblue.SetSurfaceBackgroundPatternColor(mycolorblue);
-                    colorblue.SetCutBackgroundPatternColor(mycolorblue);
-                    colorblue.SetCutForegroundPatternColor(mycolorblue);
+                    OverrideGraphicSettings overrideGreen = new OverrideGraphicSettings();
+                    Color mycolorGreen = new Color(0, 255, 0);
+                    overrideGreen.SetProjectionLineColor(mycolorGreen);
+                    overrideGreen.SetSurfaceForegroundPatternColor(mycolorGreen);
+                    overrideGreen.SetSurfaceForegroundPatternId(solidFillPattern.Id);
+                    overrideGreen.SetSurfaceBackgroundPatternId(solidFillPattern.Id);
+                    overrideGreen.SetSurfaceBackgroundPatternColor(mycolorGreen);
+                    overrideGreen.SetCutBackgroundPatternColor(mycolorGreen);
+                    overrideGreen.SetCutForegroundPatternColor(mycolorGreen);
 
                     OverrideGraphicSettings overrideLGreen = new OverrideGraphicSettings();
                     Color mycolorLGreen = new Color(193, 255, 187);
@@ -460,11 +459,11 @@ namespace elletor.core
 
                             // Pipes without this parameter keep the template's look. Above 40 is
                             // red, above 1 green, and 1 or less yellow.
-                            double? _p = el.LookupParameter("PRESSÃO JUSANTE (mca)")?.AsDouble();
-                            if (_p is null) continue;
+                            double? pressure = el.LookupParameter("PRESSÃO JUSANTE (mca)")?.AsDouble();
+                            if (pressure is null) continue;
 
-                            if (_p > 40) iso.SetElementOverrides(el.Id, overrideRed);
-                            else if (_p > 1) iso.SetElementOverrides(el.Id, colorblue);
+                            if (pressure > 40) iso.SetElementOverrides(el.Id, overrideRed);
+                            else if (pressure > 1) iso.SetElementOverrides(el.Id, overrideGreen);
                             else iso.SetElementOverrides(el.Id, overrideYellow);
                         }
 
