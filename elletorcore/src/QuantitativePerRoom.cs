@@ -160,7 +160,7 @@ namespace elletor.core
 
                 // A discipline that is off counts as empty, so the room's elements of that kind are
                 // neither labelled nor scheduled.
-                if (!hidro || elementsInRoom.Conduits == null && elementsInRoom.Pipes == null)
+                if (!hidro || elementsInRoom.PlumbingItems == null && elementsInRoom.Pipes == null)
                     hideRoomButWithUnconnectedConduits = true;
 
                 if (!electric || elementsInRoom.ElectricalsGeneric == null && elementsInRoom.Electricals == null)
@@ -221,8 +221,8 @@ namespace elletor.core
                     //tab hidráulica
                     var conduitsElementsForConduitSchedules = new List<Element>();
 
-                    if (elementsInRoom.Conduits != null)
-                        conduitsElementsForConduitSchedules.AddRange(elementsInRoom.Conduits);
+                    if (elementsInRoom.PlumbingItems != null)
+                        conduitsElementsForConduitSchedules.AddRange(elementsInRoom.PlumbingItems);
 
                     if (elementsInRoom.Pipes != null)
                         conduitsElementsForConduitSchedules.AddRange(elementsInRoom.Pipes);

@@ -126,7 +126,7 @@ namespace elletor.core
         /// order. Any empty group comes back as null, and all four are null when the room has no
         /// bounding box.
         /// </summary>
-        public static (List<Element> Conduits, List<Element> Pipes, List<Element> ElectricalsGeneric, List<Element> Electricals) GetElementsInsideRoom(Room room,bool hidro = true, bool electric = true)
+        public static (List<Element> PlumbingItems, List<Element> Pipes, List<Element> ElectricalsGeneric, List<Element> Electricals) GetElementsInsideRoom(Room room,bool hidro = true, bool electric = true)
         {
             var doc = room.Document;
             Outline outline;

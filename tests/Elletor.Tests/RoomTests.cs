@@ -50,15 +50,15 @@ namespace Elletor.Tests
 
             int[] Ids(List<Element> list) => list.Select(e => e.Id.IntegerValue).OrderBy(i => i).ToArray();
             int[] Of(params Element[] elements) => elements.Select(e => e.Id.IntegerValue).OrderBy(i => i).ToArray();
-            Assert.Equal(Of(toilet, elbow, heater), Ids(inBathroom.Conduits));
+            Assert.Equal(Of(toilet, elbow, heater), Ids(inBathroom.PlumbingItems));
             Assert.Equal(Of(bathroomPipe, crossingPipe), Ids(inBathroom.Pipes));
             Assert.Equal(Of(heater, outlet), Ids(inBathroom.ElectricalsGeneric));
             Assert.Equal(Of(conduit), Ids(inBathroom.Electricals));
-            Assert.Equal(Of(sink), Ids(inKitchen.Conduits));
+            Assert.Equal(Of(sink), Ids(inKitchen.PlumbingItems));
             Assert.Equal(Of(crossingPipe), Ids(inKitchen.Pipes));
             Assert.Equal(Of(lamp), Ids(inKitchen.ElectricalsGeneric));
             Assert.Null(inKitchen.Electricals);
-            Assert.Null(kitchenElectricOnly.Conduits);
+            Assert.Null(kitchenElectricOnly.PlumbingItems);
             Assert.Null(kitchenElectricOnly.Pipes);
             Assert.Equal(Of(lamp), Ids(kitchenElectricOnly.ElectricalsGeneric));
         }
