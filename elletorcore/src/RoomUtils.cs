@@ -34,17 +34,15 @@ namespace elletor.core
                 switch (e.Location)
                 {
                     case LocationPoint lp:
-                        var roomx = doc.GetRoomAtPoint(lp.Point, phase);
-                        if (roomx != null) return roomx.Name;
+                        var pointRoom = doc.GetRoomAtPoint(lp.Point, phase);
+                        if (pointRoom != null) return pointRoom.Name;
                         break;
                     case LocationCurve lc:
-                        var (item1, item2) = Methods.GetPointAndFlowOld(e);
-                        var pointsx = item1;
-                        var flows = item2;
+                        var (points, flows) = Methods.GetPointAndFlowOld(e);
                         // If no connector has flow In, IndexOf gives -1 and the indexer throws,
                         // which the catch turns into "-".
                         var index = flows.IndexOf(FlowDirectionType.In);
-                        var coord = pointsx[index].Coord;
+                        var coord = points[index].Coord;
 
                         var rs = doc.GetRoomAtPoint(coord, phase);
                         if (rs != null) return rs.Name;
@@ -418,10 +416,10 @@ namespace elletor.core
 
             for (int i = 0; i < fieldIds.Count; i++)
             {
-                var tagByCategory = new ScheduleSortGroupField(fieldIds[i]);
-                tagByCategory.ShowBlankLine = false;
-                tagByCategory.ShowHeader = showHeader[i];
-                view.Definition.AddSortGroupField(tagByCategory);
+                var sortGroupField = new ScheduleSortGroupField(fieldIds[i]);
+                sortGroupField.ShowBlankLine = false;
+                sortGroupField.ShowHeader = showHeader[i];
+                view.Definition.AddSortGroupField(sortGroupField);
             }
         }
         public static void SetScheduleFormatting(ViewSchedule view, List<ScheduleField> fields)
