@@ -42,11 +42,11 @@ namespace elletor.core
             }
 
             // Configura os parâmetros necessários.
-            var viewsIds = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_Views).
+            var views = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_Views).
                 WhereElementIsNotElementType().Cast<View>().ToList();
             // The view ID parameter counts as present if any one view exposes it. It is then never
             // created twice.
-            var existsIdProjectParameter = viewsIds.Any(x => x.LookupParameter("ElleTor - ID da Vista") != null);
+            var existsIdProjectParameter = views.Any(x => x.LookupParameter("ElleTor - ID da Vista") != null);
 
             if (!existsIdProjectParameter)
                 using (Transaction transaction = new Transaction(doc, "Set Element Override"))
@@ -59,11 +59,11 @@ namespace elletor.core
                     transaction.Commit();
                 }
 
-            var familyInstancesIds = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_PlumbingFixtures).
+            var plumbingFixtures = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_PlumbingFixtures).
                 WhereElementIsNotElementType().ToList();
             // Presence is judged only from plumbing fixtures. A model with no plumbing fixtures
             // always takes the creation branch below.
-            var existsProjectParameter = familyInstancesIds.Any(x => x.LookupParameter("ElleTor - Ambiente ID") != null);
+            var existsProjectParameter = plumbingFixtures.Any(x => x.LookupParameter("ElleTor - Ambiente ID") != null);
             var categories = new List<BuiltInCategory>
             {
                 BuiltInCategory.OST_PlumbingFixtures,
@@ -145,31 +145,31 @@ namespace elletor.core
 
             // Always the first field requested. It becomes scheduleFields[0], which every schedule
             // filters on with the room label.
-            int[] schedulableFieldsIdsForElectricId = { parameterId };
+            int[] roomLabelFieldIds = { parameterId };
 
             // True means "skip": a room with no matching elements gets no schedule of that kind.
-            var isEmpetyConduit = new List<bool>();
-            var isEmpetyElectric = new List<bool>();
+            var isEmptyHidro = new List<bool>();
+            var isEmptyElectric = new List<bool>();
 
             foreach (var room in rooms)
             {
                 var elementsInRoom = RoomUtils.GetElementsInsideRoom(room, true, true);
 
-                var hideRoomButWithUnconnectedConduits = false;
-                var hideRoomButWithUnconnectedElectrical = false;
+                var hidroEmpty = false;
+                var electricEmpty = false;
 
                 // A discipline that is off counts as empty, so the room's elements of that kind are
                 // neither labelled nor scheduled.
                 if (!hidro || elementsInRoom.PlumbingItems == null && elementsInRoom.Pipes == null)
-                    hideRoomButWithUnconnectedConduits = true;
+                    hidroEmpty = true;
 
                 if (!electric || elementsInRoom.ElectricalsGeneric == null && elementsInRoom.Electricals == null)
-                    hideRoomButWithUnconnectedElectrical = true;
+                    electricEmpty = true;
 
 
                 // Rooms with nothing of either kind still add placeholders, so indexes stay
                 // aligned with rooms.
-                if (hideRoomButWithUnconnectedElectrical && hideRoomButWithUnconnectedConduits)
+                if (electricEmpty && hidroEmpty)
                 {
                     roomsToGenerateTubes.Add(null);
                     roomsToGenerateConduits.Add(null);
@@ -179,8 +179,8 @@ namespace elletor.core
                     schedulesToGenerateConduitsNames.Add(null);
                     schedulesToGenerateConduits.Add(null);
                     schedulesToGenerateNames.Add(null);
-                    isEmpetyConduit.Add(true);
-                    isEmpetyElectric.Add(true);
+                    isEmptyHidro.Add(true);
+                    isEmptyElectric.Add(true);
 
                     continue;
                 }
@@ -190,7 +190,7 @@ namespace elletor.core
                 // by schedule filters, so both sides must build it the same way.
                 roomsNames.Add(room.get_Parameter(BuiltInParameter.ROOM_NAME).AsString() + " - " + room.get_Parameter(BuiltInParameter.ROOM_LEVEL_NAME).AsString());
 
-                if (!hideRoomButWithUnconnectedElectrical)
+                if (!electricEmpty)
                 {
                     //tab elétrica
                     var electricalElementsForConduitSchedules = new List<Element>();
@@ -205,47 +205,47 @@ namespace elletor.core
 
                     schedulesToGenerateConduits.Add($"Quantitativo conduíte - {roomsNames.Last()} - {roomsNumber.Last()}");
 
-                    isEmpetyElectric.Add(false);
+                    isEmptyElectric.Add(false);
                     roomsToGenerateConduits.Add(electricalElementsForConduitSchedules);
                 }
                 else
                 {
                     schedulesToGenerateConduitsNames.Add(null);
                     schedulesToGenerateConduits.Add(null);
-                    isEmpetyElectric.Add(true);
+                    isEmptyElectric.Add(true);
                     roomsToGenerateConduits.Add(null);
                 }
 
-                if (!hideRoomButWithUnconnectedConduits)
+                if (!hidroEmpty)
                 {
                     //tab hidráulica
-                    var conduitsElementsForConduitSchedules = new List<Element>();
+                    var hidroElementsForSchedules = new List<Element>();
 
                     if (elementsInRoom.PlumbingItems != null)
-                        conduitsElementsForConduitSchedules.AddRange(elementsInRoom.PlumbingItems);
+                        hidroElementsForSchedules.AddRange(elementsInRoom.PlumbingItems);
 
                     if (elementsInRoom.Pipes != null)
-                        conduitsElementsForConduitSchedules.AddRange(elementsInRoom.Pipes);
+                        hidroElementsForSchedules.AddRange(elementsInRoom.Pipes);
 
                     schedulesToGenerateTubesNames.Add($"Quantitativo de peças - {roomsNames.Last()} - {roomsNumber.Last()}");
 
                     schedulesToGenerateNames.Add($"Quantitativo de tubos - {roomsNames.Last()} - {roomsNumber.Last()}");
 
-                    isEmpetyConduit.Add(false);
-                    roomsToGenerateTubes.Add(conduitsElementsForConduitSchedules);
+                    isEmptyHidro.Add(false);
+                    roomsToGenerateTubes.Add(hidroElementsForSchedules);
                 }
                 else
                 {
                     schedulesToGenerateTubesNames.Add(null);
                     schedulesToGenerateNames.Add(null);
-                    isEmpetyConduit.Add(true);
+                    isEmptyHidro.Add(true);
                     roomsToGenerateTubes.Add(null);
                 }
             }
 
             // Writes the room labels onto the collected elements before the schedules are created.
             // The filters below can only match elements tagged here.
-            RoomUtils.SetRoomNameParameter(roomsToGenerateTubes, roomsToGenerateConduits, roomsNames, isEmpetyConduit, isEmpetyElectric);
+            RoomUtils.SetRoomNameParameter(roomsToGenerateTubes, roomsToGenerateConduits, roomsNames, isEmptyHidro, isEmptyElectric);
             
             try
             {
@@ -262,13 +262,13 @@ namespace elletor.core
                         {
                             // A true result means skip: the room is empty, has no name, or a
                             // schedule with this name already exists for the room.
-                            if (TryCreateSchedule(rooms[i], isEmpetyConduit[i], doc, schedulesToGenerateTubesNames[i], createScheduleResult, out var scheduleTubes, ElementId.InvalidElementId))
+                            if (TryCreateSchedule(rooms[i], isEmptyHidro[i], doc, schedulesToGenerateTubesNames[i], createScheduleResult, out var scheduleTubes, ElementId.InvalidElementId))
                                 continue;
 
                             // Field order is parameterId, the three pipe ids, description, system
                             // type. That gives 6 fields, so [5] is system type and [4] is
                             // description.
-                            var scheduleFields = GetScheduleFields(scheduleTubes, schedulableFieldsIdsForElectricId, schedulableFieldsIdsForPipes, doc, 6, false, false);
+                            var scheduleFields = GetScheduleFields(scheduleTubes, roomLabelFieldIds, schedulableFieldsIdsForPipes, doc, 6, false, false);
                             if (scheduleFields == null)
                                 return false;
 
@@ -294,12 +294,12 @@ namespace elletor.core
                         {
                             // Created against the pipe curve category, so only pipes are
                             // schedulable here.
-                            if (TryCreateSchedule(rooms[i], isEmpetyConduit[i], doc, schedulesToGenerateNames[i], createScheduleResult, out var scheduleTubes, Category.GetCategory(doc, BuiltInCategory.OST_PipeCurves).Id))
+                            if (TryCreateSchedule(rooms[i], isEmptyHidro[i], doc, schedulesToGenerateNames[i], createScheduleResult, out var scheduleTubes, Category.GetCategory(doc, BuiltInCategory.OST_PipeCurves).Id))
                                 continue;
 
                             // isTube skips the description field. The order is parameterId, five
                             // pipe fields, system type, making 7 fields with system type at [6].
-                            var scheduleFields = GetScheduleFields(scheduleTubes, schedulableFieldsIdsForElectricId, schedulableFieldsIdsForPipesConduit, doc, 7, true, false);
+                            var scheduleFields = GetScheduleFields(scheduleTubes, roomLabelFieldIds, schedulableFieldsIdsForPipesConduit, doc, 7, true, false);
                             if (scheduleFields == null)
                                 return false;
 
@@ -321,12 +321,12 @@ namespace elletor.core
                     {
                         for (int i = 0; i < rooms.Count; i++)
                         {
-                            if (TryCreateSchedule(rooms[i], isEmpetyElectric[i], doc, schedulesToGenerateConduitsNames[i], createScheduleResult, out var scheduleTubes, ElementId.InvalidElementId))
+                            if (TryCreateSchedule(rooms[i], isEmptyElectric[i], doc, schedulesToGenerateConduitsNames[i], createScheduleResult, out var scheduleTubes, ElementId.InvalidElementId))
                                 continue;
 
                             // Same layout as the first hidro schedule, but the description is
                             // sought under the electrical parameter name.
-                            var scheduleFields = GetScheduleFields(scheduleTubes, schedulableFieldsIdsForElectricId, schedulableFieldsIdsForPipes, doc, 6, false, true);
+                            var scheduleFields = GetScheduleFields(scheduleTubes, roomLabelFieldIds, schedulableFieldsIdsForPipes, doc, 6, false, true);
                             if (scheduleFields == null)
                                 return false;
 
@@ -351,10 +351,10 @@ namespace elletor.core
 
                         for (int i = 0; i < rooms.Count; i++)
                         {
-                            if (TryCreateSchedule(rooms[i], isEmpetyElectric[i], doc, schedulesToGenerateConduits[i], createScheduleResult, out var scheduleTubes, Category.GetCategory(doc, BuiltInCategory.OST_Conduit).Id))
+                            if (TryCreateSchedule(rooms[i], isEmptyElectric[i], doc, schedulesToGenerateConduits[i], createScheduleResult, out var scheduleTubes, Category.GetCategory(doc, BuiltInCategory.OST_Conduit).Id))
                                 continue;
 
-                            var scheduleFields = GetScheduleFields(scheduleTubes, schedulableFieldsIdsForElectricId, schedulableFieldsIdsForPipesConduit, doc, 7, true, false);
+                            var scheduleFields = GetScheduleFields(scheduleTubes, roomLabelFieldIds, schedulableFieldsIdsForPipesConduit, doc, 7, true, false);
                             if (scheduleFields == null)
                                 return false;
 
