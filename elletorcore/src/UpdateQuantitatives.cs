@@ -21,7 +21,7 @@ namespace elletor.core
             List<bool> hidro_rooms_bool = new List<bool> { };
             List<bool> electric_rooms_bool = new List<bool> { };
 
-            string roomnamecount;
+            string roomname;
 
             foreach (Room room in rooms)
             {
@@ -29,7 +29,7 @@ namespace elletor.core
                 // whichever of the hidro and electric flags are set.
                 var (level_devices, level_wastehidraulics, level_feedelectricals, level_distelectricals) = RoomUtils.GetElementsInsideRoom(room, true, true);
 
-                List<Element> providers_hydraulics = new List<Element> { };
+                List<Element> room_elements = new List<Element> { };
 
                 // A room counts as skipped for plumbing when that side is not requested or both
                 // plumbing lookups came back null; an empty list still counts as valid.
@@ -51,27 +51,27 @@ namespace elletor.core
 
                 // The key is the room name and level joined by " - ", the label Generate writes
                 // and filters on, for example "Kitchen - Level 1".
-                roomnamecount = room.get_Parameter(BuiltInParameter.ROOM_NAME).AsString() + " - " + room.get_Parameter(BuiltInParameter.ROOM_LEVEL_NAME).AsString();
-                roomnames.Add(roomnamecount);
+                roomname = room.get_Parameter(BuiltInParameter.ROOM_NAME).AsString() + " - " + room.get_Parameter(BuiltInParameter.ROOM_LEVEL_NAME).AsString();
+                roomnames.Add(roomname);
 
 
                 if (!electric_invalid)
                 {
-                    providers_hydraulics = new List<Element> { };
+                    room_elements = new List<Element> { };
 
-                    if (level_feedelectricals != null) providers_hydraulics.AddRange(level_feedelectricals);
-                    if (level_distelectricals != null) providers_hydraulics.AddRange(level_distelectricals);
+                    if (level_feedelectricals != null) room_elements.AddRange(level_feedelectricals);
+                    if (level_distelectricals != null) room_elements.AddRange(level_distelectricals);
 
-                    list_electrics.Add(providers_hydraulics);
+                    list_electrics.Add(room_elements);
                 }
                 else list_electrics.Add(null);
 
                 if (!hidro_invalid)
                 {
-                    providers_hydraulics = new List<Element> { };
-                    if (level_devices != null) providers_hydraulics.AddRange(level_devices);
-                    if (level_wastehidraulics != null) providers_hydraulics.AddRange(level_wastehidraulics);
-                    list_hydraulics.Add(providers_hydraulics);
+                    room_elements = new List<Element> { };
+                    if (level_devices != null) room_elements.AddRange(level_devices);
+                    if (level_wastehidraulics != null) room_elements.AddRange(level_wastehidraulics);
+                    list_hydraulics.Add(room_elements);
 
                 }
                 else list_hydraulics.Add(null);
