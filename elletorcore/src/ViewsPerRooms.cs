@@ -23,8 +23,6 @@ namespace elletor.core
               .Cast<ViewFamilyType>().FirstOrDefault(x => x.ViewFamily == ViewFamily.FloorPlan);
             ViewFamilyType sectionType = new FilteredElementCollector(doc).OfClass(typeof(ViewFamilyType))
               .Cast<ViewFamilyType>().FirstOrDefault(x => x.ViewFamily == ViewFamily.Section);
-            ViewFamilyType sectionTypeTransversal = new FilteredElementCollector(doc).OfClass(typeof(ViewFamilyType))
-              .Cast<ViewFamilyType>().FirstOrDefault(x => x.ViewFamily == ViewFamily.Elevation);
             View definedViewTemplateForPrefixes = new FilteredElementCollector(doc).OfClass(typeof(View))
               .Cast<View>().FirstOrDefault(v => v.Name.Equals("HIDRO - COMPLETO") && v.IsTemplate);
             // This check runs before any document change, so nothing is modified when the list is
@@ -142,12 +140,12 @@ namespace elletor.core
                                 view.CropBoxVisible = true;
                                 view.CropBoxActive = true;
                                 ViewCropRegionShapeManager shapeManager = view.GetCropRegionShapeManager();
-                                CurveLoop roundedRectangle = RoomUtils.GetBoundingBoxCurveLoop(roomElements.roomBoundingBox);
+                                CurveLoop cropRectangle = RoomUtils.GetBoundingBoxCurveLoop(roomElements.roomBoundingBox);
 
                                 // If the crop region cannot take a shape, the plan is kept
                                 // uncropped and the user is warned.
                                 if (shapeManager.CanHaveShape)
-                                    shapeManager.SetCropShape(roundedRectangle);
+                                    shapeManager.SetCropShape(cropRectangle);
                                 else
                                     TaskDialog.Show("Aviso", "Não foi possível recortar a vista de planta");
                             }
@@ -180,7 +178,6 @@ namespace elletor.core
                                 // long edge the fixture centroid is closer to, which decides the
                                 // side the section looks from.
                                 bool invertZAxis = size.X > size.Y ? Math.Abs(centroidInMinBBasis.Y - minBoundingBox.Max.Y) < Math.Abs(centroidInMinBBasis.Y - minBoundingBox.Min.Y) : Math.Abs(centroidInMinBBasis.X - minBoundingBox.Max.X) > Math.Abs(centroidInMinBBasis.X - minBoundingBox.Min.X);
-                                bool invertXAxis = false;
                                 XYZ newBasisX = (size.X > size.Y ? minBoundingBox.BasisX : minBoundingBox.BasisY) * (invertZAxis ? -1 : 1);
                                 XYZ newBasisY = XYZ.BasisZ;
                                 // X along the wall and Y straight up make Z = X × Y horizontal and
@@ -289,13 +286,13 @@ namespace elletor.core
                             {
                                 if (dataContext.ReplaceWithSameName)
                                 {
-                                    View viewisRepeated = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_Views)
+                                    View repeatedView = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_Views)
                                   .WhereElementIsNotElementType()
                                   .Cast<View>().FirstOrDefault(x => x.Name.Equals(name));
                                     // The existing view is deleted and the document regenerated
                                     // before the name is assigned again, so the name is free by
                                     // then.
-                                    doc.Delete(viewisRepeated.Id);
+                                    doc.Delete(repeatedView.Id);
                                     doc.Regenerate();
                                     view.Name = name;
                                 }
@@ -329,14 +326,14 @@ namespace elletor.core
                                 // elements is hidden, leaving only the room's contents visible.
                                 var elementsInView = ViewUtils.GetAllElementsInView(doc, view).Where(item => roomElements.elements.All(item2 => item2.Id != item.Id)).Where(x => x.CanBeHidden(view)).ToList();
                                 List<ElementId> ids = new List<ElementId>();
-                                Category pinCategory = Category.GetCategory(doc, BuiltInCategory.OST_Elev);
+                                Category elevationCategory = Category.GetCategory(doc, BuiltInCategory.OST_Elev);
                                 foreach (var element in elementsInView)
                                 {
                                     if (element?.Category?.Id != null)
                                     {
                                         // Elements in the elevation-marker category are left
                                         // visible.
-                                        if (element.Category.Id != pinCategory.Id)
+                                        if (element.Category.Id != elevationCategory.Id)
                                         {
                                             ids.Add(element.Id);
                                         }
