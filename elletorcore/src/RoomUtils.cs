@@ -287,16 +287,16 @@ namespace elletor.core
         /// run crossing the room with both ends outside is not picked up. Returns null rather than
         /// an empty list when nothing matches.
         /// </summary>
-        public static List<Element> GetLineElementRoom(List<Element> pipes, Document doc, Room room)
+        public static List<Element> GetLineElementRoom(List<Element> lineElements, Document doc, Room room)
         {
             var inRoom = new List<Element>();
 
-            foreach (var pipe in pipes)
+            foreach (var lineElement in lineElements)
             {
                 try
                 {
-                    var lc = pipe.Location as LocationCurve;
-                    var phase = doc.GetElement(pipe.CreatedPhaseId) as Phase;
+                    var lc = lineElement.Location as LocationCurve;
+                    var phase = doc.GetElement(lineElement.CreatedPhaseId) as Phase;
 
                     Room rsA;
                     try
@@ -320,7 +320,7 @@ namespace elletor.core
                         rsB = null;
                     }
 
-                    if (rsA?.Id == room.Id || rsB?.Id == room.Id) inRoom.Add(pipe);
+                    if (rsA?.Id == room.Id || rsB?.Id == room.Id) inRoom.Add(lineElement);
                 }
                 catch { }
             }
