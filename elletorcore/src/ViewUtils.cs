@@ -176,18 +176,18 @@ namespace elletor.core
                 Color sectionColor = new Color(254, 217, 15);
 
                 // Style for elements outside every section: grey, halftone and 95% transparent.
-                OverrideGraphicSettings good = new OverrideGraphicSettings();
-                Color colorGood = new Color(215, 215, 215);
-                good.SetProjectionLineColor(colorGood);
-                good.SetCutLineColor(colorGood);
-                good.SetSurfaceForegroundPatternId(solidFillPattern.Id);
-                good.SetSurfaceBackgroundPatternId(solidFillPattern.Id);
-                good.SetHalftone(true);
-                good.SetSurfaceForegroundPatternColor(colorGood);
-                good.SetSurfaceBackgroundPatternColor(colorGood);
-                good.SetSurfaceTransparency(95);
-                good.SetCutBackgroundPatternColor(colorGood);
-                good.SetCutForegroundPatternColor(colorGood);
+                OverrideGraphicSettings faded = new OverrideGraphicSettings();
+                Color colorFaded = new Color(215, 215, 215);
+                faded.SetProjectionLineColor(colorFaded);
+                faded.SetCutLineColor(colorFaded);
+                faded.SetSurfaceForegroundPatternId(solidFillPattern.Id);
+                faded.SetSurfaceBackgroundPatternId(solidFillPattern.Id);
+                faded.SetHalftone(true);
+                faded.SetSurfaceForegroundPatternColor(colorFaded);
+                faded.SetSurfaceBackgroundPatternColor(colorFaded);
+                faded.SetSurfaceTransparency(95);
+                faded.SetCutBackgroundPatternColor(colorFaded);
+                faded.SetCutForegroundPatternColor(colorFaded);
 
                 int index = 0;
                 foreach(var section in sections)
@@ -239,7 +239,7 @@ namespace elletor.core
                         {
                             hidearray.Add(el.Id);
                         }
-                        iso.SetElementOverrides(el.Id, good);
+                        iso.SetElementOverrides(el.Id, faded);
                     }
 
                 iso.HideElements(hidearray);
