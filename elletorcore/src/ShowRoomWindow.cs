@@ -85,8 +85,7 @@ namespace elletor.core
                     }
                 }
             }
-            var empList =  paramStringList.OrderBy(x => x).ToList();
-            return empList;
+            return paramStringList.OrderBy(x => x).ToList();
         }
     }
 }
