@@ -19,10 +19,10 @@ namespace elletor.core
     }
 
     /// <summary>
-    /// Result for one room's view; ShoudDelete says whether View should be removed.
+    /// Result for one room's view; ShouldDelete says whether View should be removed.
     /// </summary>
     public class CreateIsometricResult {
-        public bool ShoudDelete { get; set; }
+        public bool ShouldDelete { get; set; }
         public View View { get; set; }
         public int RoomId { get; set; }
     }

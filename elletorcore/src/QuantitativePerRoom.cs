@@ -21,7 +21,7 @@ namespace elletor.core
         /// </summary>
         public class CreateRoomScheduleResult
         {
-            public bool ShoudDelete { get; set; }
+            public bool ShouldDelete { get; set; }
             public ViewSchedule View { get; set; }
             public int RoomId { get; set; }
         }
@@ -287,7 +287,7 @@ namespace elletor.core
 
                             RoomUtils.SetScheduleFormatting(scheduleTubes, scheduleFields);
 
-                            createScheduleResult.Add(new CreateRoomScheduleResult { RoomId = rooms[i].Id.IntegerValue, ShoudDelete = false, View = scheduleTubes });
+                            createScheduleResult.Add(new CreateRoomScheduleResult { RoomId = rooms[i].Id.IntegerValue, ShouldDelete = false, View = scheduleTubes });
                         }
 
                         for (int i = 0; i < rooms.Count; i++)
@@ -313,7 +313,7 @@ namespace elletor.core
 
                             RoomUtils.SetTubesScheduleFormatting(scheduleTubes, scheduleFields);
 
-                            createScheduleResult.Add(new CreateRoomScheduleResult { RoomId = rooms[i].Id.IntegerValue, ShoudDelete = false, View = scheduleTubes });
+                            createScheduleResult.Add(new CreateRoomScheduleResult { RoomId = rooms[i].Id.IntegerValue, ShouldDelete = false, View = scheduleTubes });
                         }
                     }
 
@@ -346,7 +346,7 @@ namespace elletor.core
 
                             RoomUtils.SetScheduleFormatting(scheduleTubes, scheduleFields);
 
-                            createScheduleResult.Add(new CreateRoomScheduleResult { RoomId = rooms[i].Id.IntegerValue, ShoudDelete = false, View = scheduleTubes });
+                            createScheduleResult.Add(new CreateRoomScheduleResult { RoomId = rooms[i].Id.IntegerValue, ShouldDelete = false, View = scheduleTubes });
                         }
 
                         for (int i = 0; i < rooms.Count; i++)
@@ -368,7 +368,7 @@ namespace elletor.core
 
                             RoomUtils.SetTubesScheduleFormatting(scheduleTubes, scheduleFields);
 
-                            createScheduleResult.Add(new CreateRoomScheduleResult { RoomId = rooms[i].Id.IntegerValue, ShoudDelete = false, View = scheduleTubes });
+                            createScheduleResult.Add(new CreateRoomScheduleResult { RoomId = rooms[i].Id.IntegerValue, ShouldDelete = false, View = scheduleTubes });
                         }
                     }
 
@@ -381,7 +381,7 @@ namespace elletor.core
                     {
                         // Duplicates are created first and removed here, in the same transaction,
                         // so they never reach the committed model.
-                        if (result.ShoudDelete)
+                        if (result.ShouldDelete)
                             doc.Delete(result.View.Id);
                         else
                             result.View.LookupParameter("ElleTor - ID da Vista")?.Set(result.RoomId);
@@ -399,13 +399,13 @@ namespace elletor.core
 
             // Deleted duplicates are excluded from the count. Zero means every requested schedule
             // already existed, which is reported as a success with a warning.
-            if (createScheduleResult.Count(x => !x.ShoudDelete) == 0)
+            if (createScheduleResult.Count(x => !x.ShouldDelete) == 0)
             {
                 TaskDialog.Show("Aviso", "Nenhum quantitativo foi gerado. Já existem tabelas no seu navegador atreladas aos ambientes selecionados.");
                 return true;
             }
 
-            TaskDialog.Show("Sucesso", createScheduleResult.Count(x => !x.ShoudDelete) + " quantitativo(s) por ambiente gerado(s) com sucesso.");
+            TaskDialog.Show("Sucesso", createScheduleResult.Count(x => !x.ShouldDelete) + " quantitativo(s) por ambiente gerado(s) com sucesso.");
 
             return true;
         }
@@ -436,11 +436,11 @@ namespace elletor.core
             {
                 // If the room still needs the schedule, it gets a unique variant of the name.
                 // Otherwise the new view is queued for deletion and skipped.
-                if (RoomUtils.ShoudAddNewSchedule(room.Id.IntegerValue, scheduleName, doc))
+                if (RoomUtils.ShouldAddNewSchedule(room.Id.IntegerValue, scheduleName, doc))
                     scheduleTubes.Name = ViewUtils.GetViewUniqueName(scheduleName, doc);
                 else
                 {
-                    createScheduleResult.Add(new CreateRoomScheduleResult { RoomId = room.Id.IntegerValue, ShoudDelete = true, View = scheduleTubes });
+                    createScheduleResult.Add(new CreateRoomScheduleResult { RoomId = room.Id.IntegerValue, ShouldDelete = true, View = scheduleTubes });
                     return true;
                 }
             }

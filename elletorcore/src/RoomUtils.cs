@@ -553,7 +553,7 @@ namespace elletor.core
         /// this room id in "ElleTor - ID da Vista". Views lacking the parameter never count as a
         /// match.
         /// </summary>
-        public static bool ShoudAddNewView(int roomId, string name, Document doc)
+        public static bool ShouldAddNewView(int roomId, string name, Document doc)
         {
             var listView = new FilteredElementCollector(doc)
                 .OfClass(typeof(View))
@@ -570,7 +570,7 @@ namespace elletor.core
         /// <summary>
         /// Same check as for views, limited to schedules.
         /// </summary>
-        public static bool ShoudAddNewSchedule(int roomId, string name, Document doc)
+        public static bool ShouldAddNewSchedule(int roomId, string name, Document doc)
         {
             var listView = new FilteredElementCollector(doc)
                 .OfClass(typeof(ViewSchedule))

@@ -352,7 +352,7 @@ namespace elletor.core
                             results.Add(new CreateIsometricResult
                             {
                                 RoomId = roomElements.roomID * 10 + type,
-                                ShoudDelete = false,
+                                ShouldDelete = false,
                                 View = view
                             });
                             
@@ -361,7 +361,7 @@ namespace elletor.core
                     doc.Regenerate();
                     foreach (var result in results)
                     {
-                        if (result.ShoudDelete)
+                        if (result.ShouldDelete)
                             doc.Delete(result.View.Id);
                     }
                     trans.Commit();
@@ -394,16 +394,16 @@ namespace elletor.core
                 
             }
 
-            // Every result is added with ShoudDelete false, so this count equals the number of
+            // Every result is added with ShouldDelete false, so this count equals the number of
             // views created.
-            if (results.Count(x => !x.ShoudDelete) == 0)
+            if (results.Count(x => !x.ShouldDelete) == 0)
             {
                 TaskDialog.Show("Aviso", "Nenhuma vista foi gerada. Já existem vistas 3D no seu navegador atreladas a cada ambiente do seu projeto.");
                 return true;
             }
             else
             {
-                TaskDialog.Show("Sucesso", results.Count(x => !x.ShoudDelete).ToString() + " vista(s) por ambiente gerada(s) com sucesso.");
+                TaskDialog.Show("Sucesso", results.Count(x => !x.ShouldDelete).ToString() + " vista(s) por ambiente gerada(s) com sucesso.");
                 return true;
             }
         }
