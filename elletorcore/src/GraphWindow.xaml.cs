@@ -570,21 +570,21 @@ namespace elletor.core
                         catch { }
                     }
 
-                    // Header layout: logo, title, then issue date with page number. table2 uses
+                    // Header layout: logo, title, then issue date with page number. secondHeaderTable uses
                     // the same column ratios so both pages have matching headers.
-                    Table table = new Table(UnitValue.CreatePercentArray(new float[] { 1.3f, 3, 1.10f })).UseAllAvailableWidth();
+                    Table headerTable = new Table(UnitValue.CreatePercentArray(new float[] { 1.3f, 3, 1.10f })).UseAllAvailableWidth();
 
                     Cell cell;
 
                     cell = logo != null ? new Cell(2, 1).Add(logo.SetAutoScale(true)) : new Cell(2, 1);
                     cell.SetBorder(Border.NO_BORDER).SetPaddingRight((float)10).SetHeight(60).SetVerticalAlignment(iText.Layout.Properties.VerticalAlignment.MIDDLE);
-                    table.AddCell(cell);
+                    headerTable.AddCell(cell);
                     // Kept so the second page's header can reuse the same logo cell.
                     Cell logoCell = cell;
 
                     cell = new Cell().Add(new Paragraph(new Text("MEMORIAL DESCRITIVO\nDE BOMBA").SetFont(font).SetFontSize(13f)).SetFixedLeading(14).SetTextAlignment(TextAlignment.CENTER));
                     cell.SetBorder(Border.NO_BORDER).SetVerticalAlignment(iText.Layout.Properties.VerticalAlignment.MIDDLE).SetHeight(60);
-                    table.AddCell(cell);
+                    headerTable.AddCell(cell);
 
                     Paragraph dataEmissao = new Paragraph();
                     dataEmissao.Add(new Text("Data de emissão: " + DateTime.Now.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.CurrentCulture) + "\n").SetFont(regular).SetFontSize(6.5f)).SetMultipliedLeading((float)1.1).SetMarginBottom((float)0).SetTextAlignment(TextAlignment.LEFT);
@@ -600,17 +600,17 @@ namespace elletor.core
                     infoElletor.Add(new Text("Memorial de dados de seleção de bombas gerado com tecnologia ElleTor.").SetFont(regular).SetFontSize(5)).SetFixedLeading((float)6).SetMarginTop((float)2).SetTextAlignment(TextAlignment.JUSTIFIED);
                     cell.Add(infoElletor);
                     cell.SetBorder(Border.NO_BORDER).SetVerticalAlignment(iText.Layout.Properties.VerticalAlignment.MIDDLE).SetHeight(60);
-                    table.AddCell(cell);
+                    headerTable.AddCell(cell);
 
-                    Table table2 = new Table(UnitValue.CreatePercentArray(new float[] { 1.3f, 3, 1.10f })).UseAllAvailableWidth();
+                    Table secondHeaderTable = new Table(UnitValue.CreatePercentArray(new float[] { 1.3f, 3, 1.10f })).UseAllAvailableWidth();
 
                     // The same cell object is added to both header tables, so both pages show the
                     // same logo.
-                    table2.AddCell(logoCell);
+                    secondHeaderTable.AddCell(logoCell);
 
                     cell = new Cell().Add(new Paragraph(new Text("MEMORIAL DESCRITIVO\nDE BOMBA").SetFont(font).SetFontSize(13f)).SetFixedLeading(14).SetTextAlignment(TextAlignment.CENTER));
                     cell.SetBorder(Border.NO_BORDER).SetVerticalAlignment(iText.Layout.Properties.VerticalAlignment.MIDDLE).SetHeight(60);
-                    table2.AddCell(cell);
+                    secondHeaderTable.AddCell(cell);
 
                     dataEmissao = new Paragraph();
                     dataEmissao.Add(new Text("Data de emissão: " + DateTime.Now.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.CurrentCulture) + "\n").SetFont(regular).SetFontSize(6.5f)).SetMultipliedLeading((float)1.1).SetMarginBottom((float)0).SetTextAlignment(TextAlignment.LEFT);
@@ -625,7 +625,7 @@ namespace elletor.core
                     cell.Add(infoElletor);
 
                     cell.SetBorder(Border.NO_BORDER).SetVerticalAlignment(iText.Layout.Properties.VerticalAlignment.MIDDLE).SetHeight(60);
-                    table2.AddCell(cell);
+                    secondHeaderTable.AddCell(cell);
 
                     // Summary block in four columns: manufacturer image, model, description and
                     // catalogue link.
@@ -699,25 +699,25 @@ namespace elletor.core
 
                     // The signature area is an empty cell with a bottom rule, then the
                     // "RESPONSÁVEL" caption underneath. It is placed at the end of page two.
-                    Table table3 = new Table(UnitValue.CreatePercentArray(new float[] { 1f })).UseAllAvailableWidth();
+                    Table signatureTable = new Table(UnitValue.CreatePercentArray(new float[] { 1f })).UseAllAvailableWidth();
 
                     cell = new Cell();
                     cell.SetBorder(Border.NO_BORDER).SetBorderBottom(new SolidBorder(0.5f));
-                    table3.AddCell(cell);
+                    signatureTable.AddCell(cell);
 
                     cell = new Cell()
                         .Add(new Paragraph(new Text("RESPONSÁVEL").SetFont(font).SetFontSize(7f)).SetTextAlignment(TextAlignment.LEFT))
                         .SetVerticalAlignment(iText.Layout.Properties.VerticalAlignment.BOTTOM);
 
                     cell.SetBorder(Border.NO_BORDER);
-                    table3.AddCell(cell);
+                    signatureTable.AddCell(cell);
 
 
                     // The data table has seven columns: two for operating conditions, one narrow
                     // spacer, then four for pump data. Every row must add exactly seven cells,
                     // because the table fills row by row and a missing or extra cell shifts every
                     // later row.
-                    Table table4 = new Table(UnitValue.CreatePercentArray(new float[] { 2f, 1.2f, 0.4f, 1.4f,
+                    Table dataTable = new Table(UnitValue.CreatePercentArray(new float[] { 2f, 1.2f, 0.4f, 1.4f,
                         1.8f, 1.8f, 1f})).UseAllAvailableWidth();
 
 
@@ -725,19 +725,19 @@ namespace elletor.core
                     // between them.
                     cell = new Cell(1, 2).Add(new Paragraph(new Text("Condição de operação").SetFont(font).SetFontSize(9f)));
                     cell.SetBorder(Border.NO_BORDER).SetHeight(20).SetFontColor(darkgray).SetPaddingLeft(10f).SetBackgroundColor(gray);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
                     cell = new Cell();
                     cell.SetBorder(Border.NO_BORDER);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
                     cell = new Cell(1, 4).Add(new Paragraph(new Text("Dados da bomba").SetFont(font).SetFontSize(9f)));
                     cell.SetBorder(Border.NO_BORDER).SetHeight(20).SetFontColor(darkgray).SetPaddingLeft(10f).SetBackgroundColor(gray);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
 
 
 
                     cell = new Cell().Add(new Paragraph(new Text("Altura Geométrica").SetFont(regular).SetFontSize(8f)));
                     cell.SetBorder(Border.NO_BORDER).SetFontColor(darkgray).SetPaddingLeft(10f).SetBackgroundColor(gray);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
 
                     // Hg is rounded to two decimals for display. The other values are printed as
                     // stored, or through their *Round properties.
@@ -745,10 +745,10 @@ namespace elletor.core
 
                     cell = new Cell().Add(new Paragraph(new Text($"{hg} m").SetFont(semi).SetFontSize(8f)));
                     cell.SetBorder(Border.NO_BORDER).SetFontColor(darkgray).SetPaddingLeft((float)5).SetBackgroundColor(gray);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
                     cell = new Cell();
                     cell.SetBorder(Border.NO_BORDER);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
 
 
 
@@ -756,208 +756,208 @@ namespace elletor.core
 
                     cell = new Cell().Add(new Paragraph(new Text("Tipo de bomba").SetFont(regular).SetFontSize(8f)));
                     cell.SetBorder(Border.NO_BORDER).SetFontColor(darkgray).SetPaddingLeft(10f).SetBackgroundColor(gray);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
                     // Text values that may be null are printed as empty strings instead.
                     cell = new Cell().Add(new Paragraph(new Text(pumpItem.Pump.PumpType ?? "").SetFont(semi).SetFontSize(8f)));
                     cell.SetBorder(Border.NO_BORDER).SetFontColor(darkgray).SetPaddingLeft((float)5).SetBackgroundColor(gray);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
                     cell = new Cell().Add(new Paragraph(new Text("Diâmetro do Rotor").SetFont(regular).SetFontSize(8f)));
                     cell.SetBorder(Border.NO_BORDER).SetFontColor(darkgray).SetPaddingLeft(10f).SetBackgroundColor(gray);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
                     cell = new Cell().Add(new Paragraph(new Text($"{pumpItem.Pump.rotorDiameter} mm").SetFont(semi).SetFontSize(8f)));
                     cell.SetBorder(Border.NO_BORDER).SetFontColor(darkgray).SetPaddingLeft((float)5).SetBackgroundColor(gray);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
                     cell = new Cell().Add(new Paragraph(new Text("Perda de Carga").SetFont(regular).SetFontSize(8f)));
                     cell.SetBorder(Border.NO_BORDER).SetFontColor(darkgray).SetPaddingLeft(10f).SetBackgroundColor(gray);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
                     cell = new Cell().Add(new Paragraph(new Text($"{pumpItem.perdaCarga} m").SetFont(semi).SetFontSize(8f)));
                     cell.SetBorder(Border.NO_BORDER).SetFontColor(darkgray).SetPaddingLeft((float)5).SetBackgroundColor(gray);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
                     cell = new Cell();
                     cell.SetBorder(Border.NO_BORDER);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
 
 
                     cell = new Cell().Add(new Paragraph(new Text("Vazão Máxima").SetFont(regular).SetFontSize(8f)));
                     cell.SetBorder(Border.NO_BORDER).SetFontColor(darkgray).SetPaddingLeft(10f).SetBackgroundColor(gray);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
                     cell = new Cell().Add(new Paragraph(new Text($"{pumpItem.Pump.maxFlow} m³/h").SetFont(semi).SetFontSize(8f)));
                     cell.SetBorder(Border.NO_BORDER).SetFontColor(darkgray).SetPaddingLeft((float)5).SetBackgroundColor(gray);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
 
                     cell = new Cell().Add(new Paragraph(new Text("Diâmetro de Sucção").SetFont(regular).SetFontSize(8f)));
                     cell.SetBorder(Border.NO_BORDER).SetFontColor(darkgray).SetPaddingLeft(10f).SetBackgroundColor(gray);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
                     cell = new Cell().Add(new Paragraph(new Text($"{pumpItem.Pump.suctionDiameter} mm").SetFont(semi).SetFontSize(8f)));
                     cell.SetBorder(Border.NO_BORDER).SetFontColor(darkgray).SetPaddingLeft((float)5).SetBackgroundColor(gray);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
 
                     cell = new Cell().Add(new Paragraph(new Text("Altura manométrica").SetFont(regular).SetFontSize(8f)));
                     cell.SetBorder(Border.NO_BORDER).SetFontColor(darkgray).SetPaddingLeft(10f).SetBackgroundColor(gray);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
                     cell = new Cell().Add(new Paragraph(new Text($"{pumpItem.HmRound} m").SetFont(semi).SetFontSize(8f)));
                     cell.SetBorder(Border.NO_BORDER).SetFontColor(darkgray).SetPaddingLeft((float)5).SetBackgroundColor(gray);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
                     cell = new Cell();
                     cell.SetBorder(Border.NO_BORDER);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
                     cell = new Cell().Add(new Paragraph(new Text("Pressão Máxima").SetFont(regular).SetFontSize(8f)));
                     cell.SetBorder(Border.NO_BORDER).SetFontColor(darkgray).SetPaddingLeft(10f).SetBackgroundColor(gray);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
                     cell = new Cell().Add(new Paragraph(new Text($"{pumpItem.Pump.maxPressure} mca").SetFont(semi).SetFontSize(8f)));
                     cell.SetBorder(Border.NO_BORDER).SetFontColor(darkgray).SetPaddingLeft((float)5).SetBackgroundColor(gray);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
                     cell = new Cell().Add(new Paragraph(new Text("Diâmetro Descarga").SetFont(regular).SetFontSize(8f)));
                     cell.SetBorder(Border.NO_BORDER).SetFontColor(darkgray).SetPaddingLeft(10f).SetBackgroundColor(gray);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
                     cell = new Cell().Add(new Paragraph(new Text($"{pumpItem.Pump.dischargeDiameter} mm").SetFont(semi).SetFontSize(8f)));
                     cell.SetBorder(Border.NO_BORDER).SetFontColor(darkgray).SetPaddingLeft((float)5).SetBackgroundColor(gray);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
 
                     cell = new Cell().Add(new Paragraph(new Text("Vazão de trabalho").SetFont(regular).SetFontSize(8f)));
                     cell.SetBorder(Border.NO_BORDER).SetFontColor(darkgray).SetPaddingLeft(10f).SetBackgroundColor(gray);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
                     cell = new Cell().Add(new Paragraph(new Text($"{pumpItem.QRound} m³/h").SetFont(semi).SetFontSize(8f)));
                     cell.SetBorder(Border.NO_BORDER).SetFontColor(darkgray).SetPaddingLeft((float)5).SetBackgroundColor(gray);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
                     cell = new Cell();
                     cell.SetBorder(Border.NO_BORDER);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
                     cell = new Cell().Add(new Paragraph(new Text("Temp. Máxima").SetFont(regular).SetFontSize(8f)));
                     cell.SetBorder(Border.NO_BORDER).SetFontColor(darkgray).SetPaddingLeft(10f).SetBackgroundColor(gray);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
                     cell = new Cell().Add(new Paragraph(new Text($"{pumpItem.Pump.maxTemperature} ºC").SetFont(semi).SetFontSize(8f)));
                     cell.SetBorder(Border.NO_BORDER).SetFontColor(darkgray).SetPaddingLeft((float)5).SetBackgroundColor(gray);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
                     cell = new Cell().Add(new Paragraph(new Text("Peso").SetFont(regular).SetFontSize(8f)));
                     cell.SetBorder(Border.NO_BORDER).SetFontColor(darkgray).SetPaddingLeft(10f).SetBackgroundColor(gray);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
                     cell = new Cell().Add(new Paragraph(new Text($"{pumpItem.Pump.weight} kg").SetFont(semi).SetFontSize(8f)));
                     cell.SetBorder(Border.NO_BORDER).SetFontColor(darkgray).SetPaddingLeft((float)5).SetBackgroundColor(gray);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
                     cell = new Cell().Add(new Paragraph(new Text("Líquido").SetFont(regular).SetFontSize(8f)));
                     cell.SetBorder(Border.NO_BORDER).SetFontColor(darkgray).SetPaddingLeft(10f).SetBackgroundColor(gray);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
                     cell = new Cell().Add(new Paragraph(new Text(pumpItem.Pump.Application ?? "").SetFont(semi).SetFontSize(8f)));
                     cell.SetBorder(Border.NO_BORDER).SetFontColor(darkgray).SetPaddingLeft((float)5).SetBackgroundColor(gray);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
 
                     cell = new Cell();
                     cell.SetBorder(Border.NO_BORDER);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
                     cell = new Cell().Add(new Paragraph(new Text("Tensão").SetFont(regular).SetFontSize(8f)));
                     cell.SetBorder(Border.NO_BORDER).SetFontColor(darkgray).SetPaddingLeft(10f).SetBackgroundColor(gray);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
                     cell = new Cell().Add(new Paragraph(new Text(pumpItem.Pump.tension ?? "").SetFont(semi).SetFontSize(8f)));
                     cell.SetBorder(Border.NO_BORDER).SetFontColor(darkgray).SetPaddingLeft((float)5).SetBackgroundColor(gray);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
                     cell = new Cell().Add(new Paragraph(new Text("Estágio").SetFont(regular).SetFontSize(8f)));
                     cell.SetBorder(Border.NO_BORDER).SetFontColor(darkgray).SetPaddingLeft(10f).SetBackgroundColor(gray);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
                     cell = new Cell().Add(new Paragraph(new Text($"{pumpItem.Pump.stage}").SetFont(semi).SetFontSize(8f)));
                     cell.SetBorder(Border.NO_BORDER).SetFontColor(darkgray).SetPaddingLeft((float)5).SetBackgroundColor(gray);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
                     cell = new Cell().Add(new Paragraph(new Text("Temperatura").SetFont(regular).SetFontSize(8f)));
                     cell.SetBorder(Border.NO_BORDER).SetFontColor(darkgray).SetPaddingLeft(10f).SetBackgroundColor(gray);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
                     cell = new Cell().Add(new Paragraph(new Text($"{pumpItem.TemperatureInput} °C").SetFont(semi).SetFontSize(8f)));
                     cell.SetBorder(Border.NO_BORDER).SetFontColor(darkgray).SetPaddingLeft((float)5).SetBackgroundColor(gray);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
                     cell = new Cell();
                     cell.SetBorder(Border.NO_BORDER);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
 
 
                     cell = new Cell().Add(new Paragraph(new Text("Referência").SetFont(regular).SetFontSize(8f)));
                     cell.SetBorder(Border.NO_BORDER).SetFontColor(darkgray).SetPaddingLeft(10f).SetBackgroundColor(gray);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
                     cell = new Cell().Add(new Paragraph(new Text(pumpItem.Pump.reference ?? "").SetFont(semi).SetFontSize(8f)));
                     cell.SetBorder(Border.NO_BORDER).SetFontColor(darkgray).SetPaddingLeft((float)5).SetBackgroundColor(gray);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
                     cell = new Cell().Add(new Paragraph(new Text("Polos").SetFont(regular).SetFontSize(8f)));
                     cell.SetBorder(Border.NO_BORDER).SetFontColor(darkgray).SetPaddingLeft(10f).SetBackgroundColor(gray);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
                     cell = new Cell().Add(new Paragraph(new Text($"{pumpItem.Pump.poles}").SetFont(semi).SetFontSize(8f)));
                     cell.SetBorder(Border.NO_BORDER).SetFontColor(darkgray).SetPaddingLeft((float)5).SetBackgroundColor(gray);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
                     cell = new Cell().Add(new Paragraph(new Text("NPSH requerido/disponível").SetFont(regular).SetFontSize(7f)));
                     cell.SetBorder(Border.NO_BORDER).SetFontColor(darkgray).SetPaddingLeft(10f).SetBackgroundColor(gray);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
                     // Shown as the rounded required value followed by the available value entered
                     // by the user.
                     cell = new Cell().Add(new Paragraph(new Text($"{pumpItem.NPSHrRound} / {pumpItem.NPSHInput}").SetFont(semi).SetFontSize(8f)));
                     cell.SetBorder(Border.NO_BORDER).SetFontColor(darkgray).SetPaddingLeft((float)5).SetBackgroundColor(gray);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
                     cell = new Cell();
                     cell.SetBorder(Border.NO_BORDER);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
 
 
                     cell = new Cell().Add(new Paragraph(new Text("Rotação").SetFont(regular).SetFontSize(8f)));
                     cell.SetBorder(Border.NO_BORDER).SetFontColor(darkgray).SetPaddingLeft(10f).SetBackgroundColor(gray);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
                     cell = new Cell().Add(new Paragraph(new Text($"{pumpItem.Pump.rotation} rpm").SetFont(semi).SetFontSize(8f)));
                     cell.SetBorder(Border.NO_BORDER).SetFontColor(darkgray).SetPaddingLeft((float)5).SetBackgroundColor(gray);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
                     cell = new Cell().Add(new Paragraph(new Text("Frequência").SetFont(regular).SetFontSize(8f)));
                     cell.SetBorder(Border.NO_BORDER).SetFontColor(darkgray).SetPaddingLeft(10f).SetBackgroundColor(gray);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
                     cell = new Cell().Add(new Paragraph(new Text($"{pumpItem.Pump.frequency} Hz").SetFont(semi).SetFontSize(8f)));
                     cell.SetBorder(Border.NO_BORDER).SetFontColor(darkgray).SetPaddingLeft((float)5).SetBackgroundColor(gray);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
                     cell = new Cell().Add(new Paragraph(new Text("Rendimento da bomba").SetFont(regular).SetFontSize(8f)));
                     cell.SetBorder(Border.NO_BORDER).SetFontColor(darkgray).SetPaddingLeft(10f).SetBackgroundColor(gray);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
                     cell = new Cell().Add(new Paragraph(new Text($"{pumpItem.efficiencyRound} %").SetFont(semi).SetFontSize(8f)));
                     cell.SetBorder(Border.NO_BORDER).SetFontColor(darkgray).SetPaddingLeft((float)5).SetBackgroundColor(gray);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
                     cell = new Cell();
                     cell.SetBorder(Border.NO_BORDER);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
                     // Four empty grey cells keep the row at seven cells and keep the grey
                     // background continuous under the pump-data columns.
                     cell = new Cell();
                     cell.SetBorder(Border.NO_BORDER).SetFontColor(darkgray).SetPaddingLeft(10f).SetBackgroundColor(gray);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
                     cell = new Cell();
                     cell.SetBorder(Border.NO_BORDER).SetFontColor(darkgray).SetPaddingLeft(10f).SetBackgroundColor(gray);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
                     cell = new Cell();
                     cell.SetBorder(Border.NO_BORDER).SetFontColor(darkgray).SetPaddingLeft(10f).SetBackgroundColor(gray);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
                     cell = new Cell();
                     cell.SetBorder(Border.NO_BORDER).SetFontColor(darkgray).SetPaddingLeft(10f).SetBackgroundColor(gray);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
                     cell = new Cell().Add(new Paragraph(new Text("Potência de trabalho").SetFont(regular).SetFontSize(8f)));
                     cell.SetBorder(Border.NO_BORDER).SetFontColor(darkgray).SetPaddingLeft(10f).SetBackgroundColor(gray);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
                     cell = new Cell().Add(new Paragraph(new Text($"{pumpItem.powerRound} CV").SetFont(semi).SetFontSize(8f)));
                     cell.SetBorder(Border.NO_BORDER).SetFontColor(darkgray).SetPaddingLeft((float)5).SetBackgroundColor(gray);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
                     cell = new Cell();
                     cell.SetBorder(Border.NO_BORDER);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
                     // Same filler as above for the last row of the table.
                     cell = new Cell();
                     cell.SetBorder(Border.NO_BORDER).SetFontColor(darkgray).SetPaddingLeft(10f).SetBackgroundColor(gray);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
                     cell = new Cell();
                     cell.SetBorder(Border.NO_BORDER).SetFontColor(darkgray).SetPaddingLeft(10f).SetBackgroundColor(gray);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
                     cell = new Cell();
                     cell.SetBorder(Border.NO_BORDER).SetFontColor(darkgray).SetPaddingLeft(10f).SetBackgroundColor(gray);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
                     cell = new Cell();
                     cell.SetBorder(Border.NO_BORDER).SetFontColor(darkgray).SetPaddingLeft(10f).SetBackgroundColor(gray);
-                    table4.AddCell(cell);
+                    dataTable.AddCell(cell);
 
 
                     // The order here sets the page layout. Header, summary, a blank line, the data
                     // table and the head chart fill page one.
-                    document.Add(table);
+                    document.Add(headerTable);
                     document.Add(tableWorks);
                     document.Add(new Paragraph(new Text($"\n")));
-                    document.Add(table4);
+                    document.Add(dataTable);
 
                     Paragraph nextpage = new Paragraph();
                     nextpage.Add(new Text("\n\n\nALTURA MANOMÉTRICA\n").SetFont(font).SetFontSize(11f)).SetFixedLeading((float)14).SetPaddingLeft(5);
@@ -968,7 +968,7 @@ namespace elletor.core
                     // Forces the second page so its header table starts at the top.
                     document.Add(new AreaBreak());
 
-                    document.Add(table2);
+                    document.Add(secondHeaderTable);
 
                     // Matches the disabled NPSH button. Submersible pumps get no NPSH chart in the
                     // PDF.
@@ -990,7 +990,7 @@ namespace elletor.core
 
                     document.Add(nextpageR);
 
-                    document.Add(table3);
+                    document.Add(signatureTable);
 
                     // Closing the document flushes and writes the file. It must happen before the
                     // file is opened below.
