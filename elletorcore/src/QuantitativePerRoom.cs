@@ -262,58 +262,58 @@ namespace elletor.core
                         {
                             // A true result means skip: the room is empty, has no name, or a
                             // schedule with this name already exists for the room.
-                            if (TryCreateSchedule(rooms[i], isEmptyHidro[i], doc, schedulesToGenerateTubesNames[i], createScheduleResult, out var scheduleTubes, ElementId.InvalidElementId))
+                            if (TryCreateSchedule(rooms[i], isEmptyHidro[i], doc, schedulesToGenerateTubesNames[i], createScheduleResult, out var schedule, ElementId.InvalidElementId))
                                 continue;
 
                             // Field order is parameterId, the three pipe ids, description, system
                             // type. That gives 6 fields, so [5] is system type and [4] is
                             // description.
-                            var scheduleFields = GetScheduleFields(scheduleTubes, roomLabelFieldIds, schedulableFieldsIdsForPipes, doc, 6, false, false);
+                            var scheduleFields = GetScheduleFields(schedule, roomLabelFieldIds, schedulableFieldsIdsForPipes, doc, 6, false, false);
                             if (scheduleFields == null)
                                 return false;
 
                             // Field [1] is the first pipe field. Pipe curves are excluded here
                             // because the second hidro schedule lists them separately.
-                            scheduleTubes.Definition.AddFilter(new ScheduleFilter(scheduleFields[1].FieldId, ScheduleFilterType.NotEqual, pipeCurvesId));
-                            scheduleTubes.Definition.AddFilter(new ScheduleFilter(scheduleFields[0].FieldId, ScheduleFilterType.Equal, roomsNames[i]));
+                            schedule.Definition.AddFilter(new ScheduleFilter(scheduleFields[1].FieldId, ScheduleFilterType.NotEqual, pipeCurvesId));
+                            schedule.Definition.AddFilter(new ScheduleFilter(scheduleFields[0].FieldId, ScheduleFilterType.Equal, roomsNames[i]));
                             // Non-itemized rows with grouping on system type then description give
                             // one quantity row per distinct part.
-                            scheduleTubes.Definition.IsItemized = false;
+                            schedule.Definition.IsItemized = false;
 
-                            RoomUtils.SetScheduleGrouping(scheduleTubes, new List<ScheduleFieldId>() {
+                            RoomUtils.SetScheduleGrouping(schedule, new List<ScheduleFieldId>() {
                                 scheduleFields[5].FieldId,
                                 scheduleFields[4].FieldId,
                             }, new List<bool> { true, false });
 
-                            RoomUtils.SetScheduleFormatting(scheduleTubes, scheduleFields);
+                            RoomUtils.SetScheduleFormatting(schedule, scheduleFields);
 
-                            createScheduleResult.Add(new CreateRoomScheduleResult { RoomId = rooms[i].Id.IntegerValue, ShouldDelete = false, View = scheduleTubes });
+                            createScheduleResult.Add(new CreateRoomScheduleResult { RoomId = rooms[i].Id.IntegerValue, ShouldDelete = false, View = schedule });
                         }
 
                         for (int i = 0; i < rooms.Count; i++)
                         {
                             // Created against the pipe curve category, so only pipes are
                             // schedulable here.
-                            if (TryCreateSchedule(rooms[i], isEmptyHidro[i], doc, schedulesToGenerateNames[i], createScheduleResult, out var scheduleTubes, Category.GetCategory(doc, BuiltInCategory.OST_PipeCurves).Id))
+                            if (TryCreateSchedule(rooms[i], isEmptyHidro[i], doc, schedulesToGenerateNames[i], createScheduleResult, out var schedule, Category.GetCategory(doc, BuiltInCategory.OST_PipeCurves).Id))
                                 continue;
 
                             // isTube skips the description field. The order is parameterId, five
                             // pipe fields, system type, making 7 fields with system type at [6].
-                            var scheduleFields = GetScheduleFields(scheduleTubes, roomLabelFieldIds, schedulableFieldsIdsForPipesConduit, doc, 7, true, false);
+                            var scheduleFields = GetScheduleFields(schedule, roomLabelFieldIds, schedulableFieldsIdsForPipesConduit, doc, 7, true, false);
                             if (scheduleFields == null)
                                 return false;
 
-                            scheduleTubes.Definition.AddFilter(new ScheduleFilter(scheduleFields[0].FieldId, ScheduleFilterType.Equal, roomsNames[i]));
-                            scheduleTubes.Definition.IsItemized = false;
+                            schedule.Definition.AddFilter(new ScheduleFilter(scheduleFields[0].FieldId, ScheduleFilterType.Equal, roomsNames[i]));
+                            schedule.Definition.IsItemized = false;
 
-                            RoomUtils.SetScheduleGrouping(scheduleTubes, new List<ScheduleFieldId>() {
+                            RoomUtils.SetScheduleGrouping(schedule, new List<ScheduleFieldId>() {
                                 scheduleFields[6].FieldId,
                                 scheduleFields[1].FieldId,
                             }, new List<bool> { true, false });
 
-                            RoomUtils.SetTubesScheduleFormatting(scheduleTubes, scheduleFields);
+                            RoomUtils.SetTubesScheduleFormatting(schedule, scheduleFields);
 
-                            createScheduleResult.Add(new CreateRoomScheduleResult { RoomId = rooms[i].Id.IntegerValue, ShouldDelete = false, View = scheduleTubes });
+                            createScheduleResult.Add(new CreateRoomScheduleResult { RoomId = rooms[i].Id.IntegerValue, ShouldDelete = false, View = schedule });
                         }
                     }
 
@@ -321,54 +321,54 @@ namespace elletor.core
                     {
                         for (int i = 0; i < rooms.Count; i++)
                         {
-                            if (TryCreateSchedule(rooms[i], isEmptyElectric[i], doc, schedulesToGenerateConduitsNames[i], createScheduleResult, out var scheduleTubes, ElementId.InvalidElementId))
+                            if (TryCreateSchedule(rooms[i], isEmptyElectric[i], doc, schedulesToGenerateConduitsNames[i], createScheduleResult, out var schedule, ElementId.InvalidElementId))
                                 continue;
 
                             // Same layout as the first hidro schedule, but the description is
                             // sought under the electrical parameter name.
-                            var scheduleFields = GetScheduleFields(scheduleTubes, roomLabelFieldIds, schedulableFieldsIdsForPipes, doc, 6, false, true);
+                            var scheduleFields = GetScheduleFields(schedule, roomLabelFieldIds, schedulableFieldsIdsForPipes, doc, 6, false, true);
                             if (scheduleFields == null)
                                 return false;
 
                             // BeginsWith, unlike the Equal used elsewhere, also matches stored
                             // values that extend the room label.
-                            scheduleTubes.Definition.AddFilter(new ScheduleFilter(scheduleFields[0].FieldId, ScheduleFilterType.BeginsWith, roomsNames[i]));
+                            schedule.Definition.AddFilter(new ScheduleFilter(scheduleFields[0].FieldId, ScheduleFilterType.BeginsWith, roomsNames[i]));
                             // Conduits and generic models are kept out of this item schedule.
                             // Conduits get their own schedule in the next loop.
-                            scheduleTubes.Definition.AddFilter(new ScheduleFilter(scheduleFields[1].FieldId, ScheduleFilterType.NotEqual, conduitId));
-                            scheduleTubes.Definition.AddFilter(new ScheduleFilter(scheduleFields[1].FieldId, ScheduleFilterType.NotEqual, genericModelId));
-                            scheduleTubes.Definition.IsItemized = false;
+                            schedule.Definition.AddFilter(new ScheduleFilter(scheduleFields[1].FieldId, ScheduleFilterType.NotEqual, conduitId));
+                            schedule.Definition.AddFilter(new ScheduleFilter(scheduleFields[1].FieldId, ScheduleFilterType.NotEqual, genericModelId));
+                            schedule.Definition.IsItemized = false;
 
-                            RoomUtils.SetScheduleGrouping(scheduleTubes, new List<ScheduleFieldId>() {
+                            RoomUtils.SetScheduleGrouping(schedule, new List<ScheduleFieldId>() {
                                 scheduleFields[5].FieldId,
                                 scheduleFields[4].FieldId,
                             }, new List<bool> { false, false });
 
-                            RoomUtils.SetScheduleFormatting(scheduleTubes, scheduleFields);
+                            RoomUtils.SetScheduleFormatting(schedule, scheduleFields);
 
-                            createScheduleResult.Add(new CreateRoomScheduleResult { RoomId = rooms[i].Id.IntegerValue, ShouldDelete = false, View = scheduleTubes });
+                            createScheduleResult.Add(new CreateRoomScheduleResult { RoomId = rooms[i].Id.IntegerValue, ShouldDelete = false, View = schedule });
                         }
 
                         for (int i = 0; i < rooms.Count; i++)
                         {
-                            if (TryCreateSchedule(rooms[i], isEmptyElectric[i], doc, schedulesToGenerateConduits[i], createScheduleResult, out var scheduleTubes, Category.GetCategory(doc, BuiltInCategory.OST_Conduit).Id))
+                            if (TryCreateSchedule(rooms[i], isEmptyElectric[i], doc, schedulesToGenerateConduits[i], createScheduleResult, out var schedule, Category.GetCategory(doc, BuiltInCategory.OST_Conduit).Id))
                                 continue;
 
-                            var scheduleFields = GetScheduleFields(scheduleTubes, roomLabelFieldIds, schedulableFieldsIdsForPipesConduit, doc, 7, true, false);
+                            var scheduleFields = GetScheduleFields(schedule, roomLabelFieldIds, schedulableFieldsIdsForPipesConduit, doc, 7, true, false);
                             if (scheduleFields == null)
                                 return false;
 
-                            scheduleTubes.Definition.AddFilter(new ScheduleFilter(scheduleFields[0].FieldId, ScheduleFilterType.Equal, roomsNames[i]));
-                            scheduleTubes.Definition.IsItemized = false;
+                            schedule.Definition.AddFilter(new ScheduleFilter(scheduleFields[0].FieldId, ScheduleFilterType.Equal, roomsNames[i]));
+                            schedule.Definition.IsItemized = false;
 
-                            RoomUtils.SetScheduleGrouping(scheduleTubes, new List<ScheduleFieldId>() {
+                            RoomUtils.SetScheduleGrouping(schedule, new List<ScheduleFieldId>() {
                                 scheduleFields[6].FieldId,
                                 scheduleFields[1].FieldId,
                             }, new List<bool> { true, false });
 
-                            RoomUtils.SetTubesScheduleFormatting(scheduleTubes, scheduleFields);
+                            RoomUtils.SetTubesScheduleFormatting(schedule, scheduleFields);
 
-                            createScheduleResult.Add(new CreateRoomScheduleResult { RoomId = rooms[i].Id.IntegerValue, ShouldDelete = false, View = scheduleTubes });
+                            createScheduleResult.Add(new CreateRoomScheduleResult { RoomId = rooms[i].Id.IntegerValue, ShouldDelete = false, View = schedule });
                         }
                     }
 
@@ -411,36 +411,36 @@ namespace elletor.core
         }
 
         /// <summary>
-        /// Returns true when the caller should skip this schedule. On false, scheduleTubes is a
+        /// Returns true when the caller should skip this schedule. On false, schedule is a
         /// named, new schedule ready for fields.
         /// </summary>
-        private static bool TryCreateSchedule(Room room, bool isEmptyRoom, Document doc, string scheduleName, List<CreateRoomScheduleResult> createScheduleResult, out ViewSchedule scheduleTubes, ElementId id)
+        private static bool TryCreateSchedule(Room room, bool isEmptyRoom, Document doc, string scheduleName, List<CreateRoomScheduleResult> createScheduleResult, out ViewSchedule schedule, ElementId id)
         {
             if (isEmptyRoom || scheduleName == null)
             {
-                scheduleTubes = null;
+                schedule = null;
                 return true;
             }
 
             // Passing InvalidElementId creates a multi-category schedule. A category id limits the
             // schedule to that category.
-            scheduleTubes = ViewSchedule.CreateSchedule(doc, id);
+            schedule = ViewSchedule.CreateSchedule(doc, id);
 
             try
             {
                 // Setting a name already used by another view throws. The catch treats that as a
                 // possible existing schedule for this room.
-                scheduleTubes.Name = scheduleName;
+                schedule.Name = scheduleName;
             }
             catch
             {
                 // If the room still needs the schedule, it gets a unique variant of the name.
                 // Otherwise the new view is queued for deletion and skipped.
                 if (RoomUtils.ShouldAddNewSchedule(room.Id.IntegerValue, scheduleName, doc))
-                    scheduleTubes.Name = ViewUtils.GetViewUniqueName(scheduleName, doc);
+                    schedule.Name = ViewUtils.GetViewUniqueName(scheduleName, doc);
                 else
                 {
-                    createScheduleResult.Add(new CreateRoomScheduleResult { RoomId = room.Id.IntegerValue, ShouldDelete = true, View = scheduleTubes });
+                    createScheduleResult.Add(new CreateRoomScheduleResult { RoomId = room.Id.IntegerValue, ShouldDelete = true, View = schedule });
                     return true;
                 }
             }
