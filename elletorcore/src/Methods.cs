@@ -269,7 +269,7 @@ namespace elletor.core
                 return null;
 
             Connector pipingConnector = null;
-            Element h = null;
+            Element nextElement = null;
             var outDirection = FlowDirectionType.Out;
 
             try
@@ -294,9 +294,9 @@ namespace elletor.core
                     {
                         return null;
                     }
-                    h = linkedConnector.Owner;
+                    nextElement = linkedConnector.Owner;
                 }
-                return h;
+                return nextElement;
             }
             catch
             {
@@ -333,9 +333,9 @@ namespace elletor.core
                             {
                                 continue;
                             }
-                            h = linkedConnector.Owner;
+                            nextElement = linkedConnector.Owner;
                         }
-                        return h;
+                        return nextElement;
                     case 2:
                         foreach (Connector ownConnector in conjuntoConectores)
                         {
@@ -367,9 +367,9 @@ namespace elletor.core
                             {
                                 continue;
                             }
-                            h = linkedConnector.Owner;
+                            nextElement = linkedConnector.Owner;
                         }
-                        return h;
+                        return nextElement;
                     default:
                         foreach (Connector ownConnector in conjuntoConectores)
                         {
@@ -380,7 +380,7 @@ namespace elletor.core
                             pipingConnector = ownConnector;
                         }
                        
-                        if (pipingConnector == null) { return h; }
+                        if (pipingConnector == null) { return nextElement; }
 
                         if (pipingConnector.AllRefs.Size == 1)
                         {
@@ -404,9 +404,9 @@ namespace elletor.core
                             {
                                 continue;
                             }
-                            h = linkedConnector.Owner;
+                            nextElement = linkedConnector.Owner;
                         }
-                        return h;
+                        return nextElement;
                 }
             }
         }
@@ -424,7 +424,7 @@ namespace elletor.core
                 return null;
 
             Connector pipingConnector = null;
-            Element h = null;
+            Element nextElement = null;
             var outDirection = FlowDirectionType.Out;
 
             try
@@ -445,9 +445,9 @@ namespace elletor.core
                     {
                         return null;
                     }
-                    h = linkedConnector.Owner;
+                    nextElement = linkedConnector.Owner;
                 }
-                return h;
+                return nextElement;
             }
             catch
             {
@@ -478,9 +478,9 @@ namespace elletor.core
                             {
                                 continue;
                             }
-                            h = linkedConnector.Owner;
+                            nextElement = linkedConnector.Owner;
                         }
-                        return h;
+                        return nextElement;
                     case 2:
                         if (connector.Direction != outDirection && connector.Domain == Domain.DomainPiping)
                             pipingConnector = connector;
@@ -503,15 +503,15 @@ namespace elletor.core
                             {
                                 continue;
                             }
-                            h = linkedConnector.Owner;
+                            nextElement = linkedConnector.Owner;
                         }
-                        return h;
+                        return nextElement;
                     default:
                         if (connector.Direction != outDirection && connector.Domain == Domain.DomainPiping)
                             pipingConnector = connector;
 
 
-                        if (pipingConnector == null) { return h; }
+                        if (pipingConnector == null) { return nextElement; }
 
                         if (pipingConnector.AllRefs.Size == 1)
                             if (pipingConnector.AllRefs.Cast<Connector>().Any(c => c.Owner.GetType() == typeof(Autodesk.Revit.DB.Plumbing.PipingSystem)))
@@ -528,9 +528,9 @@ namespace elletor.core
                             {
                                 continue;
                             }
-                            h = linkedConnector.Owner;
+                            nextElement = linkedConnector.Owner;
                         }
-                        return h;
+                        return nextElement;
                 }
             }
         }
