@@ -59,21 +59,21 @@ namespace elletor.core
             {
                 // The walk ends on the farthest upstream element; if that is a pipe, fitting or
                 // accessory and not a source fixture, the run is open or badly ended.
-                Element elementInverted = listUpstream.LastOrDefault();
+                Element lastUpstream = listUpstream.LastOrDefault();
 
-                if (elementInverted.Category.Id.IntegerValue == (int)BuiltInCategory.OST_PipeCurves || elementInverted.Category.Id.IntegerValue == (int)BuiltInCategory.OST_PipeFitting)
+                if (lastUpstream.Category.Id.IntegerValue == (int)BuiltInCategory.OST_PipeCurves || lastUpstream.Category.Id.IntegerValue == (int)BuiltInCategory.OST_PipeFitting)
                 {
-                    ConnectorSet connectors = PipeSystemUtils.GetConnectors(elementInverted); //adicionando na lista final um tubo desconectado
+                    ConnectorSet connectors = PipeSystemUtils.GetConnectors(lastUpstream); //adicionando na lista final um tubo desconectado
 
                     // Any free connector on the end element means the run stops in open air.
                     if(connectors.Cast<Connector>().Any(c => !c.IsConnected))
                         disconnectedElements.Add(listUpstream.LastOrDefault());
                 }
 
-                else if (elementInverted.Category.Id.IntegerValue == (int)BuiltInCategory.OST_PipeAccessory)
+                else if (lastUpstream.Category.Id.IntegerValue == (int)BuiltInCategory.OST_PipeAccessory)
                 {
 
-                    ConnectorSet connectors = (elementInverted as FamilyInstance).MEPModel.ConnectorManager.Connectors;
+                    ConnectorSet connectors = (lastUpstream as FamilyInstance).MEPModel.ConnectorManager.Connectors;
 
                     // An accessory that is fully connected yet still ends the walk is reported
                     // separately: its connectors did not lead the walk onward.
